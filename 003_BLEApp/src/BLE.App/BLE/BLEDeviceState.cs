@@ -1,0 +1,9 @@
+namespace BLE
+{
+    public enum BLEDeviceState
+    {
+        Disconnected = 0,
+        Connecting = 1,
+        Connected = 2,
+    }
+}

@@ -1,0 +1,10 @@
+namespace BLE
+{
+    public enum BLEState
+    {
+        Unknown = 0,
+        Off = 1,
+        On = 2,
+        Unauthorized = 3,
+    }
+}

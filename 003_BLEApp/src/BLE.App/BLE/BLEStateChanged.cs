@@ -1,0 +1,4 @@
+namespace BLE
+{
+    public delegate void BLEStateChanged(BLEState state);
+}

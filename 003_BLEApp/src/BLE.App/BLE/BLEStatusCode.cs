@@ -1,0 +1,9 @@
+namespace BLE
+{
+    public enum BLEStatusCode
+    {
+        SUCCESS = 0,
+        FAILED = 1,
+        DISCARDED = 2
+    }
+}

@@ -1,0 +1,4 @@
+namespace BLE
+{
+    public delegate void DeviceNameChanged(IBLEDevice device);
+}

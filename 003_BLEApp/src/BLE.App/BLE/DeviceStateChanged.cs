@@ -1,0 +1,6 @@
+using BLE;
+
+namespace BLE
+{
+    public delegate void DeviceStateChanged(IBLEDevice device);
+}

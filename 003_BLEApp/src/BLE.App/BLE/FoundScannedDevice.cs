@@ -1,0 +1,4 @@
+namespace BLE
+{
+    public delegate void FoundScannedDevice(IBLEDevice device, BLEAdvertisementPackage advertismentData, int rssi);
+}

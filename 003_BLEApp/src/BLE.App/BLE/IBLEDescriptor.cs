@@ -1,0 +1,11 @@
+using System;
+namespace BLE
+{
+
+    public interface IBLEDescriptor
+    {
+        IBLECharacteristics Characteristic { get; }
+
+        Guid UUID { get; }
+    }
+}

@@ -1,0 +1,4 @@
+namespace BLE
+{
+    public delegate void RSSINotify(IBLEDevice device, float rssi);
+}

@@ -1,0 +1,12 @@
+using System.Threading;
+
+namespace BLE
+{
+    public class OutstandingWait
+    {
+        public byte[] Result { get; set; } = new byte[0];
+        public bool Success { get; set; }
+        public string ErrorMessage { get; set; }
+        public EventWaitHandle Handle { get; } = new EventWaitHandle(false, EventResetMode.ManualReset);
+    }
+}

@@ -1,0 +1,6 @@
+namespace BLE.Remote 
+{
+    internal class RemoteBLEDescriptor
+	{
+	}
+}

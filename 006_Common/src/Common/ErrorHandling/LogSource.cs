@@ -1,0 +1,19 @@
+namespace Common.ErrorHandling
+{
+    public enum LogSource
+    {
+        UnhandledException = 1,
+
+        CloudManager = 100,
+        RSR,
+        ADL,
+        MyUsage,
+        RFT,
+        ConnectionManager,
+        HearingModel,
+
+        Favorite = 200,
+
+        LogManager = 300,
+    }
+}

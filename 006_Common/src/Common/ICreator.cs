@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace Common
+{
+    public interface ICreator<T> where T : class
+    {
+        Task<T> CreateInstance();
+    }
+}

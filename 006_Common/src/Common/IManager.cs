@@ -1,0 +1,8 @@
+namespace Common
+{
+    public interface IManager
+    {
+        void OnManagerSystemReady();
+        void OnManagerSystemShutdown();
+    }
+}

@@ -1,0 +1,4 @@
+namespace Common.Logging
+{
+    public delegate void CallbackLogLine(string logLine);
+}

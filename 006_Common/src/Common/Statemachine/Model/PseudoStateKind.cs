@@ -1,0 +1,12 @@
+namespace Common.Statemachine.Model
+{
+    public enum PseudoStateKind
+    {
+        Initial,
+        DeepHistory,
+        ShallowHistory,
+        Junction,
+        Choice,
+        Terminate
+    }
+}

@@ -1,0 +1,9 @@
+namespace Common.Statemachine.Model
+{
+    public enum TransitionKind
+    {
+        Internal,
+        Local,
+        External
+    }
+}

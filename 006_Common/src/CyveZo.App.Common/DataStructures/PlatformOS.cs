@@ -1,0 +1,11 @@
+namespace CyveZo.App.Common.DataStructures
+{
+    public enum PlatformOS
+    {
+        Android,
+        iOS,
+        Remote,
+        MacOS,
+        CPD
+    }
+}

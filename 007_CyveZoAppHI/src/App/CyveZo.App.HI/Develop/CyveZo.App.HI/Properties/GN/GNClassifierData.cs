@@ -1,0 +1,8 @@
+namespace CyveZo.App.HI.GN
+{
+    using CyveZo.App.HI.Platform;
+
+    public class GNClassifierData : PlatformProperty
+    {
+    }
+}

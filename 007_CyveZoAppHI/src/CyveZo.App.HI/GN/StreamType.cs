@@ -1,0 +1,9 @@
+namespace CyveZo.App.HI.GN
+{
+    public enum StreamType
+    {
+        NoMixIn = 0,
+        iPhoneMixIn = 1,
+        BTBMixIn = 2,
+    }
+}

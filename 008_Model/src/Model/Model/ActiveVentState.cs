@@ -1,0 +1,8 @@
+namespace Model
+{
+    public enum ActiveVentState
+    {
+        VentClosed,
+        VentOpen
+    }
+}

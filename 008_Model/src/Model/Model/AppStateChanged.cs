@@ -1,0 +1,4 @@
+namespace Model
+{
+    internal delegate void AppStateChanged(bool isActive);
+}

@@ -1,0 +1,6 @@
+using CyveZo.App.HI;
+
+namespace Model
+{
+    public delegate void AuthenticationError(AuthException authException);
+}

@@ -1,0 +1,7 @@
+using BLE;
+
+namespace Model
+{
+    public delegate void BLEDeviceError(BLEDeviceException bleDeviceException);
+    
+}

@@ -1,0 +1,9 @@
+namespace Model
+{
+    public enum BimodalSide
+    {
+        None,
+        Left,
+        Right
+    }
+}

@@ -1,0 +1,10 @@
+namespace Model
+{
+    public enum ChargingConfiguration
+    {
+        None,
+        Left,
+        Right,
+        Both
+    }
+}

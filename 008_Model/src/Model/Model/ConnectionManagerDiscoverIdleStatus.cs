@@ -1,0 +1,16 @@
+namespace Model
+{
+    public enum ConnectionManagerDiscoverIdleStatus
+    {
+        NotIdle,
+        OkCompleteSystem,
+        FailedBluetoothOff,
+        FailedNoPairedHIs,
+        FailedUnsupportedHIs,
+        FailedTrustedBondAuthNotAccepted,
+        FailedTrustedBondAuthBlocked,
+        FailedHIsDisconnected,
+        FailedUnexpectedError,
+        FailedTimeout
+    }
+}

@@ -1,0 +1,11 @@
+namespace Model
+{
+    public enum ConnectionManagerDiscoverState
+    {
+        Undecided,
+        Initialising,
+        DiscoverKnownHIs,
+        DiscoverUnknownHIs,
+        Idle
+    }
+}

@@ -1,0 +1,14 @@
+namespace Model
+{
+    public enum ConnectionManagerTrustedBondPhase
+    {
+        None,
+        Connecting,
+        NotTrustedConnected,
+        StartingTrustedBond,
+        WaitingForBoot,
+        BootingDisconnected,
+        BootingNotTrustedConnected,
+        TrustedConnected
+    }
+}

@@ -1,0 +1,10 @@
+namespace Model
+{
+    public enum ConsentStepState
+    {
+        Unknown,
+        Declined,
+        Accepted,
+        Selected
+    }
+}

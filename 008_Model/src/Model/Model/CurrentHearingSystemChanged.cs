@@ -1,0 +1,4 @@
+namespace Model
+{
+    public delegate void CurrentHearingSystemChanged(IHearingSystem oldHearingSystem, IHearingSystem newHearingSystem);
+}

@@ -1,0 +1,4 @@
+namespace Model
+{
+    public delegate void DiscoverStateChanged(ConnectionManagerDiscoverState discoverState, ConnectionManagerDiscoverIdleStatus discoverIdleStatus);
+}

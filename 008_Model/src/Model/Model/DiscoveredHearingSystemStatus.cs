@@ -1,0 +1,10 @@
+namespace Model
+{
+    public enum DiscoveredHearingSystemStatus
+    {
+        Complete,
+        IncompleteLeftSideMissing,
+        IncompleteRightSideMissing,
+        IncompleteBothSidesMissing
+    }
+}

@@ -1,0 +1,10 @@
+namespace Model
+{
+    public enum FirmwareUpdateManagerHIMode
+    {
+        HIFoundInDFUMode,
+        HIFoundInNormalMode,
+        HINotFound,
+        HIStillInConnectingMode
+    }
+}

@@ -1,0 +1,10 @@
+namespace Model
+{
+    public enum FirmwareUpdateManagerState
+    {
+        Initialising,
+        AwaitingRecovery,
+        Idle,
+        ApplyingFirmwareUpdate
+    }
+}

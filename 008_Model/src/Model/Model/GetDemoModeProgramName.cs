@@ -1,0 +1,6 @@
+using Constants;
+
+namespace Model
+{
+    public delegate string GetDemoModeProgramName(int unifiedEnvId, ProgramAccessoryType accessoryType);
+}

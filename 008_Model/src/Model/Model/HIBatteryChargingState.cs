@@ -1,0 +1,8 @@
+namespace Model
+{
+    public enum HIBatteryChargingState
+    {
+        NotCharging,
+        Charging
+    }
+}

@@ -1,0 +1,8 @@
+namespace Model
+{
+    public enum HILLBondState
+    {
+       Bonded,
+       Unbonded
+    }
+}

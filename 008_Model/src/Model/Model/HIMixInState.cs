@@ -1,0 +1,9 @@
+namespace Model
+{
+    public enum HIMixInState
+    {
+        NoMixIn,
+        iPhoneMixIn,
+        BTBMixIn
+    }
+}

@@ -1,0 +1,11 @@
+namespace Model
+{
+    public enum HIProximityPairingOffset
+    {
+        RemoteControl,
+        BTB,
+        StreamerA,
+        StreamerB,
+        StreamerC
+    }
+}

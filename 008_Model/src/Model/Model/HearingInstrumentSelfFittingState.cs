@@ -1,0 +1,9 @@
+namespace Model
+{
+    public enum HearingInstrumentSelfFittingState
+    {
+        NotStarted,
+        HearingProfileAssesment,
+        HearingProfilePersonalizationDemo
+    }
+}

@@ -1,0 +1,10 @@
+namespace Model
+{
+    public enum HearingInstrumentState
+    {
+        NotUsed,
+        Paired,
+        Connecting,
+        Connected
+    }
+}

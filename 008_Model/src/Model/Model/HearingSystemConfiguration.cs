@@ -1,0 +1,10 @@
+namespace Model
+{
+    public enum HearingSystemConfiguration
+    {
+        None,
+        MonauralLeft,
+        MonauralRight,
+        Binaural
+    }
+}

@@ -1,0 +1,10 @@
+namespace Model
+{
+    public enum HearingSystemSupportedStatus
+    {
+        Undecided,
+        Supported,
+        OnlySupportedByOtherApp,
+        NotSupported
+    }
+}

@@ -1,0 +1,49 @@
+using BLE;
+using CyveZo.App.HI;
+using CyveZo.App.HI.Fit;
+using CyveZo.App.HI.GN;
+using CyveZo.App.HI.Platform;
+using CyveZo.XPlatform.BleIdentifier;
+using System.Threading.Tasks;
+
+namespace Model
+{
+    public static class PlatformExtensions
+    {
+        public static async Task<BleIdentifier> GetBleIdentifier(this IHIPlatform hiPlatform)
+        {
+            try
+            {
+                var fitProductInfoProperty = await hiPlatform.Get<FitFittingData>();
+                if (fitProductInfoProperty != null)
+                {
+                    await ((PlatformProperty)fitProductInfoProperty).Read();
+                    uint productId = fitProductInfoProperty.ParsedData.HiModelData.ProductId;
+                    Brand bleBrand = fitProductInfoProperty.ParsedData.HiModelData.BrandRecConfig.Brand;
+                    var bleid = new BleIdentifier((int)productId, bleBrand);
+                    return bleid;
+                }
+
+                // fitProductInfoProperty is null when we dont support it - such as earlier firmware versions
+                if (hiPlatform.InterfaceType < HIPlatformInterfaceType.BLE && hiPlatform.State != HIPlatformConnectionState.Disconnected)
+                {
+                    return null;
+                }
+
+                var deviceID = await hiPlatform.Get<GNDevInfoDeviceID>();
+                var brandID = await hiPlatform.Get<GNDevInfoBrandID>();
+                var properties = new IHIProperty[] { deviceID, brandID };
+
+                await hiPlatform.Read(properties);
+                var bleIdentifier = new BleIdentifier((int)deviceID.GetDevInfoDeviceID(), (Brand)brandID.GetBrandId());
+
+                return bleIdentifier;
+            }
+            catch (BLEDeviceException)
+            {
+                return null;
+            }
+        }
+
+    }
+}

@@ -1,0 +1,9 @@
+namespace Model.MobileDevice
+{
+    public enum ConnectionMethod
+    {
+        Auto,
+
+        Direct
+    }
+}

@@ -1,0 +1,7 @@
+namespace Model.MobileDevice
+{
+    public interface IMobileDeviceCapabilities
+    {
+        ConnectionMethod RequiredConnectionMethod { get; }
+    }
+}

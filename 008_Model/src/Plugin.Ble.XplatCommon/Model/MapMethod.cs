@@ -1,0 +1,6 @@
+using CyveZo.App.HI;
+
+namespace Model
+{
+    public delegate bool MapMethod(IPlatformHolder holder, IHIProperty property);
+}

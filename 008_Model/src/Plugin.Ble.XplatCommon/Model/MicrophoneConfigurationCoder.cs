@@ -1,0 +1,11 @@
+namespace Model
+{
+    enum MicrophoneConfigurationToken
+    {
+        None,
+        S,
+        D,
+        T,
+        Q
+    }
+}

@@ -1,0 +1,11 @@
+namespace Model
+{
+    public enum ProgramDeviceType
+    {
+        NoDevice = 0,
+        Telecoil,
+        StreamerSAS,
+        StreamerSpouseMic,
+        DAI
+    }
+}

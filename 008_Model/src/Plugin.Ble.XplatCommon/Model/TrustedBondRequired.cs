@@ -1,0 +1,4 @@
+namespace Model
+{
+    public delegate void TrustedBondRequired();
+}

@@ -1,0 +1,9 @@
+namespace Model
+{
+    enum WirelessConfigurationToken
+    {
+        None,
+        W,
+        N
+    }
+}

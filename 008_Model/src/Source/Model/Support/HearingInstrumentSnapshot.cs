@@ -1,0 +1,49 @@
+using System;
+using System.Collections.Generic;
+
+using CyveZo.App.Common;
+using CyveZo.Data;
+using CyveZo.Data.BaseTypes;
+
+namespace Model
+{
+    public class HearingInstrumentSnapshot
+    {
+        public SnapshotContents ContentsFlag { get; set; }
+
+        public ProgramIndex ProgramIndex { get; set; }
+
+        public Volume MicrophoneVolume { get; set; }
+
+        public Volume DeviceVolume { get; set; }
+
+        public Dictionary<string, string> FeatureToFeatureValue { get; } = new Dictionary<string, string>();
+
+        public GainInfo GainInfo { get; set; }
+
+        public override bool Equals(object obj)
+        {
+            HearingInstrumentSnapshot snapshot = obj as HearingInstrumentSnapshot;
+
+            return snapshot != null &&
+                   ContentsFlag == snapshot.ContentsFlag &&
+                   ProgramIndex == snapshot.ProgramIndex &&
+                   EqualityComparer<Volume>.Default.Equals(MicrophoneVolume, snapshot.MicrophoneVolume) &&
+                   EqualityComparer<Volume>.Default.Equals(DeviceVolume, snapshot.DeviceVolume) &&
+                   EqualityComparer<Dictionary<string, string>>.Default.Equals(FeatureToFeatureValue, snapshot.FeatureToFeatureValue) &&
+                   EqualityComparer<GainInfo>.Default.Equals(GainInfo, snapshot.GainInfo);
+        }
+
+        public override int GetHashCode()
+        {
+            int hashCode = 365092343;
+            hashCode = hashCode * -1521134295 + ContentsFlag.GetHashCode();
+            hashCode = hashCode * -1521134295 + ProgramIndex.GetHashCode();
+            hashCode = hashCode * -1521134295 + EqualityComparer<Volume>.Default.GetHashCode(MicrophoneVolume);
+            hashCode = hashCode * -1521134295 + EqualityComparer<Volume>.Default.GetHashCode(DeviceVolume);
+            hashCode = hashCode * -1521134295 + EqualityComparer<Dictionary<string, string>>.Default.GetHashCode(FeatureToFeatureValue);
+            hashCode = hashCode * -1521134295 + EqualityComparer<GainInfo>.Default.GetHashCode(GainInfo);
+            return hashCode;
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace CyveZo.App.Tracing
+{
+    public class MissingConfigurationException : Exception
+    {
+        public MissingConfigurationException(string message) : base(message)
+        {
+        }
+    }
+}

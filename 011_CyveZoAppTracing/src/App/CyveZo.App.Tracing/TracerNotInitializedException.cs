@@ -1,0 +1,11 @@
+using System;
+
+namespace CyveZo.App.Tracing
+{
+    public class TracerNotInitializedException : Exception
+    {
+        public TracerNotInitializedException(string message) : base(message)
+        {
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace SmartApp.Core.Services.Notifications
+{
+    public abstract class NotificationRepositoryBase : INotificationRepository
+    {
+        protected NotificationRepositoryBase()
+        {
+        }
+    }
+}

@@ -1,0 +1,26 @@
+namespace SmartApp.Core
+{
+    /// <summary>
+    /// Enumerates the possible melodies played on a sound processor.
+    /// </summary>
+    public enum Melody
+    {
+        Program1Selected = 1,
+        Program2Selected,
+        Program3Selected,
+        Program4Selected,
+        VolumeChange,
+        VolumeLimitReached,
+        LowBatteryWarning,
+        PowerDown,
+        SoundProcessorOn,
+        ProgramAutoPhoneSelected,
+        ProgramDaiSelected,
+        StreamingEnabled,
+        WirelessPairingSucceeded,
+        BtPhoneRinging,
+        FlightModeSelected,
+        BtbStreamingEnabled,
+        WirelessExit = 18
+    }
+}

@@ -1,0 +1,15 @@
+using System;
+
+namespace SmartApp.Core
+{
+    /// <summary>
+    /// Side of the head on which a sound processor is fitted.
+    /// </summary>
+	[Flags]
+    public enum Side
+    {
+        Unknown,
+        Right,
+        Left
+    }
+}

@@ -1,0 +1,20 @@
+namespace SmartApp.Core
+{
+    /// <summary>
+    /// Enumerates the possible pattern used to indicate an event via the display of a sound processor.
+    /// </summary>
+    public enum VisualIndication
+    {
+        VolumeChange = 1,
+        VolumeLimitReached,
+        Program1Selected = 9,
+        Program2Selected,
+        Program3Selected,
+        Program4Selected,
+        Program5Selected,
+        ProgramStreamingSelected,
+        LowBatteryWarning,
+        SoundProcessorOn,
+        FlightModeSelected
+    }
+}

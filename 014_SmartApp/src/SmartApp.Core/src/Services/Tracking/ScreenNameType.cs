@@ -1,0 +1,41 @@
+namespace SmartApp.Core.Services.Tracking
+{
+    public enum ScreenNameType
+    {
+        Unknown = 0,
+        LocateDeviceOnMapView = 1,
+        LocateDevicesView = 2,
+        SimulateSignalsView = 3,
+        AboutView = 4,
+        AccountDeletionView = 5,
+        HomeView = 6,
+        OnlineSupportView = 7,
+        PrivacyInAppView = 8,
+        ProgramPlusIconSelectionView = 9,
+        ProgramPlusLocationEditView = 10,
+        RegulatoryView = 11,
+        InformationView = 12,
+        SoundProcessorInfoView = 13,
+        TrustedBondView = 14,
+        AttributionView = 15,
+        GranularDataLogView = 16,
+        DailyTrackingView = 17,
+        TestAppView = 18,
+        DualEqualizerView = 19,
+        EqualizerView = 20,
+        RfuStartView = 21,
+        RfuConfirmView = 22,
+        RfuProgressView = 23,
+        PrivacyView = 24,
+        TermsOfServiceView = 25,
+        AboutAppView = 26,
+        WelcomeView = 27,
+        TermsAgreementView = 28,
+        RegistrationView = 29,
+        GuidedConnectView = 30,
+        WarningJailbrokenView = 31,
+        ProfileView = 32,
+        ImageEditorViewModel = 33,
+        RemoteAlertView = 34
+    }
+}

@@ -1,0 +1,10 @@
+namespace SmartApp.Core.Enumerations
+{
+    public enum BannerState
+    {
+        Unknown = 0,
+        Start,
+        Fail,
+        Complete
+    }
+}

@@ -1,0 +1,11 @@
+namespace SmartApp.Core.Enumerations
+{
+    public enum BannerType
+    {
+        Unknown = 0,
+        Volume,
+        Battery,
+        RemoteConnectionSoundProcessor,
+        SoundProcessorUpdate
+    }
+}

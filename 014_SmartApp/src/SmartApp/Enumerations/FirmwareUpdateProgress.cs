@@ -1,0 +1,13 @@
+namespace SmartApp.Core.Enumerations
+{
+    /// <summary>
+    /// Enumerates the progress of a firmware update for a sound processor.
+    /// </summary>
+    public enum FirmwareUpdateProgress
+    {
+        Started,
+        Finished,
+        Failed,
+        NotPerformedSoundProcessorDisconnected
+    }
+}

@@ -1,0 +1,10 @@
+namespace SmartApp.Core.Enumerations
+{
+    public enum GenderType : byte
+    {
+        Unknown,
+        Male,
+        Female,
+        NotApplicable = 9
+    }
+}

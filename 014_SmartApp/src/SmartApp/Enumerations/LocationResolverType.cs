@@ -1,0 +1,11 @@
+namespace SmartApp.Core.Enumerations
+{
+    public enum LocationResolverType
+    {
+        Unknown,
+        GPS,
+        SimCard,
+        DeviceCountry,
+        DeviceLanguage
+    }
+}

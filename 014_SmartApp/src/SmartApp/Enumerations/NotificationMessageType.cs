@@ -1,0 +1,10 @@
+namespace SmartApp.Core.Enumerations
+{
+    public enum NotificationMessageType
+    {
+        Unknown,
+        Scheduled,
+        RegionEnter,
+        RemoteNotification
+    }
+}

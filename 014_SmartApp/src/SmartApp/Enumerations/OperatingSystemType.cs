@@ -1,0 +1,9 @@
+namespace SmartApp.Core.Enumerations
+{
+    public enum PlatformType
+    {
+        iOS = 1,
+        Android,
+        Unknown
+    }
+}

@@ -1,0 +1,7 @@
+namespace SmartApp.Core.Helpers
+{
+    public interface ICookieManagerHelper
+    {
+        void ClearAllCookies();
+    }
+}

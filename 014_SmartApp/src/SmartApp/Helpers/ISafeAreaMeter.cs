@@ -1,0 +1,9 @@
+using Xamarin.Forms;
+
+namespace SmartApp.Core.Helpers
+{
+    public interface ISafeAreaMeter
+    {
+        Size GetSafeAreaLayoutMargins();
+    }
+}

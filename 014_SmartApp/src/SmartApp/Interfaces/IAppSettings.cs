@@ -1,0 +1,8 @@
+namespace SmartApp.Core.Interfaces
+{
+	public interface IAppSettings
+    {
+        void Open();
+        void SetRuntimeLogLevel();
+    }
+}

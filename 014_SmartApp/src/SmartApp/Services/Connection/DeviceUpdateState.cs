@@ -1,0 +1,74 @@
+namespace SmartApp.Core.Services.Connection
+{
+    /// <summary>
+    /// Specifies the update state of the device.
+    /// </summary>
+    public enum DeviceUpdateState
+    {
+        /// <summary>
+        /// Initial state.
+        /// </summary>
+        Unknown,
+
+        /// <summary>
+        /// Microphone attenuation property has changed.
+        /// </summary>
+        MicrophoneVolumeChange,
+
+        /// <summary>
+        /// Streaming attenuation property has changed.
+        /// </summary>
+        StreamingVolumeChange,
+
+        /// <summary>
+        /// Mute property is about to changed
+        /// </summary>
+        MuteWillChange,
+
+        MuteChange,
+
+        /// <summary>
+        /// Active program property has changed.
+        /// </summary>
+        ProgramDidChange,
+
+        /// <summary>
+        /// Active program property is about to change.
+        /// </summary>
+        ProgramWillChange,
+
+        /// <summary>
+        /// Rssi property has been updated.
+        /// </summary>
+        RssiChange,
+
+        /// <summary>
+        /// Battery level property has been updated.
+        /// </summary>
+        BatteryChange,
+
+        /// <summary>
+        /// Live listen flag has been changed.
+        /// </summary>
+        LiveListenChange,
+
+        ActiveProgramChanging,
+
+        ActiveProgramChanged,
+
+        /// <summary>
+        /// If API are NOT synchronized.
+        /// </summary>
+        Synchronizing,
+
+        /// <summary>
+        /// If API are synchronized.
+        /// </summary>
+        Synchronized,
+
+        /// <summary>
+        /// If a data log property has been updated.
+        /// </summary>
+        DataLogChanged
+    }
+}

@@ -1,0 +1,14 @@
+namespace SmartApp.Core.Services.Connection
+{
+    /// <summary>
+    /// Specifies the type of permission requested.
+    /// </summary>
+    public enum PermissionType
+    {
+        LocationInUse,
+
+        LocationAlways,
+
+        Bluetooth
+    }
+}

@@ -1,0 +1,13 @@
+namespace SmartApp.Core.Services.Connection
+{
+    /// <summary>
+    /// Sound processor product family.
+    /// </summary>
+    public enum SoundProcessorFamily
+    {
+        Baha5,
+        Baha6,
+        Demo,
+        Unknown
+    }
+}

@@ -1,0 +1,12 @@
+namespace SmartApp.Core.Services.Connection
+{
+    public enum SoundProcessorModel
+    {
+        Unknown,
+        Joe,
+        Averell,
+        Thor,
+        Baha6Max,
+        Demo
+    }
+}

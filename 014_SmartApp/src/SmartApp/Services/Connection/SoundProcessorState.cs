@@ -1,0 +1,13 @@
+namespace SmartApp.Core.Services.Connection
+{
+    /// <summary>
+    /// State of one, or many, sound processors connection state.
+    /// </summary>
+    public enum SoundProcessorState
+    {
+        Connecting,
+        Connected,
+        Disconnecting,
+        Disconnected,
+    }
+}

@@ -1,0 +1,13 @@
+namespace SmartApp.Core.Services.Connection
+{
+    internal enum SynchronizationIssue
+    {
+        MismatchLastFittingId,
+        MismatchSerialNumber,
+        MismatchProgramsNumber,
+        MismatchProgramType,
+        RepositoryEmpty,
+        ProgramFeatureUpdated,
+        MismatchSoundProcessorSide
+    }
+}

@@ -1,0 +1,14 @@
+namespace SmartApp.Core.Services.Connection
+{
+    public enum TrustedBondStage
+    {
+        None,
+        Connecting,
+        NotTrustedConnected,
+        StartingTrustedBond,
+        WaitingForBoot,
+        BootingDisconnected,
+        BootingNotTrustedConnected,
+        TrustedConnected
+    }
+}

@@ -1,0 +1,7 @@
+namespace SmartApp.ViewModel.InApp.HearingTracker
+{
+    public class LocationItem : ViewModelBase
+    {
+        public string Name { get; set; }
+    }
+}

@@ -1,0 +1,20 @@
+namespace SmartApp.ViewModel.Enumerations
+{
+    public enum GuidedConnectStatusType
+    {
+        None,
+        BluetoothOfError,
+        SoundProcessorPairingProgress,
+        SoundProcessorPairingAndroid,
+        SoundProcessorNotPairedErroriOS,
+        SoundProcessorNeedsRestartToDetectAndroid,
+        SoundProcessorPairingFailed,
+        StartBondProcedure,
+        TrustedBondRequired,
+        TrustedBondFailedError,
+        SoundProcessorDetectSuccess,
+        SoundProcessorDetectError,
+        SoundProcessorConnectionError,
+        SoundProcessorConnectionSuccess
+    }
+}

@@ -1,0 +1,15 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using SmartApp.ViewModel.InApp;
+
+namespace SmartApp.Views.Views.InApp
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class ProgramPlusLocationEditView : ViewBase<ProgramPlusLocationEditViewModel>
+    {
+        public ProgramPlusLocationEditView()
+        {
+            InitializeComponent();
+        }
+    }
+}
