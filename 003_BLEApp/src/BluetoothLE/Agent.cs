@@ -112,6 +112,7 @@ namespace BLE
 
         public byte[] RieDetectData { get; set; }
 
+        [XmlIgnore]
         public bool IsMFiCapable { get; internal set; }
 
         public BLEAdvertisementFlags AdvertisementFlags { get; set; }

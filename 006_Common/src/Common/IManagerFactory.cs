@@ -12,6 +12,12 @@ namespace Common
     public enum ManagerInitializationMode
     {
         Lazy,
-        Strict
+        Strict,
+        OnComponentResolve = Lazy,
+        Constructor,
+        CreateInstanceOnInit,
+        EagerWhenBackground,
+        Singleton,
+        Early
     }
 }

@@ -6,5 +6,6 @@ namespace BLE
         Off = 1,
         On = 2,
         Unauthorized = 3,
+        BluetoothOn = On,
     }
 }

@@ -4,6 +4,8 @@ namespace BLE
     {
         SUCCESS = 0,
         FAILED = 1,
-        DISCARDED = 2
+        DISCARDED = 2,
+        Success = SUCCESS,
+        OK = SUCCESS
     }
 }

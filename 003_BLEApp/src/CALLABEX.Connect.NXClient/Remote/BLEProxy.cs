@@ -1,6 +1,6 @@
 namespace BLE.Remote 
 {
-	using Common.Logging.LogProvider;
+	using static Common.Logging.LogProvider;
 	using Common.Logging;
 	using System;
 	using System.Collections.Generic;

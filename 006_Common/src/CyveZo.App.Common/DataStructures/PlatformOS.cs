@@ -6,6 +6,7 @@ namespace CyveZo.App.Common.DataStructures
         iOS,
         Remote,
         MacOS,
-        CPD
+        CPD,
+        WEB
     }
 }

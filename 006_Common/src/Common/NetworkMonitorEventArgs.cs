@@ -1,0 +1,8 @@
+using System;
+
+namespace Common
+{
+    public class NetworkMonitorEventArgs : EventArgs
+    {
+    }
+}

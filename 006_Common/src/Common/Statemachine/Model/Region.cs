@@ -1,0 +1,6 @@
+namespace Common.Statemachine.Model
+{
+    public class Region<TInstance> where TInstance : IInstance<TInstance>
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Common.Statemachine.Model
+{
+    public class State<TInstance> where TInstance : IInstance<TInstance>
+    {
+    }
+}
