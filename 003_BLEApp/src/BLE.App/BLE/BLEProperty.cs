@@ -5,6 +5,7 @@ namespace BLE
     [Flags]
     public enum BLEProperty : ulong
     {
+        None = 0,
         Broadcast = 0x0001,
         Read = 0x0002,
         WriteWithoutResponse = 0x0004,

@@ -7,5 +7,10 @@ namespace BLE
         On = 2,
         Unauthorized = 3,
         BluetoothOn = On,
+        Enabled = On,
+        PoweredOn = On,
+        PoweredOff = Off,
+        NotPermitted = Unauthorized,
+        Unsupported = 4,
     }
 }

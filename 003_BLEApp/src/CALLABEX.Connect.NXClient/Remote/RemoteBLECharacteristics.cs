@@ -58,7 +58,7 @@ namespace BLE.Remote
 
 		public Task<List<IBLEDescriptor>> DiscoverDescriptors()
 		{
-			return null;
+			return Task.FromResult(Descriptors);
 		}
 
 		public async Task<BLEStatusCode> Read()

@@ -216,7 +216,7 @@ namespace BLE.Remote
             {
                 mtuHandler.WaitOne(RemoteSettings.CREATE_BOND_TIMEOUT);
             });
-            return mtu;
+            return MTU;
         }
 
         /// <summary>

@@ -31,6 +31,9 @@ namespace BLE.Remote
 
         private BLEHostInformation information;
 
+        // Bluetooth state of the remote host, as it last reported it
+        private BLEState hostState = BLEState.On;
+
         // Cache of Devices
         private Dictionary<Guid, RemoteBLEDevice> deviceCache = new Dictionary<Guid, RemoteBLEDevice>();
 
@@ -67,6 +70,8 @@ namespace BLE.Remote
             handles.Add("OnMTU", OnMTU);
             handles.Add("OnHostInfo", OnHostInformation);
             handles.Add("OnName", OnNameUpdated);
+            handles.Add("OnHostStateChanged", OnHostStateChanged);
+            handles.Add("OnBondStateChanged", OnBondStateUpdate);
         }
 
         public event BLEStateChanged OnStateChanged;
@@ -339,6 +344,21 @@ namespace BLE.Remote
             Wrap(uuid).UpdateState((BLEDeviceState)Enum.Parse(typeof(BLEDeviceState), state));
         }
         
+        private void OnHostStateChanged(string command, byte[] data)
+        {
+            int position = 0;
+            hostState = (BLEState)Enum.Parse(typeof(BLEState), MarshallingUtility.DeserializeString(data, ref position));
+            OnStateChanged?.Invoke(State);
+        }
+
+        private void OnBondStateUpdate(string command, byte[] data)
+        {
+            int position = 0;
+            Guid uuid = MarshallingUtility.DeserializeUUID(data, ref position);
+            string state = MarshallingUtility.DeserializeString(data, ref position);
+            Wrap(uuid).BondStateChanged((BLEBondState)Enum.Parse(typeof(BLEBondState), state));
+        }
+
         private void OnNameUpdated(string command, byte[] data)
         {
             int position = 0;
@@ -536,7 +556,7 @@ namespace BLE.Remote
                 if (!_initialized)
                     return BLEState.Unknown;
 
-                return manager.State == ManagerState.CONNECTED ? BLEState.On : BLEState.Off;
+                return manager.State == ManagerState.CONNECTED ? hostState : BLEState.Off;
             }
         }
 

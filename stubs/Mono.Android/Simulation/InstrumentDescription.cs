@@ -1,0 +1,81 @@
+// Part of the simulated hearing instruments (a device, behind the Android Bluetooth stand-in): the plain data an
+// instrument is built from (Simulation/Instruments/*.json): what it advertises and the GATT database it serves.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using Android.Bluetooth;
+
+namespace Simulation
+{
+    public class InstrumentDescription
+    {
+        public string Name { get; set; }
+        public string Address { get; set; }
+        public int Rssi { get; set; } = -60;
+        public int MaxMtu { get; set; } = 247;
+        public AdvertisementDescription Advertisement { get; set; } = new AdvertisementDescription();
+        public List<ServiceDescription> Services { get; set; } = new List<ServiceDescription>();
+
+        /// <summary>A UUID written in full, or as the 16 bits of a Bluetooth SIG one ("180a").</summary>
+        internal static Guid ParseUuid(string uuid) =>
+            uuid.Length == 4 ? Guid.Parse($"0000{uuid}-0000-1000-8000-00805f9b34fb") : Guid.Parse(uuid);
+
+        internal static byte[] ParseHex(string hex) => Convert.FromHexString((hex ?? "").Replace(" ", ""));
+
+        /// <summary>The advertisement record: flags, complete name, 16-bit service list, manufacturer data, service data.</summary>
+        internal byte[] AdvertisementRecord()
+        {
+            var record = new List<byte>();
+            void Field(byte type, IEnumerable<byte> data)
+            {
+                var bytes = data.ToArray();
+                record.Add((byte)(bytes.Length + 1));
+                record.Add(type);
+                record.AddRange(bytes);
+            }
+
+            byte[] Short(string uuid) => BitConverter.GetBytes(ushort.Parse(uuid, System.Globalization.NumberStyles.HexNumber));
+
+            Field(0x01, new[] { (byte)Advertisement.Flags });
+            Field(0x09, Encoding.UTF8.GetBytes(Name));
+            if (Advertisement.ServiceUuids.Count > 0)
+            {
+                Field(0x03, Advertisement.ServiceUuids.SelectMany(Short));
+            }
+            if (Advertisement.ManufacturerData != null)
+            {
+                Field(0xFF, ParseHex(Advertisement.ManufacturerData));
+            }
+            foreach (var serviceData in Advertisement.ServiceData)
+            {
+                Field(0x16, Short(serviceData.Key).Concat(ParseHex(serviceData.Value)));
+            }
+            return record.ToArray();
+        }
+    }
+
+    public class AdvertisementDescription
+    {
+        public int Flags { get; set; } = 0x06;
+        public List<string> ServiceUuids { get; set; } = new List<string>();
+        public string ManufacturerData { get; set; }
+        public Dictionary<string, string> ServiceData { get; set; } = new Dictionary<string, string>();
+    }
+
+    public class ServiceDescription
+    {
+        public string Uuid { get; set; }
+        public List<CharacteristicDescription> Characteristics { get; set; } = new List<CharacteristicDescription>();
+    }
+
+    public class CharacteristicDescription
+    {
+        public string Uuid { get; set; }
+        public GattProperty Properties { get; set; }
+
+        /// <summary>The initial value in hex, or as UTF-8 text.</summary>
+        public string Value { get; set; }
+        public string Text { get; set; }
+    }
+}
