@@ -129,7 +129,7 @@ namespace BLE.XPlatform.RemoteCommunication
             _tracer.Log("LiveAssistance.Connect", "XBLEDevice.Connect start");
 
             
-            return bleManager.Invoker.Invoke(() =>
+            return bleManager.Invoker.Invoke<Task>(() =>
             {
                 try
                 {

@@ -1,6 +1,6 @@
 using System;
 using System.Threading.Tasks;
-using Common.Logging.LogProvider;
+using static Common.Logging.LogProvider;
 using CyveZo.XPlatform.RemoteCommunication.Contracts.Ble;
 using CyveZo.XPlatform.RemoteCommunication.JALVIVIK;
 using CyveZo.XPlatform.RemoteCommunication.JALVIVIK.HearingInstrumentIdentityProvider;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using CyveZo.App.BLE;
-using CyveZo.XPlatform.RemoteCommunication.Core;
 using CyveZo.XPlatform.RemoteCommunication.Contracts.Ble;
 using CyveZo.XPlatform.RemoteCommunication.Contracts.Ble.Events;
 using CyveZo.XPlatform.RemoteCommunication.JALVIVIK.HearingInstrumentIdentityProvider;

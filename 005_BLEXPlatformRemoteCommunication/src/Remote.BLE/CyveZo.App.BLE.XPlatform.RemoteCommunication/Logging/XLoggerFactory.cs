@@ -1,4 +1,4 @@
-using Common.Logging.LogProvider;
+using static Common.Logging.LogProvider;
 using CyveZo.XPlatform.Logging;
 
 namespace BLE.XPlatform.RemoteCommunication.Logging {

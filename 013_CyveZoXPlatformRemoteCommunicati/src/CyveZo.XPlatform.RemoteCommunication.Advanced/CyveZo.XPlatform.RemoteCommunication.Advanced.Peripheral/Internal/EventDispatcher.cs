@@ -1,7 +1,7 @@
 namespace CyveZo.XPlatform.RemoteCommunication.Peripheral.Internal
 {
-    using System;
-    using System.Threading.Tasks;
+    using global::System;
+    using global::System.Threading.Tasks;
     using Central.Master;
     using Domain.BaseClasses;
     using Domain.Peripheral;

@@ -1,9 +1,9 @@
 namespace CyveZo.XPlatform.RemoteCommunication.Peripheral.Internal
 {
-    using System;
-    using System.Collections.Generic;
-    using System.Linq;
-    using System.Threading.Tasks;
+    using global::System;
+    using global::System.Collections.Generic;
+    using global::System.Linq;
+    using global::System.Threading.Tasks;
     using Domain.BaseClasses;
     using Domain.Objects.BleCharacteristic;
     using Domain.Objects.BleDescriptor;

@@ -1,8 +1,8 @@
 namespace CyveZo.XPlatform.RemoteCommunication.Peripheral.Internal
 {
-    using System;
-    using System.Collections.Generic;
-    using System.Linq;
+    using global::System;
+    using global::System.Collections.Generic;
+    using global::System.Linq;
     using Domain.BaseClasses;
     using Domain.Peripheral;
     using Logging;

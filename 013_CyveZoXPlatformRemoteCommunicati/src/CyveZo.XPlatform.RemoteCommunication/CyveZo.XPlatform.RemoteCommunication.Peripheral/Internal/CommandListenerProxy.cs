@@ -1,8 +1,8 @@
 namespace CyveZo.XPlatform.RemoteCommunication.Peripheral.Internal
 {
-    using System;
-    using System.Diagnostics;
-    using System.Threading.Tasks;
+    using global::System;
+    using global::System.Diagnostics;
+    using global::System.Threading.Tasks;
     using Domain.BaseClasses;
 
     /// <summary>

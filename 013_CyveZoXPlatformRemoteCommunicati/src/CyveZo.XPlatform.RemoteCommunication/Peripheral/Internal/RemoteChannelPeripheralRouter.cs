@@ -49,7 +49,7 @@ namespace CyveZo.XPlatform.RemoteCommunication.Peripheral.Internal
                 var name = assembly.GetName();
                 PeripheralInitializedEvent evt = new PeripheralInitializedEvent
                 {
-                    Identification = string.Format("AssemblyName={0};FileVersion={1},ProtocolVersion={2}", name.Name, version, ProtocolVersion.SupportedProtocolVersion.ProtocolVersion),
+                    Identification = string.Format("AssemblyName={0};FileVersion={1},ProtocolVersion={2}", name.Name, version, Domain.System.ProtocolVersion.SupportedProtocolVersion.ProtocolVersion),
                 };
 
                 State = RemoteCommunicationSystemState.Initializing;

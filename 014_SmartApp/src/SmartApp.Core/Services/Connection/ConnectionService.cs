@@ -15,7 +15,7 @@ using CyveZo.App.Model.Managers;
 using CyveZo.App.Model.PairingProvider;
 using CyveZo.XPlatform.BleIdentifier;
 using CyveZo.XPlatform.CommonDataFormatAPI.Models;
-using CyveZo.XPlatform.RemoteCommunication.GNR.HearingInstrumentIdentityProvider;
+using CyveZo.XPlatform.RemoteCommunication.JALVIVIK.HearingInstrumentIdentityProvider;
 using CyveZo.XPlatform.RemoteCommunication.Peripheral;
 using SmartApp.Core.Events;
 using SmartApp.Core.Exceptions;

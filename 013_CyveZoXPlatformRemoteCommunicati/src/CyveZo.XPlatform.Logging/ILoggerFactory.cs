@@ -1,0 +1,7 @@
+namespace CyveZo.XPlatform.Logging
+{
+    public interface ILoggerFactory
+    {
+        ILogger CreateLogger(string loggerName);
+    }
+}
