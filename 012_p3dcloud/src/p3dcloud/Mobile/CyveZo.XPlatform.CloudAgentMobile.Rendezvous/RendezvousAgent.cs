@@ -9,6 +9,7 @@ using CyveZo.XPlatform.Helpers;
 
 namespace CyveZo.XPlatform.CloudAgentMobile.Rendezvous
 {
+    using CloudCommonData = CyveZo.XPlatform.CloudAgentMobile;
     public static class RendezvousAgent
     {
 

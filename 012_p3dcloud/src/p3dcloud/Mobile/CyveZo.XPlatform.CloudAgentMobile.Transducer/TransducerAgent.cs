@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 
 namespace CyveZo.XPlatform.CloudAgentMobile.Transducer
 {
+    using CloudCommonData = CyveZo.XPlatform.CloudAgentMobile;
     public static class TransducerAgent
     {
         /// <summary>

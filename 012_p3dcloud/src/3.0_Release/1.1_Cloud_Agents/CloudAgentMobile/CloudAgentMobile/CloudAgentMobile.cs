@@ -1,5 +1,4 @@
 using CyveZo.XPlatform.Helpers;
-using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.CloudCommonData;
 using CyveZo.XPlatform.CloudCommonData.Models;
 using CyveZo.XPlatform.CloudAgentMobile.Models;
@@ -77,14 +76,14 @@ namespace CyveZo.XPlatform.CloudAgentMobile
             _Token = token;
         }
 
-        internal async Task<IXDETOREndpoints> GetCountrySpecificEndpointsAsync(string discoveryURL, string countryCode, string environment, string apiVersion)
+        internal async Task<GNOSEndpoints> GetCountrySpecificEndpointsAsync(string discoveryURL, string countryCode, string environment, string apiVersion)
         {
-            return HttpHelperMethods.ValidateAndThrow(await HttpHelperMethods.GetRegionalEndpointsAsync<IXDETOREndpoints>(discoveryURL, string.Format("country/{0}", countryCode), environment, apiVersion));
+            return HttpHelperMethods.ValidateAndThrow(await HttpHelperMethods.GetRegionalEndpointsAsync<GNOSEndpoints>(discoveryURL, string.Format("country/{0}", countryCode), environment, apiVersion));
         }
 
-        internal async Task<IXDETOREndpoints> GetHISpecificEndpointsAsync(string discoveryURL, string hiid, string environment, string apiVersion)
+        internal async Task<GNOSEndpoints> GetHISpecificEndpointsAsync(string discoveryURL, string hiid, string environment, string apiVersion)
         {
-            return HttpHelperMethods.ValidateAndThrow(await HttpHelperMethods.GetRegionalEndpointsAsync<IXDETOREndpoints>(discoveryURL, string.Format("{0}{1}", "hearinginstruments/", hiid), environment, apiVersion));
+            return HttpHelperMethods.ValidateAndThrow(await HttpHelperMethods.GetRegionalEndpointsAsync<GNOSEndpoints>(discoveryURL, string.Format("{0}{1}", "hearinginstruments/", hiid), environment, apiVersion));
         }
 
         #region Internal Methods

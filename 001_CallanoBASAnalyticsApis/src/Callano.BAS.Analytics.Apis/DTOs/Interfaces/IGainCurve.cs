@@ -1,0 +1,9 @@
+namespace Callano.Bas.Analytics.Apis.DTOs.Interfaces
+{
+    /// <summary>
+    /// Non-generic base of the IGainCurve interfaces.
+    /// </summary>
+    public interface IGainCurve
+    {
+    }
+}

@@ -1,0 +1,11 @@
+namespace CyveZo.XPlatform.CloudCommonData
+{
+    /// <summary>
+    /// State of the user consent.
+    /// </summary>
+    public enum ConsentStatus
+    {
+        Accepted,
+        Declined
+    }
+}
