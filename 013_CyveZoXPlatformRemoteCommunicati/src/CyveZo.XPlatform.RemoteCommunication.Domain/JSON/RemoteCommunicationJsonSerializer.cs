@@ -27,7 +27,7 @@ namespace CyveZo.XPlatform.RemoteCommunication.Domain.JSON
             var bodySerializer = JsonSerializer.Create(CreateSettings());
 
             _settings = CreateSettings();
-            _settings.Converters.Add(new MessageConverter<CommandBase>(bodySerializer, c => c.CommandType.Name, (name, o) => new UnknownCommand(name) { Id = o.Value<Guid?>(nameof(CommandBase.Id)) ?? Guid.Empty }));
+            _settings.Converters.Add(new MessageConverter<CommandBase>(bodySerializer, c => c.CommandType.Name, (name, o) => new UnknownCommand(name) { Id = Guid.TryParse(o.Value<string>(nameof(CommandBase.Id)), out var id) ? id : Guid.Empty }));
             _settings.Converters.Add(new MessageConverter<ResponseBase>(bodySerializer, r => r.GetType().Name, null));
             _settings.Converters.Add(new MessageConverter<EventBase>(bodySerializer, e => e.EventType.Name, null));
         }
@@ -80,7 +80,7 @@ namespace CyveZo.XPlatform.RemoteCommunication.Domain.JSON
                 _createUnknown = createUnknown;
             }
 
-            public override bool CanConvert(Type objectType) => objectType == typeof(TBase);
+            public override bool CanConvert(Type objectType) => typeof(TBase).IsAssignableFrom(objectType);
 
             public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
             {

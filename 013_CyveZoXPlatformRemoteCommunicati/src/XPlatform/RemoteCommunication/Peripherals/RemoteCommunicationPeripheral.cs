@@ -216,7 +216,7 @@ namespace CyveZo.XPlatform.RemoteCommunication.Peripheral
                 return Task.FromResult<ResponseBase>(new GetSupportedProtocolVersionsResponse
                 {
                     Id = args.Id,
-                    Versions = new ProtocolVersionInfo(args.Versions.MinimumVersion, args.Versions.MaximumVersion)
+                    Versions = SupportedProtocolVersion.ProtocolVersion
                 });
             }
             catch (Exception)

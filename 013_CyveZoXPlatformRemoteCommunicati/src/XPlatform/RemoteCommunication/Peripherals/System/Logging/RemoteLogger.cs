@@ -26,7 +26,7 @@ namespace CyveZo.XPlatform.RemoteCommunication.Peripheral.System.Logging
         {
             LoggerName = loggerName;
             _remoteLoggerFactory = remoteLoggerFactory;
-            _logLevel = LogLevel.Off;
+            _logLevel = logLevel;
         }
 
         public void SetLogLevel(LogLevel logLevel)
