@@ -64,13 +64,11 @@ namespace CyveZo.XPlatform.RemoteCommunication.Domain.BaseClasses
 
         /// <summary>
         /// Numbers the packet and writes it to the channel. Its responses take their commands out of the queue.
+        /// Once the router is disposed, packets are dropped: events of devices may still come in while it shuts down.
         /// </summary>
         public async Task SendAsync(CommandRoot commandRoot)
         {
-            if (_disposed)
-                throw new ObjectDisposedException(GetType().Name);
-
-            if (!commandRoot.Commands.Any() && !commandRoot.Responses.Any() && !commandRoot.Events.Any())
+            if (_disposed || !commandRoot.Commands.Any() && !commandRoot.Responses.Any() && !commandRoot.Events.Any())
                 return;
 
             foreach (var response in commandRoot.Responses)
@@ -110,9 +108,7 @@ namespace CyveZo.XPlatform.RemoteCommunication.Domain.BaseClasses
 
             var unanswered = commands.Where(c => PacketQueue.Remove(c.Id)).ToList();
             if (unanswered.Any())
-            {
                 await SendErrorResponses(unanswered, ResponseErrors.Unknown, "No response to command").ConfigureAwait(false);
-            }
         }
 
         protected void LogPerformance(CommandBase command, Guid id, TimeSpan elapsed)
@@ -142,20 +138,11 @@ namespace CyveZo.XPlatform.RemoteCommunication.Domain.BaseClasses
         private async void CheckPacketQueue()
         {
             var expired = PacketQueue.RemoveExpired(_settings.PacketQueueTimeOut);
-            if (!expired.Any())
-                return;
-
-            try
-            {
+            if (expired.Any())
                 await SendErrorResponses(expired, ResponseErrors.InternalServerError, $"No response within {_settings.PacketQueueTimeOut} to command").ConfigureAwait(false);
-            }
-            catch (Exception ex)
-            {
-                Logger.Error(ex, $"Unable to send time-out responses: {ex.Message}");
-            }
         }
 
-        private Task SendErrorResponses(IEnumerable<CommandBase> commands, ResponseErrors error, string text)
+        private async Task SendErrorResponses(IEnumerable<CommandBase> commands, ResponseErrors error, string text)
         {
             var responses = commands.Select(c =>
             {
@@ -163,7 +150,14 @@ namespace CyveZo.XPlatform.RemoteCommunication.Domain.BaseClasses
                 return new ResponseBase(error, $"{text} {c.CommandType.Name} with id {c.Id}") { Id = c.Id };
             }).ToArray();
 
-            return SendAsync(new CommandRoot { Responses = responses, Origin = CommandOrigin.Peripheral });
+            try
+            {
+                await SendAsync(new CommandRoot { Responses = responses, Origin = CommandOrigin.Peripheral }).ConfigureAwait(false);
+            }
+            catch (Exception ex)
+            {
+                Logger.Error(ex, $"Unable to send error responses: {ex.Message}");
+            }
         }
 
         public void Dispose()
