@@ -9,7 +9,7 @@ namespace CyveZo.App.HI
     /// </summary>
     public struct StandardFeaturesBLE
     {
-        public const byte FeatureDisabled = 0xFF;
+        private const byte FeatureDisabled = 0xFF;
 
         public StandardFeaturesBLE(byte[] standardFeatures)
         {
