@@ -252,6 +252,7 @@ namespace BLE.Droid
             {
                 return _mtuSize;
             }
+            _mtuSizeHandler.Reset();
             _owner.AddToQueue(this, () =>
             {
                 _requestedMtu = true;

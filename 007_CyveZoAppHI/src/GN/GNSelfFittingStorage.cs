@@ -92,7 +92,7 @@ namespace CyveZo.App.HI.GN
         internal override void Disconnected()
         {
             base.Disconnected();
-            _storageCompletion?.TrySetException(new BLE.BLEDeviceDisconnectedException(platform.Device, "While waiting for data written to storage"));
+            _storageCompletion?.TrySetException(new global::BLE.BLEDeviceDisconnectedException(platform.Device, "While waiting for data written to storage"));
         }
     }
 }

@@ -17,6 +17,22 @@ namespace Simulation
         public AdvertisementDescription Advertisement { get; set; } = new AdvertisementDescription();
         public List<ServiceDescription> Services { get; set; } = new List<ServiceDescription>();
 
+        /// <summary>
+        /// A hearing instrument: the GATT description of its platform (007's GATT/Descriptions/&lt;Platform&gt;.json) and what
+        /// it holds, by property class (in hex, or as text), the names of its programs, its passcode and security.
+        /// </summary>
+        public string Platform { get; set; }
+        public Dictionary<string, string> Values { get; set; } = new Dictionary<string, string>();
+        public Dictionary<string, string> Texts { get; set; } = new Dictionary<string, string>();
+        public List<string> ProgramNames { get; set; } = new List<string>();
+        /// <summary>Properties whose new value the instrument notifies when the app writes it</summary>
+        public List<string> Echo { get; set; } = new List<string>();
+        public string Passcode { get; set; }
+        public int PasscodeAttempts { get; set; } = 3;
+        public string BaseKey { get; set; }
+        public string Security { get; set; } = "01 00 01";
+        public string Version { get; set; } = "01";
+
         /// <summary>A UUID written in full, or as the 16 bits of a Bluetooth SIG one ("180a").</summary>
         internal static Guid ParseUuid(string uuid) =>
             uuid.Length == 4 ? Guid.Parse($"0000{uuid}-0000-1000-8000-00805f9b34fb") : Guid.Parse(uuid);

@@ -16,6 +16,7 @@ namespace Simulation
     {
         private static readonly List<SimulatedInstrument> inRange = new List<SimulatedInstrument>();
         private static readonly Guid ClientCharacteristicConfiguration = InstrumentDescription.ParseUuid("2902");
+        private readonly List<SimulatedService> services = new List<SimulatedService>();
         private readonly Dictionary<BluetoothGatt, HashSet<SimulatedCharacteristic>> _links = new Dictionary<BluetoothGatt, HashSet<SimulatedCharacteristic>>();
 
         public SimulatedInstrument(InstrumentDescription description, string address = null)
@@ -26,17 +27,24 @@ namespace Simulation
             MaxMtu = description.MaxMtu;
             AdvertiseFlags = description.Advertisement.Flags;
             AdvertisementRecord = description.AdvertisementRecord();
-            Services = description.Services.Select(s => new SimulatedService(this, s)).ToList();
+            services.AddRange(description.Services.Select(s => new SimulatedService(this, s)));
         }
 
-        /// <summary>An instrument described in Simulation/Instruments/<paramref name="name"/>.json.</summary>
-        public static SimulatedInstrument Load(string name, string address = null) => new SimulatedInstrument(Describe(name), address);
-
-        public static InstrumentDescription Describe(string name)
+        /// <summary>
+        /// An instrument described in Simulation/Instruments/<paramref name="name"/>.json; one that names the GATT description
+        /// of a hearing instrument platform is a <see cref="SimulatedHearingInstrument"/>.
+        /// </summary>
+        public static SimulatedInstrument Load(string name, string address = null)
         {
-            using var stream = typeof(SimulatedInstrument).Assembly.GetManifestResourceStream($"Simulation.Instruments.{name}.json")
-                ?? throw new FileNotFoundException($"No simulated instrument {name}");
-            return JsonSerializer.Deserialize<InstrumentDescription>(stream,
+            var description = Describe<InstrumentDescription>($"Simulation.Instruments.{name}.json");
+            return description.Platform == null ? new SimulatedInstrument(description, address) : new SimulatedHearingInstrument(description, address);
+        }
+
+        internal static T Describe<T>(string resource)
+        {
+            using var stream = typeof(SimulatedInstrument).Assembly.GetManifestResourceStream(resource)
+                ?? throw new FileNotFoundException($"No simulation data {resource}");
+            return JsonSerializer.Deserialize<T>(stream,
                 new JsonSerializerOptions { PropertyNameCaseInsensitive = true, Converters = { new JsonStringEnumConverter() } });
         }
 
@@ -58,11 +66,16 @@ namespace Simulation
         public int Rssi { get; set; }
         public int MaxMtu { get; }
         public bool Bonded { get; private set; }
-        public IReadOnlyList<SimulatedService> Services { get; }
+        public IReadOnlyList<SimulatedService> Services => services;
         internal int AdvertiseFlags { get; }
         internal byte[] AdvertisementRecord { get; }
 
         public SimulatedCharacteristic Characteristic(Guid uuid) => Services.SelectMany(s => s.Characteristics).First(c => c.Uuid == uuid);
+
+        protected void AddService(Guid uuid, IEnumerable<SimulatedCharacteristic> characteristics)
+        {
+            services.Add(new SimulatedService(uuid, characteristics.ToList()));
+        }
 
         /// <summary>Comes in range: scans find it and connections waiting for it are made.</summary>
         public void Appear()
@@ -103,7 +116,7 @@ namespace Simulation
             }
         }
 
-        internal void Disconnected(BluetoothGatt gatt)
+        protected internal virtual void Disconnected(BluetoothGatt gatt)
         {
             lock (_links)
             {
@@ -111,13 +124,13 @@ namespace Simulation
             }
         }
 
-        internal virtual GattStatus Read(SimulatedCharacteristic characteristic, out byte[] value)
+        protected internal virtual GattStatus Read(SimulatedCharacteristic characteristic, out byte[] value)
         {
             value = (byte[])characteristic.Value.Clone();
             return characteristic.Properties.HasFlag(GattProperty.Read) ? GattStatus.Success : GattStatus.ReadNotPermitted;
         }
 
-        internal virtual GattStatus Write(SimulatedCharacteristic characteristic, byte[] value)
+        protected internal virtual GattStatus Write(SimulatedCharacteristic characteristic, byte[] value)
         {
             if ((characteristic.Properties & (GattProperty.Write | GattProperty.WriteNoResponse)) == 0)
             {
@@ -127,8 +140,8 @@ namespace Simulation
             return GattStatus.Success;
         }
 
-        /// <summary>Called after a write was answered: what the instrument does with what it was sent.</summary>
-        internal virtual void Written(SimulatedCharacteristic characteristic, byte[] value)
+        /// <summary>Called when a write was stored, before it is answered: what the instrument does with what it was sent.</summary>
+        protected internal virtual void Written(SimulatedCharacteristic characteristic, byte[] value)
         {
         }
 
@@ -155,7 +168,7 @@ namespace Simulation
             return GattStatus.Success;
         }
 
-        internal virtual bool AcceptBond()
+        protected internal virtual bool AcceptBond()
         {
             Bonded = true;
             return true;
@@ -186,6 +199,12 @@ namespace Simulation
             Characteristics = description.Characteristics.Select(c => new SimulatedCharacteristic(instrument, c)).ToList();
         }
 
+        internal SimulatedService(Guid uuid, IReadOnlyList<SimulatedCharacteristic> characteristics)
+        {
+            Uuid = uuid;
+            Characteristics = characteristics;
+        }
+
         public Guid Uuid { get; }
         public IReadOnlyList<SimulatedCharacteristic> Characteristics { get; }
     }
@@ -195,17 +214,29 @@ namespace Simulation
         private readonly SimulatedInstrument _instrument;
 
         internal SimulatedCharacteristic(SimulatedInstrument instrument, CharacteristicDescription description)
+            : this(instrument, InstrumentDescription.ParseUuid(description.Uuid), description.Properties,
+                description.Text != null ? Encoding.UTF8.GetBytes(description.Text) : InstrumentDescription.ParseHex(description.Value))
+        {
+        }
+
+        internal SimulatedCharacteristic(SimulatedInstrument instrument, Guid uuid, GattProperty properties, byte[] value)
         {
             _instrument = instrument;
-            Uuid = InstrumentDescription.ParseUuid(description.Uuid);
-            Properties = description.Properties;
-            Value = description.Text != null ? Encoding.UTF8.GetBytes(description.Text) : InstrumentDescription.ParseHex(description.Value);
+            Uuid = uuid;
+            Properties = properties;
+            Value = value;
             Descriptors = SimulatedInstrument.DescriptorsOf(Properties).ToList();
         }
 
         public Guid Uuid { get; }
         public GattProperty Properties { get; }
         public IReadOnlyList<Guid> Descriptors { get; }
+
+        /// <summary>On a hearing instrument: the property class it holds, its handle (0 when it is a characteristic of its
+        /// own), and whether it needs the trusted bond.</summary>
+        public string RefName { get; internal set; }
+        public int Handle { get; internal set; }
+        public bool TrustedBondRequired { get; internal set; }
 
         /// <summary>What the instrument holds.</summary>
         public byte[] Value { get; internal set; }

@@ -15,11 +15,11 @@ namespace SmartApp.Tests.BLE
         public readonly IBLEManager Manager;
         public readonly SimulatedInstrument Instrument;
 
-        public DroidBLE(string address)
+        public DroidBLE(string address, string instrument = "BasicInstrument")
         {
             Manager = (IBLEManager)new BLEDroidManagerFactory(new Context()).CreateInstance().Result;
             Manager.Initialize();
-            Instrument = SimulatedInstrument.Load("BasicInstrument", address);
+            Instrument = SimulatedInstrument.Load(instrument, address);
             Instrument.Appear();
         }
 

@@ -30,12 +30,12 @@ namespace CyveZo.App.HI.Platform
 		public IHIPlatform Platform { get { return platform; } }
 		public Task<byte[]> Read()
 		{
-			throw new BLE.BLEDeviceException(platform.Device, "Cannot read on notify only interface");
+			throw new global::BLE.BLEDeviceException(platform.Device, "Cannot read on notify only interface");
 		}
 
 		public Task Write(byte[] data)
 		{
-			throw new BLE.BLEDeviceException(platform.Device, "Cannot write on notify only interface");
+			throw new global::BLE.BLEDeviceException(platform.Device, "Cannot write on notify only interface");
 		}
 
 		ManualResetEvent resetEvent = new ManualResetEvent(false);

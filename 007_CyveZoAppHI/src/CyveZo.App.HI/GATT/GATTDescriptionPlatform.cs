@@ -40,6 +40,10 @@ namespace CyveZo.App.HI.GATT
         /// <summary>
         /// Third-party firmware
         /// </summary>
-        NonGN
+        NonGN,
+        /// <summary>
+        /// Earlier firmware with the P5 service (UniCorn)
+        /// </summary>
+        Palpatine5UniCorn
     }
 }

@@ -1,4 +1,3 @@
-using CyveZo.App.HI.HearingInstrumentProperties;
 using Common;
 
 namespace CyveZo.App.HI.GN

@@ -16,7 +16,7 @@ namespace CyveZo.App.HI.Platform
 
 		public Task<byte[]> Read()
 		{
-			throw new BLE.BLEDeviceException(platform.Device, "Cannot read on write only interface");
+			throw new global::BLE.BLEDeviceException(platform.Device, "Cannot read on write only interface");
 		}
 
 		public async Task Write(byte[] data)

@@ -117,7 +117,7 @@ namespace CyveZo.App.HI.SafePlatform
 			operations.Clear();
 			foreach (var e in ops)
 			{
-				e.Failed(new BLE.BLEDeviceDisconnectedException(device));
+				e.Failed(new global::BLE.BLEDeviceDisconnectedException(device));
 			}
 			operations.Clear();
 		}
@@ -161,7 +161,7 @@ namespace CyveZo.App.HI.SafePlatform
 			return result;
 		}
 
-		private static readonly Common.Logging.ILogger logger = Common.Logging.LogProvider.LogManager.GetLogger<SafeOperation<T>>();
+		private static readonly global::Common.Logging.ILogger logger = global::Common.Logging.LogProvider.LogManager.GetLogger<SafeOperation<T>>();
 
 		internal void Failed(Exception ex)
 		{

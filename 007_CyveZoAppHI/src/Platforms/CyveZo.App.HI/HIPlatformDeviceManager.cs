@@ -2,7 +2,6 @@ using BLE;
 using CyveZo.App.BLE;
 using CyveZo.App.HI.GATT;
 using CyveZo.App.HI.GN;
-using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.Security;
 using CyveZo.XPlatform.Transform.Parsers;
 using CyveZo.XPlatform.Logging;

@@ -150,11 +150,11 @@ namespace Android.Bluetooth
             }
             var value = characteristic.GetValue() ?? new byte[0];
             var status = peer.Write(characteristic.Served, value);
-            Answer(c => c.OnCharacteristicWrite(this, characteristic, status));
             if (status == GattStatus.Success)
             {
-                BluetoothAdapter.Stack.Post(() => peer.Written(characteristic.Served, value));
+                peer.Written(characteristic.Served, value);
             }
+            Answer(c => c.OnCharacteristicWrite(this, characteristic, status));
             return true;
         }
 

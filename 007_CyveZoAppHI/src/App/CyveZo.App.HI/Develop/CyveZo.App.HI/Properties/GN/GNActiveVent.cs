@@ -2,7 +2,7 @@ namespace CyveZo.App.HI.GN
 {
     using System.Threading.Tasks;
     using CyveZo.App.HI.Platform;
-    using Common.Logging;
+    using global::Common.Logging;
 
     public class GNActiveVent : PlatformProperty
     {

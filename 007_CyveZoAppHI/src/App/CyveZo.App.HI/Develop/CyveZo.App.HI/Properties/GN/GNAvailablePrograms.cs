@@ -1,6 +1,6 @@
 namespace CyveZo.App.HI.GN
 {
-    using Common;
+    using global::Common;
 
     public class GNAvailablePrograms : ProgramMaskProperty
     {

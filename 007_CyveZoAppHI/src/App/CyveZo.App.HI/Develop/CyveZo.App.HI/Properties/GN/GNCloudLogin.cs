@@ -4,7 +4,7 @@ namespace CyveZo.App.HI.GN
     using System.Threading.Tasks;
     using Common;
     using CyveZo.App.HI.Platform;
-    using BLE;
+    using global::BLE;
 
     public class GNCloudLogin : PlatformProperty
     {

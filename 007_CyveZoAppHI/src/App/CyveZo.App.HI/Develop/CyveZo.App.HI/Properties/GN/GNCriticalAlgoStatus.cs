@@ -4,7 +4,7 @@ namespace CyveZo.App.HI.GN
     using System.Linq;
     using System.Text;
     using CyveZo.App.HI.Platform;
-    using Common;
+    using global::Common;
 
     public class GNCriticalAlgoStatus : PlatformProperty
     {

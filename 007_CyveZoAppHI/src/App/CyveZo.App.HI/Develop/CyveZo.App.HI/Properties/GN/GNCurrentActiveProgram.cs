@@ -2,9 +2,9 @@ namespace CyveZo.App.HI.GN
 {
     using System.Threading;
     using System.Threading.Tasks;
-    using Common.Logging;
+    using global::Common.Logging;
     using CyveZo.App.HI.Platform;
-    using Common;
+    using global::Common;
     using CyveZo.App.Tracing;
     using System;
 

@@ -2,11 +2,11 @@ namespace CyveZo.App.HI.Platform
 {
     using System;
     using System.Threading.Tasks;
-    using Common.Logging;
+    using global::Common.Logging;
     using CyveZo.App.HI.GATT;
     using CyveZo.App.HI.SafePlatform;
     using CyveZo.App.Tracing;
-    using Common;
+    using global::Common;
 
     public class PlatformProperty : IHIProperty
     {
