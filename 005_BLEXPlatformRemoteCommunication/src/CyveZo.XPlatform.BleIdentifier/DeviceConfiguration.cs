@@ -5,6 +5,13 @@ namespace CyveZo.XPlatform.BleIdentifier
     /// </summary>
     public enum DeviceConfiguration : byte
     {
-        NoNFC = 0
+        NoNFC = 0,
+        HighOpen = 1,
+        NormalClosed = 2,
+        NormalOpen = 3,
+        LowClosed = 4,
+        LowOpen = 5,
+        ExtendedClosed = 6,
+        ExtendedOpen = 7
     }
 }
