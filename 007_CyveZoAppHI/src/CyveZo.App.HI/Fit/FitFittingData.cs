@@ -8,5 +8,6 @@ namespace CyveZo.App.HI.Fit
     /// </summary>
     public class FitFittingData : PlatformProperty
     {
+        public ParsedFittingData ParsedData => new ParsedFittingData(Data);
     }
 }
