@@ -5,7 +5,7 @@ using CyveZo.XPlatform.BleIdentifier;
 namespace CyveZo.App.HI.DataStructures
 {
     /// <summary>
-    /// The brand/receiver-configuration byte: side in bit 0, brand in bits 1 to 3, receiver configuration above.
+    /// The brand/receiver-configuration byte: side in bit 0, brand in bits 1 to 3 (the receiver configuration above is not read).
     /// </summary>
     public struct BrandRecConfiguration
     {
@@ -13,14 +13,11 @@ namespace CyveZo.App.HI.DataStructures
         {
             IsLeftSide = (value & 0x1) != 0;
             Brand = (Brand)((value >> 1) & 0x07);
-            DeviceReceiverConfig = (byte)(value >> 4);
         }
 
         public bool IsLeftSide { get; }
 
         public Brand Brand { get; }
-
-        public byte DeviceReceiverConfig { get; }
     }
 
     /// <summary>
@@ -30,12 +27,10 @@ namespace CyveZo.App.HI.DataStructures
     {
         public FirmwareRevisionInfo(ushort configVersion)
         {
-            ConfigVersion = configVersion;
+            VersionWithoutFormat = $"{configVersion >> 8}.{configVersion & 0xFF}";
         }
 
-        public ushort ConfigVersion { get; }
-
-        public string VersionWithoutFormat => $"{ConfigVersion >> 8}.{ConfigVersion & 0xFF}";
+        public string VersionWithoutFormat { get; }
     }
 
     /// <summary>
@@ -46,6 +41,7 @@ namespace CyveZo.App.HI.DataStructures
     public class HiModelData
     {
         private const int RecordLength = 30;
+        private readonly byte[] _serialnumber;
 
         public HiModelData(byte[] record)
         {
@@ -54,16 +50,13 @@ namespace CyveZo.App.HI.DataStructures
                 record = new byte[RecordLength];
             }
 
-            Serialnumber = record.Skip(2).Take(5).ToArray();
+            _serialnumber = record.Skip(2).Take(5).ToArray();
             BrandRecConfig = new BrandRecConfiguration(record[7]);
             FwRevision = new FirmwareRevisionInfo(BitConverter.ToUInt16(record, 8));
             ProductId = BitConverter.ToUInt32(record, 14);
             OwnNetworkId = BitConverter.ToUInt32(record, 18);
             OtherNetworkId = BitConverter.ToUInt32(record, 22);
-            LastFittedId = BitConverter.ToUInt32(record, 26);
         }
-
-        public byte[] Serialnumber { get; }
 
         public BrandRecConfiguration BrandRecConfig { get; }
 
@@ -75,9 +68,7 @@ namespace CyveZo.App.HI.DataStructures
 
         public uint OtherNetworkId { get; }
 
-        public uint LastFittedId { get; }
-
         /// <summary>The serial number in hex with the nibbles of each byte swapped, as advertisements show it.</summary>
-        public string SerialNoAsText => string.Concat(Serialnumber.Select(b => ((byte)((b << 4) | (b >> 4))).ToString("X2")));
+        public string SerialNoAsText => string.Concat(_serialnumber.Select(b => ((byte)((b << 4) | (b >> 4))).ToString("X2")));
     }
 }
