@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using CyveZo.App.Model.DataTypes;
-using CyveZo.XPlatform.Helpers.Logging;
 
 namespace CyveZo.App.Model.Managers
 {

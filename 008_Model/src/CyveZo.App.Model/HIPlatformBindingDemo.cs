@@ -1,4 +1,5 @@
 using Common.Logging;
+using HISide = Model.HearingInstrumentSide;
 using Newtonsoft.Json;
 using CyveZo.App.HI;
 using System;

@@ -1,11 +1,6 @@
 using BLE;
-using BLE.Client.Helpers;
 using Model;
 using CyveZo.App.Model.DataTypes;
-using CyveZo.XPlatform.CloudCommonData.BaseSnapshot;
-using CyveZo.XPlatform.Common.Logging;
-using CyveZo.XPlatform.Helpers.Extensions.Diagnostics;
-using CyveZo.XPlatform.HardwareExtensions;
 using System.Threading;
 using System.Threading.Tasks;
 

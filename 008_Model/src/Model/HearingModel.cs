@@ -109,9 +109,9 @@ namespace Model
             InitialisePersistenceManager();
 #pragma warning restore CS4014
 
-            DemoHearingSystem = new HearingSystem(isDemoModeSystem: true, demoModeConfiguration: DemoModeConfigurationJSON);
+            DemoHearingSystem = new HearingSystem(demoMode: true, demoModeConfigurationJSON: DemoModeConfigurationJSON);
             (DemoHearingSystem as HearingSystem).OwnerHM = this;
-            LiveHearingSystem = new HearingSystem(isDemoModeSystem: false, demoModeConfiguration: "");
+            LiveHearingSystem = new HearingSystem(demoMode: false, demoModeConfigurationJSON: "");
             (LiveHearingSystem as HearingSystem).OwnerHM = this;
             CurrentHearingSystem = DemoMode ? DemoHearingSystem : LiveHearingSystem;
         }
@@ -125,7 +125,7 @@ namespace Model
         internal void LogMessage(string title, string message)
         {
             Logger.Info("{0} - {1}", title, message);
-            _logManager.PresentMessage(MessageLevel.Info, LogSource.ProtectedSystemProcess, title, message);
+            _logManager.PresentMessage(MessageLevel.Info, LogSource.ProtectedSystemProcess, title, message, null, null);
         }
 
         private async Task InitialisePersistenceManager()
@@ -181,7 +181,7 @@ namespace Model
                     var hearingInstrument = new HearingInstrument(side);
                     if (!string.IsNullOrEmpty(DemoModeConfigurationJSON))
                     {
-                        await new HIPlatformBindingDemo(DemoModeConfigurationJSON).AttachHearingInstrumentToHIPlatform(hearingInstrument);
+                        await new HIPlatformBindingDemo(DemoModeConfigurationJSON).AttachHearingInstrumentToHIPlatform(hearingInstrument, null, false);
                     }
                     hearingInstrument.UUID = side == HearingInstrumentSide.Left ? LeftHIDemoModeUUID : RightHIDemoModeUUID;
                     var HIModelJson = JsonConvert.SerializeObject(hearingInstrument);

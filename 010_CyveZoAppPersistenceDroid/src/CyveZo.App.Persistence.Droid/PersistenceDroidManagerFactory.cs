@@ -1,4 +1,4 @@
-using CyveZo.App.Common;
+using Common;
 using CyveZo.App.Persistence;
 using Android.Content;
 using System;

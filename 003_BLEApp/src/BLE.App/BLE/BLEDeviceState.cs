@@ -5,5 +5,8 @@ namespace BLE
         Disconnected = 0,
         Connecting = 1,
         Connected = 2,
+        CONNECTING = Connecting,
+        PAIRING = 3,
+        PAIRED = 4,
     }
 }

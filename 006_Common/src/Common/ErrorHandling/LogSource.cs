@@ -11,6 +11,7 @@ namespace Common.ErrorHandling
         RFT,
         ConnectionManager,
         HearingModel,
+        ProtectedSystemProcess,
 
         Favorite = 200,
 

@@ -23,10 +23,16 @@ namespace CyveZo.App.HI
     public enum HIInterfaceType
     {
         Unknown,
+        ROCL1,
+        BLE,
         Palpatine5,
         UniCorm,
+        ROCL2,
+        Platform6,
         Palpatine6,
+        ROCL3,
         Dooku1,
+        ROCFP2,
         Dooku2,
         Dooku3,
         Palpantine6Shining,

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using BLE;
+using Common;
 using CyveZo.App.Common.DataStructures;
 using CyveZo.App.HI.Debug;
 using CyveZo.App.HI.GATT;

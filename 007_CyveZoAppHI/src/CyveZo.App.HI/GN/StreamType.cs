@@ -5,5 +5,7 @@ namespace CyveZo.App.HI.GN
         NoMixIn = 0,
         iPhoneMixIn = 1,
         BTBMixIn = 2,
+        IPhone = iPhoneMixIn,
+        Bluetooth = BTBMixIn,
     }
 }

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using BLE;
+using Common;
 using Common.Logging;
 using CyveZo.App.HI.Direct;
 using CyveZo.App.HI.GATT;

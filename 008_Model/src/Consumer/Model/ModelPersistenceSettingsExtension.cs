@@ -3,7 +3,6 @@ using System.Linq;
 using BLE;
 using Persistence;
 using CyveZo.App.Common;
-using CyveZo.App.Exceptions;
 using CyveZo.App.HI.GN;
 using CyveZo.App.Tracing;
 

@@ -1,6 +1,6 @@
 using System;
 using System.Threading.Tasks;
-using CyveZo.App.Common ;
+using Common;
 using GN = CyveZo.App.HI.GN;
 
 namespace Model

@@ -11,6 +11,7 @@ namespace Model
         FailedTrustedBondAuthBlocked,
         FailedHIsDisconnected,
         FailedUnexpectedError,
-        FailedTimeout
+        FailedTimeout,
+        FailedUnauthorized
     }
 }

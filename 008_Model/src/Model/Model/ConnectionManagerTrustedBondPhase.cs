@@ -9,6 +9,10 @@ namespace Model
         WaitingForBoot,
         BootingDisconnected,
         BootingNotTrustedConnected,
-        TrustedConnected
+        TrustedConnected,
+        NoConnection = None,
+        DeviceConnected = NotTrustedConnected,
+        BondLost = BootingNotTrustedConnected,
+        BondLostReconnecting = BootingDisconnected
     }
 }

@@ -12,6 +12,10 @@ namespace Model
         BTBType1 = 8,
         BTBType2,
         RCType1 = 12,
-        RCType2
+        RCType2,
+        BTB_LINK = BTBType1,
+        BTB_VOLUME = BTBType2,
+        REMOTE_CTRL = RCType1,
+        RF_USB = RCType2
     }
 }

@@ -3,6 +3,7 @@ namespace Model
     public enum HearingInstrumentMelody
     {
         Idle,
+        None = Idle,
         Kill = 22,
         Busy = 23,
         VolumeChange = 5,

@@ -5,6 +5,7 @@ namespace Model
         NotUsed,
         Paired,
         Connecting,
-        Connected
+        Connected,
+        Disconnected = Paired
     }
 }

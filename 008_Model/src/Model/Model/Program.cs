@@ -214,7 +214,7 @@ namespace Model
         #region HasDevice (DerivedProperty)
         [JsonIgnore] public bool HasDevice { 
             get {
-                if (OwnerHI?.MixInState != HearingInstrumentMixInState.InactiveMaster) 
+                if (OwnerHI?.MixInState != HIMixInState.NoMixIn) 
                     return false;
                 if (Category == ProgramCategory.DeviceAudioInput && 
                     !TSGEnabled && OwnerHI?.Info is not null && OwnerHI.Info.IsAtLeastDooku) {
@@ -237,7 +237,7 @@ namespace Model
         #region DeviceType (DerivedProperty)
         [JsonIgnore] public ProgramDeviceType DeviceType { 
             get {
-                if (OwnerHI?.MixInState != HearingInstrumentMixInState.InactiveMaster || (OwnerHI?.Info.IsAtLeastDooku == true && TSGEnabled)) {
+                if (OwnerHI?.MixInState != HIMixInState.NoMixIn || (OwnerHI?.Info.IsAtLeastDooku == true && TSGEnabled)) {
                     return ProgramDeviceType.NoDevice;
                 }
 
@@ -276,7 +276,7 @@ namespace Model
 
         #region IsManualProgram (DerivedProperty)
         // Only C0 (index>=0 and index<=3)!
-        [JsonIgnore] public bool IsManualProgram { get { return Index>=ProgramIndex.HearingAid && Index<=ProgramIndex.P3; } }
+        [JsonIgnore] public bool IsManualProgram { get { return Index>=ProgramIndex.HearingAid && Index<=ProgramIndex.P4; } }
         #endregion
 
         #region IsNonDaiManualProgram (DerivedProperty)
@@ -958,7 +958,7 @@ namespace Model
             {
                 return null;
             }
-            if (OwnerHI.OwnerHS.GetHearingSystemConfiguration() == HearingSystemConfigurationId.Monaural)
+            if (OwnerHI.OwnerHS.GetHearingSystemConfiguration() is HearingSystemConfiguration.MonauralLeft or HearingSystemConfiguration.MonauralRight)
             {
                 return null;
             }

@@ -1,4 +1,5 @@
 using BLE;
+using HIPlatformInterfaceType = CyveZo.App.HI.HIInterfaceType;
 using CyveZo.App.HI;
 using CyveZo.App.HI.Fit;
 using CyveZo.App.HI.GN;

@@ -2,7 +2,6 @@ using System;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
-using CyveZo.XPlatform.Common.Logging;
 
 namespace CyveZo.App.Model.Managers
 {

@@ -1,6 +1,4 @@
 using System.ComponentModel;
-using BLE.Client.Helpers;
-using CyveZo.XPlatform.Common.Logging;
 
 namespace Model
 {

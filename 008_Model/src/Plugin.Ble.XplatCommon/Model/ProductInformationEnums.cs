@@ -79,7 +79,12 @@ namespace Model
         Palpatine6 = 3,
         Dooku1 = 4,
         Dooku2 = 5,
-        Dooku3 = 6 
+        Dooku3 = 6,
+        Elektra = Dooku1,
+        LilithFirmware = Dooku1,
+        DOOKU = Dooku1,
+        M1 = Dooku2,
+        NadiaHalf = Palpatine6
     }
 
     public enum ProductInformationPricePointFamily

@@ -18,5 +18,8 @@ namespace Model
         NotUsedC = 13,
         NotUsedD = 14,
         AutoPhone_BTB = 15,
+        HearingAid = P1,
+        Auto_BTE = AutoPhone,
+        T_Coil = BTB,
     }
 }

@@ -8,6 +8,8 @@ namespace Model
         AdaptiveDirectionality = 10,
         Softswitching = 11,
         InputMode14 = 14,
-        BinauralDirectionality = 15
+        BinauralDirectionality = 15,
+        MonoDirectional = InputMode7,
+        TVDirectFM = InputMode14
     }
 }

@@ -13,6 +13,10 @@ namespace Android.Content
         private static readonly List<(BroadcastReceiver Receiver, IntentFilter Filter, Context Context)> receivers =
             new List<(BroadcastReceiver, IntentFilter, Context)>();
 
+        public virtual string PackageName => "com.cyvezo.smartapp";
+
+        public virtual ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode) => SharedPreferences.Named(name);
+
         public virtual Java.Lang.Object GetSystemService(string name)
         {
             return name == "bluetooth" ? new BluetoothManager() : null;

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using CyveZo.App.Common;
-using CyveZo.Data;
-using CyveZo.Data.BaseTypes;
 
 namespace Model
 {

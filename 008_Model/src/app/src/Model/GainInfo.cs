@@ -34,7 +34,8 @@ namespace Model
             Freq2000Hz   = 5,        
             Freq3000Hz   = 6,        
             Freq4000Hz   = 7,        
-            Freq6000Hz   = 8
+            Freq6000Hz   = 8,
+            Freq0Hz      = Freq250Hz
         }
         public const CrossoverFrequencySelectorType CrossoverLowFrequencySelectorDefaultValue  = CrossoverFrequencySelectorType.Freq1000Hz;
         public const CrossoverFrequencySelectorType CrossoverHighFrequencySelectorDefaultValue = CrossoverFrequencySelectorType.Freq3000Hz;

@@ -24,7 +24,7 @@ namespace Model
         public override void ValueChanged(GNActiveVent property, HearingInstrument instrument)
         {
             var value = property.GetActiveVent();
-            if (Enum.IsDefined(typeof(ActiveVentState), value))
+            if (Enum.IsDefined(typeof(ActiveVentState), (int)value))
                 instrument.ActiveVent = (ActiveVentState)Enum.ToObject(typeof(ActiveVentState), value);
         }
     }
@@ -164,7 +164,7 @@ namespace Model
         public override void ValueChanged(GNLed property, HearingInstrument instrument)
         {
             var value = property.GetLed();
-            if (Enum.IsDefined(typeof(HearingInstrumentLed), value))
+            if (Enum.IsDefined(typeof(HearingInstrumentLed), (int)value))
                 instrument.Led = (HearingInstrumentLed)Enum.ToObject(typeof(HearingInstrumentLed), value);
         }
     }
@@ -181,7 +181,7 @@ namespace Model
         public override void ValueChanged(GNMelody property, HearingInstrument instrument)
         {
             var value = property.GetMelody();
-            if (Enum.IsDefined(typeof(HearingInstrumentMelody), value))
+            if (Enum.IsDefined(typeof(HearingInstrumentMelody), (int)value))
                 instrument.Melody = (HearingInstrumentMelody)Enum.ToObject(typeof(HearingInstrumentMelody), value);
         }
     }

@@ -9,7 +9,6 @@ using CyveZo.App.HI.DevInfo;
 using CyveZo.App.HI.Fit;
 using CyveZo.App.HI.GN;
 using CyveZo.App.HI.Platform;
-using CyveZo.App.HI.RSL10;
 using CyveZo.App.Model.PlatformBinding.Pipes;
 using System;
 using System.Collections.Generic;

@@ -95,7 +95,7 @@ namespace CyveZo.App.Model.Managers.ConnectionStateManager
                         //This can happen if you deleted device chip in the middle of migrations process, or if you have left the app
                         //and deleted one of the instruments - then you want to reconnect again - in this case
                         //we want to start the migrationflow
-                        await _connectionManager.Reset(enableTrustedFlow: false, autoConnect: true);
+                        await _connectionManager.Reset(false, true);
                     }
                     else
                     {

@@ -12,7 +12,7 @@ namespace CyveZo.App.Model.Managers.ConnectionStateManager
             var connectionManager = await Singleton.Get<global::Model.IConnectionManager>();
             var appStateManager = await Singleton.Get<IAppStateManager>();
             var bleManager = await Singleton.Get<global::BLE.IBLEManager>();
-            var persistenceManger = await Singleton.Get<Persistence.IPersistenceManager>();
+            var persistenceManger = await Singleton.Get<global::Persistence.IPersistenceManager>();
             var configurationManager = await Singleton.Get<global::Model.IConnectionManagerConfiguration>();
 
             return new ConnectionStateManager(connectionManager, appStateManager, bleManager, persistenceManger, configurationManager);
@@ -23,7 +23,7 @@ namespace CyveZo.App.Model.Managers.ConnectionStateManager
             typeof(global::Model.IConnectionManager),
             typeof(IAppStateManager),
             typeof(global::BLE.IBLEManager),
-            typeof(Persistence.IPersistenceManager),
+            typeof(global::Persistence.IPersistenceManager),
             typeof(global::Model.IConnectionManagerConfiguration)
         };
 

@@ -14,8 +14,6 @@ using Common.Logging;
 using CyveZo.XPlatform.BleIdentifier;
 using System.ComponentModel;
 using CyveZo.App.HI.RegContent;
-using CyveZo.XPlatform.CloudCommonData.CDF;
-using CyveZo.XPlatform.HardwareExtensions;
 using Nito.AsyncEx;
 using Persistence;
 using CyveZo.App.Tracing;
@@ -170,7 +168,7 @@ namespace Model
                     await proximityOffset.SetProximityPairingTableOffset((byte) type);
                     await proximityTable.Read();
                     var accType = proximityTable.GetAccessoryType();
-                    if (Enum.IsDefined(typeof (ProgramAccessoryType), accType))
+                    if (Enum.IsDefined(typeof (ProgramAccessoryType), (int)accType))
                     {
                         program.Category = ProgramCategory.DeviceStreamer;
                         program.AccessoryType = (ProgramAccessoryType) accType;
@@ -199,7 +197,7 @@ namespace Model
             await proximityOffset.SetProximityPairingTableOffset((byte)type);
             await proximityTable.Read();
             var accType = proximityTable.GetAccessoryType();
-            if (Enum.IsDefined(typeof(HIProximityPairingAccessoryType), accType))
+            if (Enum.IsDefined(typeof(HIProximityPairingAccessoryType), (int)accType))
             {
                 switch ((HIProximityPairingAccessoryType) accType)
                 {

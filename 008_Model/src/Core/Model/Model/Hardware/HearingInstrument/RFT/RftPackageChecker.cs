@@ -3,7 +3,6 @@ using System.Linq;
 using Common.Logging;
 using CyveZo.XPlatform.CloudCommonData.Models;
 using CyveZo.XPlatform.CommonDataFormatAPI.Models;
-using CyveZo.XPlatform.Common;
 
 namespace Model
 {

@@ -6,38 +6,29 @@ using System.Threading.Tasks;
 using CyveZo.App.BLE;
 using CyveZo.App.BLE.Extensions;
 using CyveZo.App.HI;
-using CyveZo.App.HI.Factories;
 using CyveZo.App.HI.GN;
 using CyveZo.App.HI.Platform;
 using Model.Extensions;
-using CyveZo.App.Model.HITypes;
 using Model.MobileDevice;
 using CyveZo.App.Model.PairingProvider;
 using Persistence;
 using CyveZo.App.Tracing;
 using CyveZo.XPlatform.BleIdentifier;
 using BLE;
+using HIPlatformInterfaceType = CyveZo.App.HI.HIInterfaceType;
 using HI = CyveZo.App.HI;
 using ConnectionMethod = Model.MobileDevice.ConnectionMethod;
 using CommonLogging = Common.Logging;
 using Common;
 using Nito.AsyncEx;
 using Newtonsoft.Json;
-using CommonJSON = CyveZo.XPlatform.CommonDataFormatAPI.JSON;
 using CommonBLEID = CyveZo.XPlatform.BleIdentifier;
 using Helpers = CyveZo.XPlatform.Helpers;
-using CyveZo.App.Model.Containers;
-using CyveZo.App.Model.LogOptions;
-using CyveZo.App.Model.SAL;
 using CyveZo.App.Model.Storage;
-using CyveZo.App.HI.GN.DataTransferActions;
 using Platform = CyveZo.App.HI.Platform;
 using CommonCloud = CyveZo.XPlatform.CloudCommonData;
 using CyveZo.XPlatform.CommonDataFormatAPI;
-using CyveZo.App.BLE.Plugins;
-using CyveZo.App.Model.Pairing;
 using Transform = CyveZo.XPlatform.Transform;
-using CyveZo.App.Model.Zeus;
 
 namespace Model
 {
@@ -709,7 +700,7 @@ namespace Model
             try
             {
                 HearingSystemDescriptor.HearingSystemSupportedStatus = HearingInstrumentCheckerJSON.HearingInstrumentCheckerData.IsNativeBrandHIsSupported ?
-                    (HearingInstrumentCheckerJSON.HearingInstrumentCheckerData.ProductInformationBrand != Brand.NotSet) ?
+                    (HearingInstrumentCheckerJSON.HearingInstrumentCheckerData.ProductInformationBrand != ProductInformationBrand.None) ?
                     (await GetProductInformation(platform)).Brand == HearingInstrumentCheckerJSON.HearingInstrumentCheckerData.ProductInformationBrand ? HearingSystemSupportedStatus.Supported : HearingSystemSupportedStatus.OnlySupportedByOtherApp :
                     HearingSystemSupportedStatus.OnlySupportedByOtherApp :
                     HearingSystemSupportedStatus.NotSupported;
@@ -779,7 +770,7 @@ namespace Model
 
             if (_inDiscovery)
             {
-                if (await device.Connect(timeoutInms: 10000, autoConnect: false, cancellation) != BLE.BLEDeviceState.Connected)
+                if (await device.Connect(timeout: 10000, autoConnect: false, cancellation) != BLE.BLEDeviceState.Connected)
                 {
                     OnBleDeviceConnectionTimeout(device);
                 }

@@ -1,0 +1,15 @@
+using System;
+
+namespace Common
+{
+    public class InvalidStateException : Exception
+    {
+        public InvalidStateException()
+        {
+        }
+
+        public InvalidStateException(string message) : base(message)
+        {
+        }
+    }
+}
