@@ -47,7 +47,6 @@ namespace SmartApp.Tests.HI
             Assert.Equal(HIPlatformConnectionState.TrustedConnected, characteristicsBased.State);
             Assert.Equal(HIInterfaceType.Palpatine6, handleBased.InterfaceType);
             Assert.Equal(HIPlatformConnectionState.Connected, handleBased.State);
-            Assert.Equal(HIPlatformTrustedBondMethod.Passcode, handleBased.TrustedBondMethod);
         }
 
         [Fact]
@@ -117,8 +116,10 @@ namespace SmartApp.Tests.HI
         public async Task APasscodeBondsAndAWrongOneIsRefusedWithTheAttemptsLeft()
         {
             using var ble = new DroidBLE("7C:A1:5D:00:06:13", "P6Instrument");
+            Instrument(ble).Change("CyveZo.App.HI.GN.GNHIType", new byte[] { 2 });
             var platform = await Connect(ble);
 
+            Assert.Equal(HIPlatformTrustedBondMethod.Passcode, platform.TrustedBondMethod);
             await Assert.ThrowsAsync<AppAuthPasscodeNotAcceptedException>(() => platform.CreateTrustedBondUsingPasscode("9999"));
             Assert.Equal(2u, await platform.GetPasscodeAttemptsLeft());
             Assert.Equal(HIPlatformConnectionState.Connected, platform.State);

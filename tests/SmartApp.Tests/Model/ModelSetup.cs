@@ -1,0 +1,71 @@
+using System;
+using System.ComponentModel;
+using System.IO;
+using BLE;
+using BLE.Droid;
+using Common;
+using Common.ErrorHandling;
+using CyveZo.App.HI;
+using CyveZo.App.HI.GATT;
+using CyveZo.App.Model.Droid.PairingProvider;
+using CyveZo.App.Model.PairingProvider;
+using CyveZo.App.Tracing;
+using Model;
+using Model.Configuration;
+using Model.MobileDevice;
+using Newtonsoft.Json;
+using Persistence;
+using Persistence.Droid;
+
+namespace SmartApp.Tests.Model
+{
+    /// <summary>
+    /// The managers as the app installs them: the platform's (persistence, BLE, pairing, HI platforms, tracer) and the
+    /// model's, with the registrations and resources of SmartApp.Core's InitApp.
+    /// </summary>
+    public static class ModelSetup
+    {
+        private class ConnectionManagerConfiguration : IConnectionManagerConfiguration
+        {
+            public event PropertyChangedEventHandler PropertyChanged;
+            public bool DisconnectWhenGoingToBackground { get; set; }
+            public bool BLEConnectionEnabled => true;
+            public bool UseScanForDiscovery => false;
+            public bool UsePairedDevicesForDiscovery => false;
+        }
+
+        private class MobileDeviceCapabilities : IMobileDeviceCapabilities
+        {
+            public ConnectionMethod RequiredConnectionMethod => ConnectionMethod.Auto;
+        }
+
+        private static string Resource(string name)
+        {
+            using var reader = new StreamReader(System.Reflection.Assembly.Load("SmartApp.Core").GetManifestResourceStream($"SmartApp.Core.Resources.{name}"));
+            return reader.ReadToEnd();
+        }
+
+        /// <summary>InitApp's names of the demo programs by their unified environment id.</summary>
+        private static string DemoProgramName(int unifiedEnvId, ProgramAccessoryType accessoryType) =>
+            unifiedEnvId switch { 1 => "Everyday", 2 => "Noise", 3 => "Music", 4 => "Outdoor", _ => null };
+
+        public static void Install()
+        {
+            var context = new Android.Content.Context();
+            Singleton.Set<IPersistenceManager>(new PersistenceDroidManagerFactory(context));
+            Singleton.Set<IBLEManager>(new BLEDroidManagerFactory(context));
+            Singleton.Set<IPairingProvider>(new LazySingletonFactory(() => new DroidPairingProvider(Singleton.Get<IPersistenceManager>().Result)));
+            Singleton.Set<IHIPlatformDeviceManager>(new HIPlatformDeviceManagerFactory());
+            Singleton.Set<ITracer>(new LazySingletonFactory(() => NoopTracerFactory.Create()));
+            Singleton.Set<IConnectionManagerConfiguration>(new LazySingletonFactory(() => new ConnectionManagerConfiguration()));
+
+            HearingInstrumentCheckerJSON.LoadHearingInstrumentCheckerJson(JsonConvert.DeserializeObject<Connectivity>(Resource("HearingInstrumentChecker.json")));
+            Singleton.Set<IHearingModel>(new HearingModelFactory(true, true, Resource("DemoModeConfiguration.json"), DemoProgramName, new HearingInstrumentCheckerFactory()));
+            Singleton.Set<IConnectionManager>(new ConnectionManagerFactory());
+            Singleton.Set<IGATTDescriptionManager>(new BLENameManagerFactory());
+            Singleton.Set<ConfigurationManager>(new ConfigurationManagerFactory(new ConfigurationData { EndpointDiscoveryServiceUrl = "EndpointDiscoveryServiceUrl" }));
+            Singleton.Set<IMobileDeviceCapabilities>(new LazySingletonFactory(() => new MobileDeviceCapabilities()));
+            Singleton.Set<LogManager>(new LazySingletonFactory(() => new LogManager((IMessagePresenter)null)));
+        }
+    }
+}
