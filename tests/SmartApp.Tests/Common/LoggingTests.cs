@@ -8,8 +8,12 @@ using Xunit;
 
 namespace SmartApp.Tests.Common
 {
-    public class LoggingTests
+    public class LoggingTests : IDisposable
     {
+        private readonly ILogManager _installed = LogProvider.LogManager;
+
+        public void Dispose() => LogProvider.LogManager = _installed;
+
         /// <summary>A logger that records each call as "Level: message".</summary>
         public class RecordingLogger : DispatchProxy
         {

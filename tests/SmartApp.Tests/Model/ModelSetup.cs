@@ -49,9 +49,11 @@ namespace SmartApp.Tests.Model
         private static string DemoProgramName(int unifiedEnvId, ProgramAccessoryType accessoryType) =>
             unifiedEnvId switch { 1 => "Everyday", 2 => "Noise", 3 => "Music", 4 => "Outdoor", _ => null };
 
+        /// <summary>A fresh install: no settings stored yet.</summary>
         public static void Install()
         {
             var context = new Android.Content.Context();
+            context.DeleteSharedPreferences(context.PackageName + "_preferences");
             Singleton.Set<IPersistenceManager>(new PersistenceDroidManagerFactory(context));
             Singleton.Set<IBLEManager>(new BLEDroidManagerFactory(context));
             Singleton.Set<IPairingProvider>(new LazySingletonFactory(() => new DroidPairingProvider(Singleton.Get<IPersistenceManager>().Result)));

@@ -82,15 +82,23 @@ namespace Android.Bluetooth
         }
     }
 
+    /// <summary>The Bluetooth of one app: the devices it lists are those the app's own GATT connections reach.</summary>
     public sealed class BluetoothManager : Java.Lang.Object
     {
+        private readonly Context _context;
+
+        internal BluetoothManager(Context context)
+        {
+            _context = context;
+        }
+
         public BluetoothAdapter Adapter => BluetoothAdapter.DefaultAdapter;
 
         public ProfileState GetConnectionState(BluetoothDevice device, ProfileType profile) => Adapter.ConnectionState(device.Address);
 
         public IList<BluetoothDevice> GetDevicesMatchingConnectionStates(ProfileType profile, int[] states)
         {
-            return Adapter.OpenGatts().Select(g => g.Device.Address).Distinct()
+            return Adapter.OpenGatts().Where(g => g.Context == _context).Select(g => g.Device.Address).Distinct()
                 .Where(address => states.Contains((int)Adapter.ConnectionState(address)))
                 .Select(address => new BluetoothDevice(address)).ToList();
         }

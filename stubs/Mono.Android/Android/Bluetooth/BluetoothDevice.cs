@@ -63,7 +63,7 @@ namespace Android.Bluetooth
 
         public BluetoothGatt ConnectGatt(Context context, bool autoConnect, BluetoothGattCallback callback, BluetoothTransports transport)
         {
-            var gatt = new BluetoothGatt(this, callback, autoConnect);
+            var gatt = new BluetoothGatt(context, this, callback, autoConnect);
             lock (Adapter.Gatts)
             {
                 Adapter.Gatts.Add(gatt);

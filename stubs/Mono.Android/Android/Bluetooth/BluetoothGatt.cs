@@ -16,8 +16,9 @@ namespace Android.Bluetooth
         private readonly HashSet<BluetoothGattCharacteristic> _notifying = new HashSet<BluetoothGattCharacteristic>();
         private SimulatedInstrument _peer;
 
-        internal BluetoothGatt(BluetoothDevice device, BluetoothGattCallback callback, bool autoConnect)
+        internal BluetoothGatt(Android.Content.Context context, BluetoothDevice device, BluetoothGattCallback callback, bool autoConnect)
         {
+            Context = context;
             Device = device;
             _callback = callback;
             AutoConnect = autoConnect;
@@ -27,6 +28,7 @@ namespace Android.Bluetooth
 
         public IList<BluetoothGattService> Services => _services;
 
+        internal Android.Content.Context Context { get; }
         internal bool AutoConnect { get; }
         internal bool Closed { get; private set; }
         internal bool Waiting { get; private set; }

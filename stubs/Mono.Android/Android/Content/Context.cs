@@ -17,9 +17,11 @@ namespace Android.Content
 
         public virtual ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode) => SharedPreferences.Named(name);
 
+        public virtual bool DeleteSharedPreferences(string name) => SharedPreferences.Delete(name);
+
         public virtual Java.Lang.Object GetSystemService(string name)
         {
-            return name == "bluetooth" ? new BluetoothManager() : null;
+            return name == "bluetooth" ? new BluetoothManager(this) : null;
         }
 
         public virtual Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter)

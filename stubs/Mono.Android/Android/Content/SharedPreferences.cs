@@ -49,6 +49,14 @@ namespace Android.Content
             }
         }
 
+        internal static bool Delete(string name)
+        {
+            lock (stores)
+            {
+                return stores.Remove(name);
+            }
+        }
+
         public IDictionary<string, object> All
         {
             get

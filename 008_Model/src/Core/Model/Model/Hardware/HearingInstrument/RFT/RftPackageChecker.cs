@@ -24,7 +24,7 @@ namespace Model
             logger.Trace("CanApplyRft: Parsing {0} to get rftFirmwareVersion", remoteFineTuningPackageData.CDIVersion);
             Version rftFirmwareVersion = Version.Parse(remoteFineTuningPackageData.CDIVersion);
 
-            return (AnyMajorRFTVersionBlockers(rftFirmwareVersion, hiFirmwareVersion));
+            return !AnyMajorRFTVersionBlockers(rftFirmwareVersion, hiFirmwareVersion);
         }
 
         public static bool CanApplyRft(IHearingInstrument hearingInstrument, RemoteFineTuningDataModel remoteFineTuningData)
