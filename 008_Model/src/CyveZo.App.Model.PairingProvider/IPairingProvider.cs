@@ -11,6 +11,8 @@ namespace CyveZo.App.Model.PairingProvider
         Left = 1,
         Right = 2,
         Both = Left + Right,
+        NotPaired = None,
+        BilateralInSameApp = Both,
     }
 
     public interface IPairingProvider

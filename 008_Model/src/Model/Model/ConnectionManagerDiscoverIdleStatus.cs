@@ -12,6 +12,11 @@ namespace Model
         FailedHIsDisconnected,
         FailedUnexpectedError,
         FailedTimeout,
-        FailedUnauthorized
+        FailedUnauthorized,
+        TrustedConnectionLost,
+        Succeeded = OkCompleteSystem,
+        TimedOut = FailedTimeout,
+        Failed = FailedUnexpectedError,
+        BluetoothStateOff = FailedBluetoothOff
     }
 }

@@ -5,6 +5,10 @@ namespace Model
         None,
         MonauralLeft,
         MonauralRight,
-        Binaural
+        Binaural,
+        Unknown = None,
+        Left = MonauralLeft,
+        Right = MonauralRight,
+        Bilateral = Binaural
     }
 }

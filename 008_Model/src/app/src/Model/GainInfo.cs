@@ -35,7 +35,16 @@ namespace Model
             Freq3000Hz   = 6,        
             Freq4000Hz   = 7,        
             Freq6000Hz   = 8,
-            Freq0Hz      = Freq250Hz
+            Freq0Hz      = Freq250Hz,
+            Crossover250Hz = Freq250Hz,
+            Crossover500Hz = Freq500Hz,
+            Crossover750Hz = Freq750Hz,
+            Crossover1000Hz = Freq1000Hz,
+            Crossover1500Hz = Freq1500Hz,
+            Crossover2000Hz = Freq2000Hz,
+            Crossover3000Hz = Freq3000Hz,
+            Crossover4000Hz = Freq4000Hz,
+            Crossover6000Hz = Freq6000Hz
         }
         public const CrossoverFrequencySelectorType CrossoverLowFrequencySelectorDefaultValue  = CrossoverFrequencySelectorType.Freq1000Hz;
         public const CrossoverFrequencySelectorType CrossoverHighFrequencySelectorDefaultValue = CrossoverFrequencySelectorType.Freq3000Hz;
