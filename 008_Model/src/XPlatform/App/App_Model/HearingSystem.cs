@@ -119,10 +119,10 @@ namespace Model
         {
             List<string> hsConfigUUIDs = new List<string>();
             string lockedInLeftInstrumentUUID = persistenceManager.LockInLeftInstrument();
-            if (lockedInLeftInstrumentUUID != "" && lockedInLeftInstrumentUUID != "12345678-1234-1234-1234-FFFFFFFFFFFF")
+            if (lockedInLeftInstrumentUUID != null && lockedInLeftInstrumentUUID != "12345678-1234-1234-1234-FFFFFFFFFFFF")
                 hsConfigUUIDs.Add(lockedInLeftInstrumentUUID);
             string lockedInRightInstrumentUUID = persistenceManager.LockInRightInstrument();
-            if (lockedInRightInstrumentUUID != "" && lockedInRightInstrumentUUID != "12345678-1234-1234-1234-FFFFFFFFFFFF")
+            if (lockedInRightInstrumentUUID != null && lockedInRightInstrumentUUID != "12345678-1234-1234-1234-FFFFFFFFFFFF")
                 hsConfigUUIDs.Add(lockedInRightInstrumentUUID);
             return hsConfigUUIDs;
         }
