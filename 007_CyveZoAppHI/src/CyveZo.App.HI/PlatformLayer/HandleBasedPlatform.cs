@@ -266,7 +266,7 @@ namespace CyveZo.App.HI
             {
                 if (gc.Handle == 0)
                 {
-                    Characteristic(uuid).OnCharacteristicChanged += DirectCharacteristicChanged;
+                    Characteristic(uuid).OnCharacteristicChanged += CharacteristicChanged;
                 }
                 else
                 {
@@ -286,7 +286,7 @@ namespace CyveZo.App.HI
             {
                 if (gc.Handle == 0)
                 {
-                    Characteristic(uuid).OnCharacteristicChanged -= DirectCharacteristicChanged;
+                    Characteristic(uuid).OnCharacteristicChanged -= CharacteristicChanged;
                 }
                 else
                 {
@@ -297,11 +297,6 @@ namespace CyveZo.App.HI
             {
                 logger.Warn(e, "{0} could not stop notifications of {1}", device.UUID, gc.Name);
             }
-        }
-
-        private void DirectCharacteristicChanged(IBLECharacteristics characteristic)
-        {
-            NotifyListeners(characteristic.UUID, characteristic.Data);
         }
 
         internal override async Task InitializeProperty(string name, bool create = true, bool force = false)
