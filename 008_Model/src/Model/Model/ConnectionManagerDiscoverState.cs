@@ -6,6 +6,7 @@ namespace Model
         Initialising,
         DiscoverKnownHIs,
         DiscoverUnknownHIs,
-        Idle
+        Idle,
+        Established = DiscoverKnownHIs
     }
 }

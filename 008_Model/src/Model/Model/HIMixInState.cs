@@ -4,6 +4,8 @@ namespace Model
     {
         NoMixIn,
         iPhoneMixIn,
-        BTBMixIn
+        BTBMixIn,
+        MixInActive = iPhoneMixIn,
+        MixInActivating
     }
 }

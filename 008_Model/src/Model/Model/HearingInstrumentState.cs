@@ -6,6 +6,8 @@ namespace Model
         Paired,
         Connecting,
         Connected,
-        Disconnected = Paired
+        Disconnected = Paired,
+        Ready = Connected,
+        DetectingDevice = Connecting
     }
 }

@@ -4,6 +4,8 @@ namespace Model.MobileDevice
     {
         Auto,
 
-        Direct
+        Direct,
+
+        BTLE = Direct
     }
 }

@@ -8,6 +8,11 @@ namespace Model
         SASType2 = 3,
         SpouseMicType2 = 4,
         SpouseMicProType2 = 5,
-        SpouseMicMicroType2 = 6
+        SpouseMicMicroType2 = 6,
+        BluetoothRemoteMic = 7,
+        BluetoothLowEnergyPhone = 8,
+        DECTPhone = 9,
+        GenericAudioPhone = 10,
+        TV1 = SASType1
     }
 }

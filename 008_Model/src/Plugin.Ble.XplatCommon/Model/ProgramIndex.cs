@@ -21,5 +21,8 @@ namespace Model
         HearingAid = P1,
         Auto_BTE = AutoPhone,
         T_Coil = BTB,
+        Program5 = NotUsed,
+        Program5LiveListen = IPhone,
+        Program6LiveListen = 16
     }
 }

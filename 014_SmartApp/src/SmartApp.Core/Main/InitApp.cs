@@ -41,7 +41,7 @@ namespace SmartApp.Core
                 new Model.Configuration.ConfigurationData
                 {
                     EndpointDiscoveryServiceUrl = "EndpointDiscoveryServiceUrl",
-                    IxdeTorCloudEnvironment = "prd",
+                    GnOsCloudEnvironment = "prd",
                     SubscriptionKeys = new Dictionary<string, string>
                     {
                         {"EU_KEYS", "abcdef1234567"},
