@@ -39,7 +39,7 @@ namespace Simulation
 
         internal static byte[] ParseHex(string hex) => Convert.FromHexString((hex ?? "").Replace(" ", ""));
 
-        /// <summary>The advertisement record: flags, complete name, 16-bit service list, manufacturer data, service data.</summary>
+        /// <summary>The advertisement record: flags, complete name, 16-bit and 128-bit service lists, manufacturer data, service data.</summary>
         internal byte[] AdvertisementRecord()
         {
             var record = new List<byte>();
@@ -55,9 +55,13 @@ namespace Simulation
 
             Field(0x01, new[] { (byte)Advertisement.Flags });
             Field(0x09, Encoding.UTF8.GetBytes(Name));
-            if (Advertisement.ServiceUuids.Count > 0)
+            if (Advertisement.ServiceUuids.Any(u => u.Length == 4))
             {
-                Field(0x03, Advertisement.ServiceUuids.SelectMany(Short));
+                Field(0x03, Advertisement.ServiceUuids.Where(u => u.Length == 4).SelectMany(Short));
+            }
+            if (Advertisement.ServiceUuids.Any(u => u.Length != 4))
+            {
+                Field(0x07, Advertisement.ServiceUuids.Where(u => u.Length != 4).SelectMany(u => ParseHex(u.Replace("-", "")).Reverse()));
             }
             if (Advertisement.ManufacturerData != null)
             {

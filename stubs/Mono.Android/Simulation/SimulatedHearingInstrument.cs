@@ -24,6 +24,9 @@ namespace Simulation
         private static readonly Guid FitProtocolConfig = Guid.Parse("E09369EC-150B-40B0-ABD5-841CA383D7FA");
         private const string ProgramNameSelector = "CyveZo.App.HI.GN.GNProgramNameSelector";
         private const string ProgramName = "CyveZo.App.HI.GN.GNProgramName";
+        private const string StartDfu = "CyveZo.App.HI.GN.GNStartDFU";
+        private const string FirmwareRevision = "CyveZo.App.HI.DevInfo.DevInfoFWRevision";
+        private const string SerialNumber = "CyveZo.App.HI.DevInfo.DevInfoSerialNumber";
 
         private readonly InstrumentDescription _description;
         private readonly List<SimulatedCharacteristic> _attributes = new List<SimulatedCharacteristic>();
@@ -31,6 +34,8 @@ namespace Simulation
         private readonly List<byte[]> _commands = new List<byte[]>();
         private readonly InstrumentSecurity _security;
         private int _passcodeAttempts;
+        private int _startDfuStep;
+        private SimulatedDfuTarget _dfu;
 
         public SimulatedHearingInstrument(InstrumentDescription description, string address = null) : base(description, address)
         {
@@ -79,6 +84,9 @@ namespace Simulation
         /// <summary>Freshly booted, the instrument bonds with an app that asks it to by boot.</summary>
         public bool AcceptsBoot { get; set; }
 
+        /// <summary>In DFU mode, the instrument drops the link when it is sent this chunk of a firmware image, once.</summary>
+        public int? DropAfterChunks { get; set; }
+
         /// <summary>Every command the app wrote to the command interface, as the instrument received it.</summary>
         public IReadOnlyList<byte[]> Commands
         {
@@ -114,6 +122,25 @@ namespace Simulation
             _security.Reset();
             AcceptsBoot = true;
             Appear();
+        }
+
+        /// <summary>Started DFU (00, 01, then 01 again): the instrument restarts as its DFU target.</summary>
+        private void EnterDfuMode()
+        {
+            GoAway();
+            _dfu = new SimulatedDfuTarget(this, Encoding.UTF8.GetString(Value(FirmwareRevision)), ulong.Parse(Encoding.UTF8.GetString(Value(SerialNumber))));
+            _dfu.Appear();
+        }
+
+        /// <summary>Back from DFU mode, with the firmware revision the update brought (null: the one it had).</summary>
+        internal void LeaveDfuMode(string firmwareRevision)
+        {
+            _dfu = null;
+            if (firmwareRevision != null)
+            {
+                Attribute(FirmwareRevision).Value = Encoding.UTF8.GetBytes(firmwareRevision);
+            }
+            Reboot();
         }
 
         private SimulatedCharacteristic Attribute(string refName) => _attributes.First(a => a.RefName == refName);
@@ -159,6 +186,14 @@ namespace Simulation
             if (attribute.RefName == ProgramNameSelector && attribute.Value.Length > 0 && attribute.Value[0] < _description.ProgramNames.Count)
             {
                 Attribute(ProgramName).Value = Encoding.UTF8.GetBytes(_description.ProgramNames[attribute.Value[0]]);
+            }
+            if (attribute.RefName == StartDfu && attribute.Value.Length > 0)
+            {
+                _startDfuStep = attribute.Value[0] == 0 ? 1 : _startDfuStep + 1;
+                if (_startDfuStep == 3)
+                {
+                    System.Threading.Tasks.Task.Delay(200).ContinueWith(_ => EnterDfuMode());
+                }
             }
             if (_description.Echo.Contains(attribute.RefName))
             {

@@ -12,7 +12,7 @@ namespace SmartApp.Tests.Model
     public class LiveModelTests
     {
         /// <summary>A left and a right simulated P6 instrument in range; the connection manager of the test stops with them.</summary>
-        private sealed class Pair : IDisposable
+        internal sealed class Pair : IDisposable
         {
             public readonly SimulatedHearingInstrument Left, Right;
             public IConnectionManager Connection;
@@ -36,9 +36,9 @@ namespace SmartApp.Tests.Model
         }
 
         /// <summary>The app drives the model from its main thread.</summary>
-        private static void OnMainThread(Action action) => new Android.OS.Handler(Android.OS.Looper.MainLooper).Post(action);
+        internal static void OnMainThread(Action action) => new Android.OS.Handler(Android.OS.Looper.MainLooper).Post(action);
 
-        private static async Task WaitUntil(Func<bool> condition, int seconds = 40)
+        internal static async Task WaitUntil(Func<bool> condition, int seconds = 40)
         {
             for (var waited = 0; !condition(); waited += 100)
             {
@@ -48,7 +48,7 @@ namespace SmartApp.Tests.Model
         }
 
         /// <summary>The model as the app creates it, after a discovery of the pair.</summary>
-        private static async Task<(IHearingSystem System, IConnectionManager Connection)> Discover(Pair pair)
+        internal static async Task<(IHearingSystem System, IConnectionManager Connection)> Discover(Pair pair)
         {
             ModelSetup.Install();
             var model = await Singleton.Get<IHearingModel>();

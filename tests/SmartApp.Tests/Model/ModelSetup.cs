@@ -36,7 +36,7 @@ namespace SmartApp.Tests.Model
 
         private class MobileDeviceCapabilities : IMobileDeviceCapabilities
         {
-            public ConnectionMethod RequiredConnectionMethod => ConnectionMethod.Auto;
+            public ConnectionMethod RequiredConnectionMethod => ConnectionMethod.BTLE;
         }
 
         private static string Resource(string name)

@@ -286,7 +286,11 @@ namespace CyveZo.App.HI
             {
                 if (gc.Handle == 0)
                 {
-                    Characteristic(uuid).OnCharacteristicChanged -= CharacteristicChanged;
+                    // Gone with the connection once the platform disconnected.
+                    if (Characteristic(uuid) != null)
+                    {
+                        Characteristic(uuid).OnCharacteristicChanged -= CharacteristicChanged;
+                    }
                 }
                 else
                 {
@@ -375,6 +379,19 @@ namespace CyveZo.App.HI
         {
             State = HIPlatformConnectionState.ValidatingConnection;
             await WaitForConnect(cancellationToken);
+        }
+
+        /// <summary>
+        /// In DFU mode the instrument takes no session keys: the certificate of the package vouches for what it is sent.
+        /// </summary>
+        public override Task CreateTrustedBondForDFU()
+        {
+            if (!dfuMode)
+            {
+                return base.CreateTrustedBondForDFU();
+            }
+            State = HIPlatformConnectionState.TrustedConnected;
+            return Task.CompletedTask;
         }
 
         public override Task<TrustedBondInformation> CreateTrustedBondUsingPasscode(string passcode)

@@ -9,11 +9,11 @@ using Persistence;
 namespace CyveZo.App.Model.Storage
 {
     /// <summary>
-    /// Keeps the trusted bond of each instrument (under "bind.&lt;uuid&gt;") so that it can be re-established.
+    /// Keeps the trusted bond of each instrument (under "trustedbond.&lt;uuid&gt;", beside the bond state the persistence extension keeps under "bind.&lt;uuid&gt;") so that it can be re-established.
     /// </summary>
     public class DeviceStorage
     {
-        private const string KeyPrefix = "bind.";
+        private const string KeyPrefix = "trustedbond.";
         private static readonly Lazy<DeviceStorage> instance = new Lazy<DeviceStorage>(() => new DeviceStorage());
 
         private DeviceStorage()
