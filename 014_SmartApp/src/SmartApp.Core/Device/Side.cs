@@ -10,6 +10,7 @@ namespace SmartApp.Core
     {
         Unknown,
         Right,
-        Left
+        Left,
+        None = Unknown
     }
 }

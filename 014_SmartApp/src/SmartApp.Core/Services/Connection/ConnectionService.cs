@@ -28,10 +28,6 @@ using SmartApp.Core.Services.Presets;
 using SmartApp.Core.Services.Settings;
 using SmartApp.Core.Services.Timers;
 using SmartApp.Core.Services.Tracking;
-using Model = CyveZo.App.Model;
-using BLE = CyveZo.App.BLE;
-using Melody = CyveZo.App.HI.Melody;
-using VisualIndication = CyveZo.App.HI.VisualIndication;
 
 namespace SmartApp.Core.Services.Connection
 {
@@ -39,7 +35,7 @@ namespace SmartApp.Core.Services.Connection
     /// The connection service is the primary interface for performing most high level actions
     /// regarding connecting and changing programs even on both devices.
     /// </summary>
-    public class ConnectionService : IConnectionService, IFirmwareUpdateService, ISupportsDiagnostic, BLE.XPlatform.RemoteCommunication.IXBLEInvoker, ITrustedBondService
+    public class ConnectionService : IConnectionService, IFirmwareUpdateService, ISupportsDiagnostic, CyveZo.App.BLE.XPlatform.RemoteCommunication.IXBLEInvoker, ITrustedBondService
     {
         private const int
             DETECTION_INTERVAL_IN_MILLISECONDS = 13000; // Error margin from 12000 (client side) to 14000 (server side)
@@ -108,7 +104,7 @@ namespace SmartApp.Core.Services.Connection
         private readonly DiscardableTimer diagnosticProgressTimer;
         private DiagnosticConfiguration diagnosticConfiguration;
 
-        private CyveZo.XPlatform.RemoteCommunication.GNR.HearingInstrumentIdentityProvider.IHearingInstrumentIdentityProvider
+        private CyveZo.XPlatform.RemoteCommunication.JALVIVIK.HearingInstrumentIdentityProvider.IHearingInstrumentIdentityProvider
             hearingInstrumentIdentityProvider;
 
         private CyveZo.XPlatform.RemoteCommunication.Peripheral.RemoteCommunicationPeripheral remoteCommunicationPeripheral;
@@ -2282,7 +2278,7 @@ namespace SmartApp.Core.Services.Connection
             return false;
         }
 
-        public T Invoke<T>(BLE.XPlatform.RemoteCommunication.IXBLAction<T> action)
+        public T Invoke<T>(CyveZo.App.BLE.XPlatform.RemoteCommunication.IXBLAction<T> action)
         {
             return action.Invoke();
         }

@@ -20,5 +20,10 @@ namespace SmartApp.Core.Services.Connection
         /// Two fitted and sync:ed.
         /// </summary>
         BilateralSync,
+
+        /// <summary>
+        /// No second side: one side fitted.
+        /// </summary>
+        None = Unilateral,
     }
 }

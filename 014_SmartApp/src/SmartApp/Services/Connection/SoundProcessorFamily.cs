@@ -8,6 +8,7 @@ namespace SmartApp.Core.Services.Connection
         Baha5,
         Baha6,
         Demo,
-        Unknown
+        Unknown,
+        Coho
     }
 }

@@ -7,6 +7,7 @@ namespace SmartApp.Core.Services.Connection
         Averell,
         Thor,
         Baha6Max,
-        Demo
+        Demo,
+        Undefined = Unknown
     }
 }

@@ -22,7 +22,8 @@ namespace SmartApp.Core.Services.Programs
     {
         Standard = 0,
         Demo = 1,
-        PhoneStreaming = 2
+        PhoneStreaming = 2,
+        Live = Standard
     }
 
     public enum ProgramSide

@@ -1,0 +1,9 @@
+namespace SmartApp.Core.Services.Notifications
+{
+    /// <summary>
+    /// The notifications the app keeps for the user.
+    /// </summary>
+    public interface INotificationRepository
+    {
+    }
+}
