@@ -3,6 +3,7 @@ namespace Model
     public enum HILLBondState
     {
        Bonded,
-       Unbonded
+       Unbonded,
+       Paired = Bonded
     }
 }

@@ -1,5 +1,5 @@
 using SmartApp.Core.Interfaces;
-using SmartApp.Core.Model;
+using Model;
 
 namespace SmartApp.Core.Extensions
 {

@@ -10,7 +10,6 @@ using Microsoft.AppCenter.Crashes;
 using MvvmCross;
 using MvvmCross.Plugin.Messenger;
 using Nito.AsyncEx;
-using CyveZo.App.BLE.XPlatform.RemoteCommunication;
 using CyveZo.App.Model.Managers;
 using CyveZo.App.Model.PairingProvider;
 using CyveZo.XPlatform.BleIdentifier;
@@ -22,6 +21,7 @@ using SmartApp.Core.Exceptions;
 using SmartApp.Core.Extensions;
 using SmartApp.Core.Helpers;
 using SmartApp.Core.Interfaces;
+using SmartApp.Core.Messages;
 using SmartApp.Core.Services.Locations;
 using SmartApp.Core.Services.Programs;
 using SmartApp.Core.Services.Presets;
@@ -35,7 +35,7 @@ namespace SmartApp.Core.Services.Connection
     /// The connection service is the primary interface for performing most high level actions
     /// regarding connecting and changing programs even on both devices.
     /// </summary>
-    public class ConnectionService : IConnectionService, IFirmwareUpdateService, ISupportsDiagnostic, CyveZo.App.BLE.XPlatform.RemoteCommunication.IXBLEInvoker, ITrustedBondService
+    public class ConnectionService : IConnectionService, IFirmwareUpdateService, ISupportsDiagnostic, BLE.XPlatform.RemoteCommunication.IXBLEInvoker, ITrustedBondService
     {
         private const int
             DETECTION_INTERVAL_IN_MILLISECONDS = 13000; // Error margin from 12000 (client side) to 14000 (server side)
@@ -779,10 +779,9 @@ namespace SmartApp.Core.Services.Connection
             var newProgram = new Program(basedOnProgram.Name, basedOnProgram.LinkTag, basedOnProgram.Side,
                 basedOnProgram.ProgramNumber, defaultIconPath, basedOnProgram.BassLevel, basedOnProgram.MiddleLevel,
                 basedOnProgram.TrebleLevel,
-                id: basedOnProgram.Id, isDemo: basedOnProgram.IsDemo,
+                isDemo: basedOnProgram.IsDemo,
                 programType: ProgramType.Original,
-                dynamicRange: null, internalNumber: 0, isInternal: false, isWireless: false, parentId: "",
-                linkedProgramId: "")
+                parentProgramId: "")
             {
                 ProgramType =
                     (basedOnProgram.ProgramType == ProgramType.Original ? ProgramType.Plus : ProgramType.PlusStreaming),
@@ -1523,9 +1522,7 @@ namespace SmartApp.Core.Services.Connection
                                     Helpers.IconHelper.DEMO_UDP_DEFAULT_ICON_PATH_LIST[i],
                                     0, 0, 0,
                                     id: program.Id, isDemo: program.IsDemo, programType: ProgramType.Original,
-                                    dynamicRange: null, internalNumber: 0, isInternal: false, isWireless: false,
-                                    parentId: "",
-                                    linkedProgramId: "")
+                                    parentProgramId: "")
                                 {
                                     ProgramType = program.ProgramType == ProgramType.Original
                                         ? ProgramType.Plus
@@ -2128,12 +2125,12 @@ namespace SmartApp.Core.Services.Connection
             if (side == Side.Right)
             {
                 return ((pairingProvider.Configuration == PairingConfiguration.Right) || (pairingProvider.Configuration == PairingConfiguration.BilateralInSameApp))
-                    || pairedHearingInstruments.Any(pairedHearingInstrument => pairedHearingInstrument.Side == CyveZo.App.Model.HearingInstrumentSide.Right);
+                    || pairedHearingInstruments.Any(pairedHearingInstrument => pairedHearingInstrument.Side == Model.HearingInstrumentSide.Right);
             }
             if (side == Side.Left)
             {
                 return ((pairingProvider.Configuration == PairingConfiguration.Left) || (pairingProvider.Configuration == PairingConfiguration.BilateralInSameApp))
-                    || pairedHearingInstruments.Any(pairedHearingInstrument => pairedHearingInstrument.Side == CyveZo.App.Model.HearingInstrumentSide.Left);
+                    || pairedHearingInstruments.Any(pairedHearingInstrument => pairedHearingInstrument.Side == Model.HearingInstrumentSide.Left);
             }
             return false;
         }
@@ -2278,7 +2275,7 @@ namespace SmartApp.Core.Services.Connection
             return false;
         }
 
-        public T Invoke<T>(CyveZo.App.BLE.XPlatform.RemoteCommunication.IXBLAction<T> action)
+        public T Invoke<T>(BLE.XPlatform.RemoteCommunication.IXBLAction<T> action)
         {
             return action.Invoke();
         }

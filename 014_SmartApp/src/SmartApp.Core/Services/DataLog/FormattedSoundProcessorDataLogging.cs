@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using CyveZo.App.HI.Sound;
 using SmartApp.Core.Attributes;
 
 namespace SmartApp.Core.Services.DataLog

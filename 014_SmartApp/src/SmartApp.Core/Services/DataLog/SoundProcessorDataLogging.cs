@@ -1,5 +1,4 @@
 using System.Linq;
-using CyveZo.App.HI.Sound;
 
 namespace SmartApp.Core.Services.DataLog
 {

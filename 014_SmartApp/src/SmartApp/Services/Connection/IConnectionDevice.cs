@@ -216,7 +216,7 @@ namespace SmartApp.Core.Services.Connection
         /// </summary>
         /// <param name="hearingInstrument">Hearing instrument.</param>
         /// <param name="isDemo">If set to <c>true</c> then this api should work in demo mode..</param>
-        Task SetHearingInstrument(IHearingInstrument hearingInstrument, bool isDemo);
+        Task SetHearingInstrument(Model.IHearingInstrument hearingInstrument, bool isDemo);
 
         /// <summary>
         /// Initiate a request to break the connection to a device, such as on app termination.
