@@ -7,8 +7,8 @@ namespace CyveZo.App.Model.Droid.Managers
     using Android.App;
     using Android.OS;
 
-    using Common;
-    using Common.Logging;
+    using global::Common;
+    using global::Common.Logging;
 
 
 

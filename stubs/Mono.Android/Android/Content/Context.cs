@@ -1,10 +1,17 @@
 // Stand-in for Android.Content (Mono.Android): the app's context, intents and broadcast receivers.
-// Broadcasts reach the receivers registered for their action on the main looper, as on the phone.
+// Broadcasts reach the receivers registered for their action on the main looper, as on the phone, and the receivers the
+// app declares in its manifest ([BroadcastReceiver(Enabled = true)] with an [IntentFilter] naming the action), each a new
+// instance as Android makes it. The system services are the phone's, one each for the process.
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using Android.App;
 using Android.Bluetooth;
 using Android.Content.PM;
+using Android.Content.Res;
 using Android.OS;
+using Android.Telephony;
 
 namespace Android.Content
 {
@@ -13,7 +20,29 @@ namespace Android.Content
         private static readonly List<(BroadcastReceiver Receiver, IntentFilter Filter, Context Context)> receivers =
             new List<(BroadcastReceiver, IntentFilter, Context)>();
 
+        public const string AlarmService = "alarm";
+        public const string KeyguardService = "keyguard";
+        public const string NotificationService = "notification";
+        public const string TelecomService = "telecom";
+        public const string TelephonyService = "phone";
+
+        private static readonly Dictionary<string, Java.Lang.Object> services = new Dictionary<string, Java.Lang.Object>
+        {
+            [AlarmService] = new AlarmManager(),
+            [KeyguardService] = new KeyguardManager(),
+            [NotificationService] = new NotificationManager(),
+            [TelephonyService] = new TelephonyManager()
+        };
+
         public virtual string PackageName => "com.cyvezo.smartapp";
+
+        public virtual PackageManager PackageManager => new PackageManager(PackageName);
+
+        public virtual ContentResolver ContentResolver => ContentResolver.Phone;
+
+        public virtual Resources Resources => Resources.Phone;
+
+        public virtual AssetManager Assets => AssetManager.App;
 
         public virtual ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode) => SharedPreferences.Named(name);
 
@@ -21,7 +50,8 @@ namespace Android.Content
 
         public virtual Java.Lang.Object GetSystemService(string name)
         {
-            return name == "bluetooth" ? new BluetoothManager(this) : null;
+            // "telecom" is the TelecomManager on a phone; the app names no member of it, so the stand-in has none.
+            return name == "bluetooth" ? new BluetoothManager(this) : services.TryGetValue(name, out var service) ? service : null;
         }
 
         public virtual Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter)
@@ -33,8 +63,8 @@ namespace Android.Content
             return null;
         }
 
-        /// <summary>The stand-in's phone grants every permission the app asks for.</summary>
-        public virtual Permission CheckSelfPermission(string permission) => Permission.Granted;
+        /// <summary>What the user has granted the app (see PackageManager's header: Granted unless a test set otherwise).</summary>
+        public virtual Permission CheckSelfPermission(string permission) => PackageManager.GetPermissionState(permission);
 
         public virtual void SendBroadcast(Intent intent) => Broadcast(intent);
 
@@ -49,6 +79,41 @@ namespace Android.Content
             {
                 new Handler(Looper.MainLooper).Post(() => target.Receiver.OnReceive(target.Context, intent));
             }
+            foreach (var declared in DeclaredReceivers(intent.Action))
+            {
+                new Handler(Looper.MainLooper).Post(() => ((BroadcastReceiver)Activator.CreateInstance(declared)).OnReceive(Application.Context, intent));
+            }
+        }
+
+        /// <summary>The manifest's receivers for an action: the enabled receiver classes of the loaded assemblies that filter it.</summary>
+        private static IEnumerable<Type> DeclaredReceivers(string action)
+        {
+            return AppDomain.CurrentDomain.GetAssemblies()
+                .Where(a => !a.IsDynamic && a.GetReferencedAssemblies().Any(r => r.Name == typeof(Context).Assembly.GetName().Name))
+                .SelectMany(a =>
+                {
+                    try
+                    {
+                        return a.GetTypes();
+                    }
+                    catch (ReflectionTypeLoadException e)
+                    {
+                        return e.Types.Where(t => t != null).ToArray();
+                    }
+                })
+                .Where(t => typeof(BroadcastReceiver).IsAssignableFrom(t) && !t.IsAbstract
+                    && t.GetCustomAttribute<BroadcastReceiverAttribute>()?.Enabled == true
+                    && t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions.Contains(action)));
+        }
+    }
+
+    /// <summary>The phone's content providers as the app reaches them; the app only reads the secure settings through it.</summary>
+    public sealed class ContentResolver : Java.Lang.Object
+    {
+        internal static readonly ContentResolver Phone = new ContentResolver();
+
+        private ContentResolver()
+        {
         }
     }
 

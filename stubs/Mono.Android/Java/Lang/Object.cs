@@ -7,6 +7,9 @@ namespace Java.Lang
     {
         public Class Class => Class.FromType(GetType());
 
+        /// <summary>A Java object read as a string (a Bundle's value): its text, as Java's toString gives it.</summary>
+        public static explicit operator string(Object value) => value?.ToString();
+
         public virtual void Dispose()
         {
         }

@@ -3,7 +3,7 @@ namespace CyveZo.App.Model.Droid.Managers.DeviceLocaleManager
     using Android.App;
     using Android.Telephony;
 
-    using Persistence;
+    using global::Persistence;
 
     public class DeviceLocaleManager : Model.Managers.DeviceLocaleManager.DeviceLocaleManager
     {
