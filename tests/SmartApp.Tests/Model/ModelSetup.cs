@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel;
 using System.IO;
 using BLE;
 using BLE.Droid;
@@ -25,20 +24,6 @@ namespace SmartApp.Tests.Model
     /// </summary>
     public static class ModelSetup
     {
-        private class ConnectionManagerConfiguration : IConnectionManagerConfiguration
-        {
-            public event PropertyChangedEventHandler PropertyChanged;
-            public bool DisconnectWhenGoingToBackground { get; set; }
-            public bool BLEConnectionEnabled => true;
-            public bool UseScanForDiscovery => false;
-            public bool UsePairedDevicesForDiscovery => false;
-        }
-
-        private class MobileDeviceCapabilities : IMobileDeviceCapabilities
-        {
-            public ConnectionMethod RequiredConnectionMethod => ConnectionMethod.BTLE;
-        }
-
         private static string Resource(string name)
         {
             using var reader = new StreamReader(System.Reflection.Assembly.Load("SmartApp.Core").GetManifestResourceStream($"SmartApp.Core.Resources.{name}"));
@@ -59,14 +44,14 @@ namespace SmartApp.Tests.Model
             Singleton.Set<IPairingProvider>(new LazySingletonFactory(() => new DroidPairingProvider(Singleton.Get<IPersistenceManager>().Result)));
             Singleton.Set<IHIPlatformDeviceManager>(new HIPlatformDeviceManagerFactory());
             Singleton.Set<ITracer>(new LazySingletonFactory(() => NoopTracerFactory.Create()));
-            Singleton.Set<IConnectionManagerConfiguration>(new LazySingletonFactory(() => new ConnectionManagerConfiguration()));
+            Singleton.Set<IConnectionManagerConfiguration>(new LazySingletonFactory(() => new SmartApp.Core.Configuration.ConnectionManagerConfiguration()));
 
             HearingInstrumentCheckerJSON.LoadHearingInstrumentCheckerJson(JsonConvert.DeserializeObject<Connectivity>(Resource("HearingInstrumentChecker.json")));
             Singleton.Set<IHearingModel>(new HearingModelFactory(true, true, Resource("DemoModeConfiguration.json"), DemoProgramName, new HearingInstrumentCheckerFactory()));
             Singleton.Set<IConnectionManager>(new ConnectionManagerFactory());
             Singleton.Set<IGATTDescriptionManager>(new BLENameManagerFactory());
             Singleton.Set<ConfigurationManager>(new ConfigurationManagerFactory(new ConfigurationData { EndpointDiscoveryServiceUrl = "EndpointDiscoveryServiceUrl" }));
-            Singleton.Set<IMobileDeviceCapabilities>(new LazySingletonFactory(() => new MobileDeviceCapabilities()));
+            Singleton.Set<IMobileDeviceCapabilities>(new LazySingletonFactory(() => new SmartApp.Core.MobileDeviceCapabilities()));
             Singleton.Set<LogManager>(new LazySingletonFactory(() => new LogManager((IMessagePresenter)null)));
         }
     }

@@ -5,7 +5,6 @@ using MvvmCross;
 using MvvmCross.Localization;
 using MvvmCross.Plugin.JsonLocalization;
 using MvvmCross.ViewModels;
-using MvvmCross.Base;
 
 #pragma warning disable CS0618
 

@@ -1,0 +1,79 @@
+using System;
+using System.IO;
+using Android.App;
+using Android.OS;
+using BLE;
+using BLE.Droid;
+using Common;
+using CyveZo.App.HI;
+using CyveZo.App.Model.Droid.Managers;
+using CyveZo.App.Model.Droid.PairingProvider;
+using CyveZo.App.Model.Managers;
+using CyveZo.App.Model.PairingProvider;
+using CyveZo.App.Tracing;
+using MvvmCross;
+using Persistence;
+using Persistence.Droid;
+using SmartApp.Core.Configuration;
+using SmartApp.Core.Interfaces;
+using SmartApp.Core.Services.ContentHandler;
+using SmartApp.Core.Services.Connection;
+using SmartApp.Core.Services.Locations;
+using SmartApp.Core.Services.Notifications;
+using SmartApp.Core.Services.Programs;
+using SmartApp.Core.Services.Settings;
+using SmartApp.Core.Services.Tracking;
+using SmartApp.View.Droid.Services;
+using SmartApp.View.Droid.Services.ContentHandler;
+using SmartApp.View.Droid.Services.Settings;
+using SmartApp.ViewModel;
+
+namespace SmartApp.Droid
+{
+    /// <summary>
+    /// The start of the app: what the MvvmCross set-up of the Android head did. It installs the platform managers,
+    /// registers the platform and core services, creates the app (which runs InitApp), loads the texts and starts
+    /// Bluetooth.
+    /// </summary>
+    public class MainActivity : Activity
+    {
+        protected override void OnCreate(Bundle savedInstanceState)
+        {
+            base.OnCreate(savedInstanceState);
+            var context = Android.App.Application.Context;
+
+            Singleton.Set<IPersistenceManager>(new PersistenceDroidManagerFactory(context));
+            Singleton.Set<IBLEManager>(new BLEDroidManagerFactory(context));
+            Singleton.Set<IPairingProvider>(new LazySingletonFactory(() => new DroidPairingProvider(Singleton.Get<IPersistenceManager>().Result)));
+            Singleton.Set<IAppStateManager>(new AppStateManagerFactory());
+            Singleton.Set<IHIPlatformDeviceManager>(new HIPlatformDeviceManagerFactory());
+            Singleton.Set<ITracer>(new LazySingletonFactory(() => NoopTracerFactory.Create()));
+            Singleton.Set<Model.IConnectionManagerConfiguration>(new LazySingletonFactory(() => new ConnectionManagerConfiguration()));
+
+            var settingsService = new SettingsService(context, Singleton.Get<IPersistenceManager>().Result);
+            Mvx.IoCProvider.RegisterSingleton<ISettingsService>(settingsService);
+            Mvx.IoCProvider.RegisterSingleton<IAccountSettingsService>(settingsService);
+            Mvx.IoCProvider.RegisterSingleton<IEnvironmentConfigurationService>(settingsService);
+            Mvx.IoCProvider.RegisterSingleton<IExceptionTrackingService>(new ExceptionTrackingService());
+            var dataFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), context.PackageName);
+            Mvx.IoCProvider.RegisterSingleton<IProgramRepository>(new ProgramRepository(dataFolder));
+            Mvx.IoCProvider.RegisterSingleton<ILocationRepository>(new LocationRepository(dataFolder));
+            Mvx.IoCProvider.RegisterSingleton<IFeatureConfiguration>(new FeatureConfiguration(settingsService));
+            Mvx.IoCProvider.RegisterSingleton<INotificationService>(new NotificationService());
+            Mvx.IoCProvider.RegisterSingleton<IHtmlContentHandler>(new HtmlContentHandler(Assets));
+
+            var app = new App(true, true);
+
+            var connectionService = new ConnectionService(() => Mvx.IoCProvider.Resolve<Model.IFirmwareUpdateManager>());
+            Mvx.IoCProvider.RegisterSingleton<IConnectionService>(connectionService);
+            Mvx.IoCProvider.RegisterSingleton<IFirmwareUpdateService>(connectionService);
+            Mvx.IoCProvider.RegisterSingleton<ISupportsDiagnostic>(connectionService);
+            Mvx.IoCProvider.RegisterSingleton<ITrustedBondService>(connectionService);
+            Mvx.IoCProvider.RegisterSingleton<IBadgeService>(new BadgeService());
+
+            app.Initialize();
+            Application.RegisterActivityLifecycleCallbacks(new AppStateActivityLifecycleCallbacks(Mvx.IoCProvider.Resolve<IAppStateManager>()));
+            connectionService.InitializeBle(() => Singleton.Get<IConnectionStateManager>().Result);
+        }
+    }
+}
