@@ -1,9 +1,11 @@
 // Stand-in for Xamarin.Essentials' Permissions on Android: a permission is a set of Android permissions; it is
-// granted once each runtime one among them was requested (the user here always accepts), install-time ones
-// always are. What was granted holds for the life of the process.
-using System.Collections.Concurrent;
+// granted when the app holds each runtime one among them (Context.CheckSelfPermission of the Android stand-in),
+// install-time ones always are. A request shows no dialog: the user answers as the phone's permission state says
+// (granted unless a test refused it), so Essentials and Android agree.
 using System.Linq;
 using System.Threading.Tasks;
+using Android.App;
+using Android.Content.PM;
 
 namespace Xamarin.Essentials
 {
@@ -15,8 +17,6 @@ namespace Xamarin.Essentials
 
     public static class Permissions
     {
-        private static readonly ConcurrentDictionary<string, bool> granted = new ConcurrentDictionary<string, bool>();
-
         public static Task<PermissionStatus> CheckStatusAsync<TPermission>() where TPermission : BasePermission, new()
             => new TPermission().CheckStatusAsync();
 
@@ -36,18 +36,12 @@ namespace Xamarin.Essentials
 
             public override Task<PermissionStatus> CheckStatusAsync()
             {
-                var all = RequiredPermissions.All(p => !p.isRuntime || granted.ContainsKey(p.androidPermission));
+                var all = RequiredPermissions.All(p => !p.isRuntime
+                    || Application.Context.CheckSelfPermission(p.androidPermission) == Permission.Granted);
                 return Task.FromResult(all ? PermissionStatus.Granted : PermissionStatus.Denied);
             }
 
-            public override Task<PermissionStatus> RequestAsync()
-            {
-                foreach (var permission in RequiredPermissions.Where(p => p.isRuntime))
-                {
-                    granted[permission.androidPermission] = true;
-                }
-                return CheckStatusAsync();
-            }
+            public override Task<PermissionStatus> RequestAsync() => CheckStatusAsync();
         }
 
         public class LocationWhenInUse : BasePlatformPermission
@@ -56,6 +50,16 @@ namespace Xamarin.Essentials
             {
                 ("android.permission.ACCESS_COARSE_LOCATION", true),
                 ("android.permission.ACCESS_FINE_LOCATION", true),
+            };
+        }
+
+        public class LocationAlways : BasePlatformPermission
+        {
+            public override (string androidPermission, bool isRuntime)[] RequiredPermissions => new[]
+            {
+                ("android.permission.ACCESS_COARSE_LOCATION", true),
+                ("android.permission.ACCESS_FINE_LOCATION", true),
+                ("android.permission.ACCESS_BACKGROUND_LOCATION", true),
             };
         }
     }

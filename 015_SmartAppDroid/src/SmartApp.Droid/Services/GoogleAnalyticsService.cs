@@ -4,6 +4,7 @@ using MvvmCross;
 using MvvmCross.Plugin.Messenger;
 using SmartApp.Core;
 using SmartApp.Core.Helpers;
+using SmartApp.Core.Messages;
 using SmartApp.Core.Services.Connection;
 using SmartApp.Core.Services.Tracking;
 using System;
@@ -41,7 +42,7 @@ namespace SmartApp.View.Droid.Services
         {
             try
             {
-                if (message.Status == DeviceUpdateState.BatteryLevel)
+                if (message.Status == DeviceUpdateState.BatteryChange)
                 {
                     var connectionService = Mvx.IoCProvider.Resolve<IConnectionService>();
 

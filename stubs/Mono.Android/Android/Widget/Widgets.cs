@@ -1,6 +1,6 @@
 // Stand-in for the Android.Widget views the app builds on (Mono.Android): the relative layout (its children keep the
 // bounds they are laid out with: the stand-in measures nothing) and the seek bar (a progress from 0 to Max; each change
-// raises ProgressChanged, FromUser false when the code set it).
+// raises ProgressChanged, FromUser false when the code set it; a drag by the user ends with StopTrackingTouch).
 using System;
 using Android.Content;
 using Android.Runtime;
@@ -94,6 +94,16 @@ namespace Android.Widget
             public bool FromUser { get; }
         }
 
+        public class StopTrackingTouchEventArgs : EventArgs
+        {
+            public StopTrackingTouchEventArgs(SeekBar seekBar)
+            {
+                SeekBar = seekBar;
+            }
+
+            public SeekBar SeekBar { get; }
+        }
+
         public SeekBar(Context context) : base(context)
         {
         }
@@ -112,8 +122,15 @@ namespace Android.Widget
 
         public event EventHandler<ProgressChangedEventArgs> ProgressChanged;
 
-        /// <summary>Stand-in only: the user drags the thumb to a progress.</summary>
-        public void Drag(int progress) => SetProgress(progress, true);
+        /// <summary>The user has let go of the thumb.</summary>
+        public event EventHandler<StopTrackingTouchEventArgs> StopTrackingTouch;
+
+        /// <summary>Stand-in only: the user drags the thumb to a progress and lets go of it.</summary>
+        public void Drag(int progress)
+        {
+            SetProgress(progress, true);
+            StopTrackingTouch?.Invoke(this, new StopTrackingTouchEventArgs(this));
+        }
 
         private protected override void OnProgressChanged(int progress, bool fromUser) =>
             ProgressChanged?.Invoke(this, new ProgressChangedEventArgs(this, progress, fromUser));

@@ -36,27 +36,27 @@ namespace SmartApp.View.Droid.Services.ContentHandler
             {
                 case HtmlContentType.TermsOfUse:
                     return "Content/Html/Information/terms_of_use_en-gb.html";
-                case HtmlContentType.TroubleShooting:
+                case HtmlContentType.Troubleshooting:
                     return "Content/Html/Troubleshooting/" + deviceType.ToString().ToLowerInvariant() + ".html";
-                case HtmlContentType.About:
+                case HtmlContentType.AboutWithOtc:
                     return "Content/Html/Information/about_en-gb.html";
-                case HtmlContentType.AboutWithoutOTC:
+                case HtmlContentType.AboutWithoutOtc:
                     return "Content/Html/Information/about_without_OTC_en-gb.html";
-                case HtmlContentType.EndUserLicenseAgreement:
+                case HtmlContentType.Privacy:
                     return "Content/Html/Information/privacy_en-gb.html";
-                case HtmlContentType.PostScanContentAgreement:
+                case HtmlContentType.TermsAgreement:
                     return "Content/Html/Information/termsagreement_en-gb.html";
-                case HtmlContentType.Welcome:
+                case HtmlContentType.WelcomeWithOtc:
                     return "Content/Html/Information/welcome_en-gb.html";
-                case HtmlContentType.WelcomeWithoutOTC:
+                case HtmlContentType.WelcomeWithoutOtc:
                     return "Content/Html/Information/welcome_without_OTC_en-gb.html";
-                case HtmlContentType.ThirdPartySoftwareNotices:
+                case HtmlContentType.Attribution:
                     return "Content/Html/Information/attribution_en-gb.html";
-                case HtmlContentType.ThirdPartySoftwareNoticesChina:
+                case HtmlContentType.AttributionChina:
                     return "Content/Html/Information/attribution_china.html";        
-                case HtmlContentType.LiveAssistChecklist:
+                case HtmlContentType.RemoteLiveAssistChecklist:
                     return "Content/Html/Information/remoteLiveAssistChecklist_en-gb.html";
-                case HtmlContentType.LiveAssistChecklistStart:
+                case HtmlContentType.RemoteLiveAssistChecklistStart:
                     return "Content/Html/Information/remoteLiveAssistChecklistStart_en-gb.html";
                 default:
                     return "";
