@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using Android.App;
 using Android.OS;
@@ -12,6 +13,7 @@ using CyveZo.App.Model.Managers;
 using CyveZo.App.Model.PairingProvider;
 using CyveZo.App.Tracing;
 using MvvmCross;
+using MvvmCross.Plugin.JsonLocalization;
 using Persistence;
 using Persistence.Droid;
 using SmartApp.Core.Configuration;
@@ -32,8 +34,8 @@ namespace SmartApp.Droid
 {
     /// <summary>
     /// The start of the app: what the MvvmCross set-up of the Android head did. It installs the platform managers,
-    /// registers the platform and core services, creates the app (which runs InitApp), loads the texts and starts
-    /// Bluetooth.
+    /// registers the platform and core services, creates the app (which runs InitApp), loads the texts of the phone's
+    /// language and starts Bluetooth.
     /// </summary>
     public class MainActivity : Activity
     {
@@ -72,6 +74,7 @@ namespace SmartApp.Droid
             Mvx.IoCProvider.RegisterSingleton<IBadgeService>(new BadgeService());
 
             app.Initialize();
+            Mvx.IoCProvider.Resolve<IMvxTextProviderBuilder>().LoadResources(CultureInfo.CurrentUICulture.Name);
             Application.RegisterActivityLifecycleCallbacks(new AppStateActivityLifecycleCallbacks(Mvx.IoCProvider.Resolve<IAppStateManager>()));
             connectionService.InitializeBle(() => Singleton.Get<IConnectionStateManager>().Result);
         }

@@ -6,6 +6,8 @@ namespace SmartApp.Core.Enumerations
         GPS,
         SimCard,
         DeviceCountry,
-        DeviceLanguage
+        DeviceLanguage,
+        LocationSimCard = SimCard,
+        LocationFallbackDevice = DeviceCountry
     }
 }

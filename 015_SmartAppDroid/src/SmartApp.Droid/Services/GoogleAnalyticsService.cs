@@ -42,7 +42,7 @@ namespace SmartApp.View.Droid.Services
         {
             try
             {
-                if (message.Status == DeviceUpdateState.BatteryChange)
+                if (message.Status == DeviceUpdateState.BatteryLevel)
                 {
                     var connectionService = Mvx.IoCProvider.Resolve<IConnectionService>();
 

@@ -69,6 +69,8 @@ namespace SmartApp.Core.Services.Connection
         /// <summary>
         /// If a data log property has been updated.
         /// </summary>
-        DataLogChanged
+        DataLogChanged,
+
+        BatteryLevel = BatteryChange
     }
 }

@@ -14,6 +14,17 @@ namespace SmartApp.Core.Services.ContentHandler
         AttributionChina,
         RemoteLiveAssistChecklistStart,
         RemoteLiveAssistChecklist,
-        TermsAgreement
+        TermsAgreement,
+        TroubleShooting = Troubleshooting,
+        About = AboutWithOtc,
+        AboutWithoutOTC = AboutWithoutOtc,
+        EndUserLicenseAgreement = Privacy,
+        PostScanContentAgreement = TermsAgreement,
+        Welcome = WelcomeWithOtc,
+        WelcomeWithoutOTC = WelcomeWithoutOtc,
+        ThirdPartySoftwareNotices = Attribution,
+        ThirdPartySoftwareNoticesChina = AttributionChina,
+        LiveAssistChecklist = RemoteLiveAssistChecklist,
+        LiveAssistChecklistStart = RemoteLiveAssistChecklistStart
     }
 }

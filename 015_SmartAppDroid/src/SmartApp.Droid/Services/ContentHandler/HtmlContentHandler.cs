@@ -36,27 +36,27 @@ namespace SmartApp.View.Droid.Services.ContentHandler
             {
                 case HtmlContentType.TermsOfUse:
                     return "Content/Html/Information/terms_of_use_en-gb.html";
-                case HtmlContentType.Troubleshooting:
+                case HtmlContentType.TroubleShooting:
                     return "Content/Html/Troubleshooting/" + deviceType.ToString().ToLowerInvariant() + ".html";
-                case HtmlContentType.AboutWithOtc:
+                case HtmlContentType.About:
                     return "Content/Html/Information/about_en-gb.html";
-                case HtmlContentType.AboutWithoutOtc:
+                case HtmlContentType.AboutWithoutOTC:
                     return "Content/Html/Information/about_without_OTC_en-gb.html";
-                case HtmlContentType.Privacy:
+                case HtmlContentType.EndUserLicenseAgreement:
                     return "Content/Html/Information/privacy_en-gb.html";
-                case HtmlContentType.TermsAgreement:
+                case HtmlContentType.PostScanContentAgreement:
                     return "Content/Html/Information/termsagreement_en-gb.html";
-                case HtmlContentType.WelcomeWithOtc:
+                case HtmlContentType.Welcome:
                     return "Content/Html/Information/welcome_en-gb.html";
-                case HtmlContentType.WelcomeWithoutOtc:
+                case HtmlContentType.WelcomeWithoutOTC:
                     return "Content/Html/Information/welcome_without_OTC_en-gb.html";
-                case HtmlContentType.Attribution:
+                case HtmlContentType.ThirdPartySoftwareNotices:
                     return "Content/Html/Information/attribution_en-gb.html";
-                case HtmlContentType.AttributionChina:
+                case HtmlContentType.ThirdPartySoftwareNoticesChina:
                     return "Content/Html/Information/attribution_china.html";        
-                case HtmlContentType.RemoteLiveAssistChecklist:
+                case HtmlContentType.LiveAssistChecklist:
                     return "Content/Html/Information/remoteLiveAssistChecklist_en-gb.html";
-                case HtmlContentType.RemoteLiveAssistChecklistStart:
+                case HtmlContentType.LiveAssistChecklistStart:
                     return "Content/Html/Information/remoteLiveAssistChecklistStart_en-gb.html";
                 default:
                     return "";

@@ -90,8 +90,8 @@ namespace SmartApp.View.Droid.Services.Settings
             {
                 TelephonyManager telephonyManager = applicationContext.GetSystemService(Context.TelecomService) as TelephonyManager;
                 return telephonyManager != null ? 
-                    new DeviceCountry(telephonyManager.SimCountryIso.ToUpperInvariant(), LocationResolverType.SimCard)  : 
-                    new DeviceCountry(applicationContext.Resources.Configuration.Locales.Get(0).Country.ToUpperInvariant(), LocationResolverType.DeviceCountry);
+                    new DeviceCountry(telephonyManager.SimCountryIso.ToUpperInvariant(), LocationResolverType.LocationSimCard)  : 
+                    new DeviceCountry(applicationContext.Resources.Configuration.Locales.Get(0).Country.ToUpperInvariant(), LocationResolverType.LocationFallbackDevice);
             }
         }
 
@@ -99,7 +99,7 @@ namespace SmartApp.View.Droid.Services.Settings
         {
             get
             { 
-                return new DeviceLocale(applicationContext.Resources.Configuration.Locales.Get(0).ToString(), LocationResolverType.DeviceLanguage);
+                return new DeviceLocale(applicationContext.Resources.Configuration.Locales.Get(0).ToString(), LocationResolverType.LocationFallbackDevice);
             }
         }
 

@@ -1,0 +1,179 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Android.OS;
+using Common;
+using CyveZo.App.Model.Managers;
+using Model;
+using MvvmCross;
+using MvvmCross.Localization;
+using SmartApp.Core;
+using SmartApp.Core.Services.Connection;
+using SmartApp.Core.Services.Locations;
+using SmartApp.Core.Services.Presets;
+using SmartApp.Core.Services.Programs;
+using SmartApp.Core.Services.Settings;
+using SmartApp.Droid;
+using Xunit;
+using Program = SmartApp.Core.Services.Programs.Program;
+
+namespace SmartApp.Tests.App
+{
+    public class AppTests
+    {
+        /// <summary>
+        /// The phone starts the app: MainActivity is created, started and resumed on the main looper. A fresh install has
+        /// no settings and no stored programs yet.
+        /// </summary>
+        internal static void Launch(bool freshInstall = true)
+        {
+            if (freshInstall)
+            {
+                var context = Android.App.Application.Context;
+                context.DeleteSharedPreferences(context.PackageName + "_preferences");
+                Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateTempSubdirectory("smartapp").FullName);
+            }
+            OnMainThread(() =>
+            {
+                var activity = new MainActivity();
+                activity.PerformCreate(null);
+                activity.PerformStart();
+                activity.PerformResume();
+            });
+        }
+
+        /// <summary>Runs on the app's main thread, as the screens do, and waits for it.</summary>
+        internal static void OnMainThread(Action action)
+        {
+            Exception failed = null;
+            var done = new ManualResetEventSlim();
+            new Handler(Looper.MainLooper).Post(() =>
+            {
+                try
+                {
+                    action();
+                }
+                catch (Exception e)
+                {
+                    failed = e;
+                }
+                done.Set();
+            });
+            Assert.True(done.Wait(30000), "the main thread did not answer");
+            if (failed != null)
+            {
+                throw new AggregateException(failed);
+            }
+        }
+
+        internal static async Task WaitUntil(Func<bool> condition, int seconds = 20)
+        {
+            for (var waited = 0; !condition(); waited += 100)
+            {
+                Assert.True(waited < seconds * 1000, "timed out");
+                await Task.Delay(100);
+            }
+        }
+
+        private static async Task<IConnectionService> ConnectDemo()
+        {
+            Launch();
+            var connectionService = Mvx.IoCProvider.Resolve<IConnectionService>();
+            OnMainThread(() => connectionService.SetDemoMode(true));
+            await connectionService.Connect(true);
+            await WaitUntil(() => connectionService.Devices.Values.All(d => d.State == SoundProcessorState.Connected));
+            return connectionService;
+        }
+
+        [Fact]
+        public void StartUpRunsInitAppLoadsTheTextsAndKeepsSettingsAndProgramsOverARestart()
+        {
+            Launch();
+
+            Assert.True(Singleton.Get<IAppStateManager>().Result.IsAppActive);
+            Assert.NotNull(Mvx.IoCProvider.Resolve<IPresetRepository>().GetPreset(1));
+            Assert.False(string.IsNullOrEmpty(new MvxLanguageBinder("General", "Common").GetText("Link.Privacy")));
+            Mvx.IoCProvider.Resolve<ISettingsService>().RecipientCountry = "DK";
+            var programs = Mvx.IoCProvider.Resolve<IProgramRepository>();
+            programs.SwitchToRepository(ProgramRepositoryType.Standard);
+            programs.Insert(new Program("Everyday", "", ProgramSide.Left, 1, "sp_program_1_wht", 0, 0, 0, null, false));
+
+            Launch(freshInstall: false);
+
+            Assert.Equal("DK", Mvx.IoCProvider.Resolve<ISettingsService>().RecipientCountry);
+            programs = Mvx.IoCProvider.Resolve<IProgramRepository>();
+            programs.SwitchToRepository(ProgramRepositoryType.Standard);
+            Assert.Equal("sp_program_1_default", programs.Programs.Single().IconPathNormal);
+        }
+
+        [Fact]
+        public async Task DemoSoundProcessorsConnectAndTakeProgramsVolumesPresetsAndMelodies()
+        {
+            var connectionService = await ConnectDemo();
+            var hearingSystem = Singleton.Get<IHearingModel>().Result.CurrentHearingSystem;
+            var melodies = new List<HearingInstrumentMelody>();
+            hearingSystem.HILeft.PropertyChanged += (sender, e) =>
+            {
+                if (e.PropertyName == nameof(IHearingInstrument.Melody))
+                {
+                    melodies.Add(hearingSystem.HILeft.Melody);
+                }
+            };
+            var left = connectionService.Devices[Side.Left];
+            var program = Mvx.IoCProvider.Resolve<IProgramRepository>().Programs.First(p => p.Side != ProgramSide.Right && !p.IsActive);
+
+            OnMainThread(() =>
+            {
+                connectionService.ChangeProgram(program.Id);
+                left.VolumeLevel = left.VolumeLevel - 1;
+                left.VolumeMute = true;
+                left.ApplyPreset(Mvx.IoCProvider.Resolve<IPresetRepository>().GetPreset(2));
+            });
+            await connectionService.PlayMelody(Melody.LowBatteryWarning);
+
+            Assert.Equal(program.ProgramNumber - 1, (int)hearingSystem.HILeft.SelectedProgramIndex);
+            Assert.True(left.VolumeMute);
+            Assert.Contains(HearingInstrumentMelody.LowBatteryWarning, melodies);
+        }
+
+        [Fact]
+        public async Task AUserDefinedProgramIsCreatedActivatedKeptOverARestartAndDeletedWithItsLocation()
+        {
+            var connectionService = await ConnectDemo();
+            var programs = Mvx.IoCProvider.Resolve<IProgramRepository>();
+            var locations = Mvx.IoCProvider.Resolve<ILocationRepository>();
+            var basedOn = programs.Programs.First();
+            var location = new Location("Home", 55.68, 12.57, 100);
+            locations.Insert(location);
+
+            OnMainThread(() => connectionService.CreateAddAndActivateNewUserDefinedProgram(basedOn, "udp_icon_everyday_default", location, "At home"));
+
+            var created = programs.Programs.Single(p => p.Name == "At home");
+            Assert.NotEqual(basedOn.Id, created.Id);
+            Assert.Equal(created.Id, locations.GetByProgramId(created.Id).ProgramId);
+
+            Launch(freshInstall: false);
+            programs = Mvx.IoCProvider.Resolve<IProgramRepository>();
+            locations = Mvx.IoCProvider.Resolve<ILocationRepository>();
+            created = programs.GetById(created.Id);
+            Assert.Equal("At home", created.Name);
+
+            locations.Delete(locations.GetByProgramId(created.Id));
+            programs.Delete(created);
+            Assert.Null(programs.GetById(created.Id));
+            Assert.Null(locations.GetByProgramId(created.Id));
+        }
+
+        [Fact]
+        public async Task APresetWithACutOffOutsideTheAllowedSetIsRefused()
+        {
+            var connectionService = await ConnectDemo();
+            var preset = new PresetRepository("[{\"Id\": 1, \"ProgramType\": \"Everyday\", \"Name\": \"Odd\", \"IsMiddleSupported\": false, \"FirstCutOffFrequency\": 800, \"BassOffSet\": 1, \"TrebleOffset\": 1}]").GetPreset(1);
+
+            Assert.ThrowsAny<ArgumentException>(() => connectionService.Devices[Side.Left].ApplyPreset(preset));
+        }
+    }
+}
