@@ -42,6 +42,7 @@ namespace SmartApp.Droid
         protected override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
+            Xamarin.Essentials.Platform.Init(this, savedInstanceState);
             var context = Android.App.Application.Context;
 
             Singleton.Set<IPersistenceManager>(new PersistenceDroidManagerFactory(context));
@@ -72,6 +73,7 @@ namespace SmartApp.Droid
             Mvx.IoCProvider.RegisterSingleton<ISupportsDiagnostic>(connectionService);
             Mvx.IoCProvider.RegisterSingleton<ITrustedBondService>(connectionService);
             Mvx.IoCProvider.RegisterSingleton<IBadgeService>(new BadgeService());
+            Mvx.IoCProvider.RegisterSingleton<IDetectionService>(new DetectionService(Mvx.IoCProvider.GetSingleton<IBLEManager>()));
 
             app.Initialize();
             Mvx.IoCProvider.Resolve<IMvxTextProviderBuilder>().LoadResources(CultureInfo.CurrentUICulture.Name);

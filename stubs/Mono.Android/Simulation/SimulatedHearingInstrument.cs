@@ -24,6 +24,9 @@ namespace Simulation
         private static readonly Guid FitProtocolConfig = Guid.Parse("E09369EC-150B-40B0-ABD5-841CA383D7FA");
         private const string ProgramNameSelector = "CyveZo.App.HI.GN.GNProgramNameSelector";
         private const string ProgramName = "CyveZo.App.HI.GN.GNProgramName";
+        private const string LeftRight = "CyveZo.App.HI.GN.GNLeftRight";
+        private const byte ManufacturerData = 0xFF;
+        private const int BrandReceiverConfiguration = 8;
         private const string StartDfu = "CyveZo.App.HI.GN.GNStartDFU";
         private const string FirmwareRevision = "CyveZo.App.HI.DevInfo.DevInfoFWRevision";
         private const string SerialNumber = "CyveZo.App.HI.DevInfo.DevInfoSerialNumber";
@@ -96,6 +99,24 @@ namespace Simulation
                 {
                     return _commands.ToList();
                 }
+            }
+        }
+
+        /// <summary>A GN instrument advertises the side it holds (bit 0 of the brand/receiver byte of its manufacturer data: 1 is left).</summary>
+        internal override byte[] AdvertisementRecord
+        {
+            get
+            {
+                var record = base.AdvertisementRecord.ToArray();
+                for (var at = 0; at < record.Length && _attributes.Any(a => a.RefName == LeftRight); at += record[at] + 1)
+                {
+                    if (record[at + 1] == ManufacturerData && record[at] > BrandReceiverConfiguration + 1)
+                    {
+                        var side = at + 2 + BrandReceiverConfiguration;
+                        record[side] = (byte)((record[side] & ~1) | (Value(LeftRight)[0] == 0 ? 1 : 0));
+                    }
+                }
+                return record;
             }
         }
 

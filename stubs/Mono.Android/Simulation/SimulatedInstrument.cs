@@ -17,6 +17,7 @@ namespace Simulation
         private static readonly List<SimulatedInstrument> inRange = new List<SimulatedInstrument>();
         private static readonly Guid ClientCharacteristicConfiguration = InstrumentDescription.ParseUuid("2902");
         private readonly List<SimulatedService> services = new List<SimulatedService>();
+        private readonly byte[] advertisementRecord;
         private readonly Dictionary<BluetoothGatt, HashSet<SimulatedCharacteristic>> _links = new Dictionary<BluetoothGatt, HashSet<SimulatedCharacteristic>>();
 
         public SimulatedInstrument(InstrumentDescription description, string address = null)
@@ -26,7 +27,7 @@ namespace Simulation
             Rssi = description.Rssi;
             MaxMtu = description.MaxMtu;
             AdvertiseFlags = description.Advertisement.Flags;
-            AdvertisementRecord = description.AdvertisementRecord();
+            advertisementRecord = description.AdvertisementRecord();
             services.AddRange(description.Services.Select(s => new SimulatedService(this, s)));
         }
 
@@ -68,7 +69,7 @@ namespace Simulation
         public bool Bonded { get; private set; }
         public IReadOnlyList<SimulatedService> Services => services;
         internal int AdvertiseFlags { get; }
-        internal byte[] AdvertisementRecord { get; }
+        internal virtual byte[] AdvertisementRecord => advertisementRecord;
 
         public SimulatedCharacteristic Characteristic(Guid uuid) => Services.SelectMany(s => s.Characteristics).First(c => c.Uuid == uuid);
 

@@ -13,10 +13,13 @@ using MvvmCross.Localization;
 using SmartApp.Core;
 using SmartApp.Core.Services.Connection;
 using SmartApp.Core.Services.Locations;
+using SmartApp.Core.Services.Notifications;
 using SmartApp.Core.Services.Presets;
 using SmartApp.Core.Services.Programs;
 using SmartApp.Core.Services.Settings;
 using SmartApp.Droid;
+using SmartApp.Tests.BLE;
+using SmartApp.Tests.Model;
 using Xunit;
 using Program = SmartApp.Core.Services.Programs.Program;
 
@@ -168,12 +171,87 @@ namespace SmartApp.Tests.App
         }
 
         [Fact]
+        public async Task ConnectingWithBluetoothOffEndsInTheBluetoothOffStatus()
+        {
+            Launch();
+            var connectionService = Mvx.IoCProvider.Resolve<IConnectionService>();
+            OnMainThread(() => connectionService.SetDemoMode(false));
+            Android.Bluetooth.BluetoothAdapter.DefaultAdapter.Disable();
+            try
+            {
+                await WaitUntil(() => !connectionService.IsBluetoothEnabled);
+                await connectionService.Connect(true);
+
+                await WaitUntil(() => connectionService.CurrentConnectionStatus == ConnectionProgressStatus.BluetoothStateOff);
+                Assert.All(connectionService.Devices.Values, device => Assert.Equal(SoundProcessorState.Disconnected, device.State));
+            }
+            finally
+            {
+                Android.Bluetooth.BluetoothAdapter.DefaultAdapter.Enable();
+            }
+        }
+
+        [Fact]
         public async Task APresetWithACutOffOutsideTheAllowedSetIsRefused()
         {
             var connectionService = await ConnectDemo();
             var preset = new PresetRepository("[{\"Id\": 1, \"ProgramType\": \"Everyday\", \"Name\": \"Odd\", \"IsMiddleSupported\": false, \"FirstCutOffFrequency\": 800, \"BassOffSet\": 1, \"TrebleOffset\": 1}]").GetPreset(1);
 
             Assert.ThrowsAny<ArgumentException>(() => connectionService.Devices[Side.Left].ApplyPreset(preset));
+        }
+
+        [Fact]
+        public async Task TheSimulatedPairIsDetectedBondedThroughTheTrustedBondStagesReportedControlledAndUpdated()
+        {
+            using var pair = new LiveModelTests.Pair("7C:A1:5D:00:36:01", "7C:A1:5D:00:36:02");
+            Launch();
+            pair.Connection = Singleton.Get<IConnectionManager>().Result;
+            Mvx.IoCProvider.Resolve<ISettingsService>().RecipientCountry = "DK";
+            var detection = Mvx.IoCProvider.Resolve<IDetectionService>();
+            var connectionService = Mvx.IoCProvider.Resolve<IConnectionService>();
+            var trustedBond = Mvx.IoCProvider.Resolve<ITrustedBondService>();
+            var stages = new List<TrustedBondStage>();
+            trustedBond.TrustedBondStateChanged += (sender, e) => stages.Add(trustedBond.CurrentStage);
+
+            OnMainThread(() =>
+            {
+                connectionService.SetDemoMode(false);
+                detection.StartScanning();
+            });
+            await WaitUntil(() => detection.DetectedSoundProcessors.Count(d => d.Guid == DroidBLE.Uuid(pair.Left) || d.Guid == DroidBLE.Uuid(pair.Right)) == 2);
+            await detection.StopScanning();
+            var left = detection.DetectedSoundProcessors.Single(d => d.Guid == DroidBLE.Uuid(pair.Left));
+            var right = detection.DetectedSoundProcessors.Single(d => d.Guid == DroidBLE.Uuid(pair.Right));
+            Assert.Equal((Side.Left, Side.Right, "Baha6"), (left.Side, right.Side, left.Model));
+            await detection.CreateBond(left, right);
+            OnMainThread(() =>
+            {
+                trustedBond.StartProcedure();
+                connectionService.Connect(left, right);
+            });
+            await WaitUntil(() => connectionService.Devices.Values.All(d => d.State == SoundProcessorState.Connected), 60);
+
+            Assert.Equal(TrustedBondStage.TrustedConnected, stages.Last());
+            Assert.True(stages.IndexOf(TrustedBondStage.StartingTrustedBond) < stages.IndexOf(TrustedBondStage.TrustedConnected));
+            var device = connectionService.Devices[Side.Left];
+            Assert.Equal(("00170123456", "Baha6", "1.4.2", BatteryLevel.High), (device.SerialNumber, device.Model, device.FirmwareVersion, device.BatteryLevel));
+
+            var programs = Mvx.IoCProvider.Resolve<IProgramRepository>();
+            Func<Program, bool> secondOnTheLeft = p => p.ProgramNumber == 2 && p.Side != ProgramSide.Right;
+            await WaitUntil(() => programs.Programs.Any(secondOnTheLeft), 40);
+            OnMainThread(() => connectionService.ChangeProgram(programs.Programs.First(secondOnTheLeft).Id));
+            await WaitUntil(() => pair.Left.Value("CyveZo.App.HI.GN.GNCurrentActiveProgram")[0] == 1);
+
+            Assert.True(connectionService.IsFirmwareUpdateAvailable(Side.Left));
+            Mvx.IoCProvider.Resolve<IBadgeService>().UpdateBadgeNotification();
+            var drawer = (Android.App.NotificationManager)Android.App.Application.Context.GetSystemService(Android.Content.Context.NotificationService);
+            Assert.Equal(2, Assert.Single(drawer.GetActiveNotifications()).Notification.Number);
+            var firmwareUpdate = Mvx.IoCProvider.Resolve<IFirmwareUpdateService>();
+            var percentages = new List<int>();
+            firmwareUpdate.PercentageCompleteChanged += (sender, e) => percentages.Add(firmwareUpdate.PercentageComplete);
+            await firmwareUpdate.PerformUpdateAsync(Side.Left);
+            Assert.Equal(100, percentages.Max());
+            Assert.Equal("1.5.0", System.Text.Encoding.UTF8.GetString(pair.Left.Value("CyveZo.App.HI.DevInfo.DevInfoFWRevision")));
         }
     }
 }
