@@ -25,6 +25,13 @@ namespace SmartApp.Core.Services.ContentHandler
         ThirdPartySoftwareNotices = Attribution,
         ThirdPartySoftwareNoticesChina = AttributionChina,
         LiveAssistChecklist = RemoteLiveAssistChecklist,
-        LiveAssistChecklistStart = RemoteLiveAssistChecklistStart
+        LiveAssistChecklistStart = RemoteLiveAssistChecklistStart,
+        TermsOfAcceptance = TermsAgreement,
+        WelcomeScreen = WelcomeWithOtc,
+        WelcomeScreenWithCtc = WelcomeWithoutOtc,
+        AboutCyveZoSmartAppOtc = AboutWithOtc,
+        AboutCyveZoSmartApp = AboutWithoutOtc,
+        LicenseAttributions = Attribution,
+        LicenseAttributionsChina = AttributionChina
     }
 }
