@@ -17,7 +17,9 @@ using MvvmCross.Plugin.JsonLocalization;
 using Persistence;
 using Persistence.Droid;
 using SmartApp.Core.Configuration;
+using SmartApp.Core.Helpers;
 using SmartApp.Core.Interfaces;
+using SmartApp.Core.Services;
 using SmartApp.Core.Services.ContentHandler;
 using SmartApp.Core.Services.Connection;
 using SmartApp.Core.Services.Locations;
@@ -27,6 +29,7 @@ using SmartApp.Core.Services.Settings;
 using SmartApp.Core.Services.Tracking;
 using SmartApp.View.Droid.Services;
 using SmartApp.View.Droid.Services.ContentHandler;
+using SmartApp.View.Droid.Services.Locations;
 using SmartApp.View.Droid.Services.Settings;
 using SmartApp.ViewModel;
 
@@ -63,6 +66,17 @@ namespace SmartApp.Droid
             Mvx.IoCProvider.RegisterSingleton<IFeatureConfiguration>(new FeatureConfiguration(settingsService));
             Mvx.IoCProvider.RegisterSingleton<INotificationService>(new NotificationService());
             Mvx.IoCProvider.RegisterSingleton<IHtmlContentHandler>(new HtmlContentHandler(Assets));
+            var permissionService = new PermissionService();
+            Mvx.IoCProvider.RegisterSingleton<IPermissionService>(permissionService);
+            Mvx.IoCProvider.RegisterSingleton<IAndroidPermissionService>(permissionService);
+            Mvx.IoCProvider.RegisterSingleton<ITrackingService>(new GoogleAnalyticsService());
+            Mvx.IoCProvider.RegisterSingleton<IDeviceSettings>(new DeviceSettings());
+            Mvx.IoCProvider.RegisterSingleton<IAppSettings>(new AppSettings(context, settingsService));
+            Mvx.IoCProvider.RegisterSingleton<ILocationManagerService>(new LocationManagerService(context));
+            Mvx.IoCProvider.RegisterSingleton<ICookieManagerHelper>(new CookieManagerHelper());
+            Mvx.IoCProvider.RegisterSingleton<INotificationRepository>(new NotificationRepository());
+            Mvx.IoCProvider.RegisterSingleton<IApplicationActivityService>(
+                new ApplicationActivityService(new AppActivityDelegate(Singleton.Get<IAppStateManager>().Result)));
 
             var app = new App(true, true);
 

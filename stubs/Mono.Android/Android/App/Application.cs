@@ -61,6 +61,9 @@ namespace Android.App
     {
         public Application Application => Application.Instance;
 
+        /// <summary>The activity's window (Android.Views), whose flags the app sets.</summary>
+        public global::Android.Views.Window Window { get; } = new global::Android.Views.Window();
+
         protected virtual void OnCreate(Bundle savedInstanceState)
         {
         }

@@ -1,7 +1,8 @@
-// Stand-in for Android.Content (Mono.Android): the app's context, intents and broadcast receivers.
+// Stand-in for Android.Content (Mono.Android): the app's context, intents, broadcast receivers and the screens it opens.
 // Broadcasts reach the receivers registered for their action on the main looper, as on the phone, and the receivers the
 // app declares in its manifest ([BroadcastReceiver(Enabled = true)] with an [IntentFilter] naming the action), each a new
-// instance as Android makes it. The system services are the phone's, one each for the process.
+// instance as Android makes it. The system services are the phone's, one each for the process (the location manager:
+// Android.Locations).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -10,6 +11,7 @@ using Android.App;
 using Android.Bluetooth;
 using Android.Content.PM;
 using Android.Content.Res;
+using Android.Locations;
 using Android.OS;
 using Android.Telephony;
 
@@ -19,9 +21,11 @@ namespace Android.Content
     {
         private static readonly List<(BroadcastReceiver Receiver, IntentFilter Filter, Context Context)> receivers =
             new List<(BroadcastReceiver, IntentFilter, Context)>();
+        private static readonly List<Intent> startedActivities = new List<Intent>();
 
         public const string AlarmService = "alarm";
         public const string KeyguardService = "keyguard";
+        public const string LocationService = "location";
         public const string NotificationService = "notification";
         public const string TelecomService = "telecom";
         public const string TelephonyService = "phone";
@@ -30,6 +34,7 @@ namespace Android.Content
         {
             [AlarmService] = new AlarmManager(),
             [KeyguardService] = new KeyguardManager(),
+            [LocationService] = new LocationManager(),
             [NotificationService] = new NotificationManager(),
             [TelephonyService] = new TelephonyManager()
         };
@@ -67,6 +72,34 @@ namespace Android.Content
         public virtual Permission CheckSelfPermission(string permission) => PackageManager.GetPermissionState(permission);
 
         public virtual void SendBroadcast(Intent intent) => Broadcast(intent);
+
+        /// <summary>
+        /// Opens the screen the intent names. The stand-in phone shows no other app's screen: it keeps the intent, last
+        /// one last, in <see cref="StartedActivities"/>. From a context that is no activity Android wants NewTask.
+        /// </summary>
+        public virtual void StartActivity(Intent intent)
+        {
+            if (!(this is Activity) && (intent.Flags & ActivityFlags.NewTask) == 0)
+            {
+                throw new global::Android.Util.AndroidRuntimeException("Calling startActivity() from outside of an Activity context requires the FLAG_ACTIVITY_NEW_TASK flag.");
+            }
+            lock (startedActivities)
+            {
+                startedActivities.Add(intent);
+            }
+        }
+
+        /// <summary>Stand-in only: the intents of the screens the app opened, in order.</summary>
+        public static IReadOnlyList<Intent> StartedActivities
+        {
+            get
+            {
+                lock (startedActivities)
+                {
+                    return startedActivities.ToList();
+                }
+            }
+        }
 
         internal static void Broadcast(Intent intent)
         {
@@ -126,7 +159,22 @@ namespace Android.Content
             Action = action;
         }
 
+        public Intent(string action, global::Android.Net.Uri uri) : this(action)
+        {
+            Data = uri;
+        }
+
         public string Action { get; set; }
+
+        public global::Android.Net.Uri Data { get; set; }
+
+        public ActivityFlags Flags { get; set; }
+
+        public Intent AddFlags(ActivityFlags flags)
+        {
+            Flags |= flags;
+            return this;
+        }
 
         public Intent PutExtra(string name, Java.Lang.Object value)
         {
@@ -143,6 +191,13 @@ namespace Android.Content
         public Java.Lang.Object GetParcelableExtra(string name) => _extras.TryGetValue(name, out var value) ? value as Java.Lang.Object : null;
 
         public int GetIntExtra(string name, int defaultValue) => _extras.TryGetValue(name, out var value) && value is int i ? i : defaultValue;
+    }
+
+    [Flags]
+    public enum ActivityFlags
+    {
+        ClearTop = 0x4000000,
+        NewTask = 0x10000000
     }
 
     public class IntentFilter : Java.Lang.Object

@@ -1,5 +1,6 @@
 // Stand-in for Android.Provider.Settings (Mono.Android): the phone's secure settings, of which the app reads the device
-// id (ANDROID_ID: 16 hex digits, the same for the life of the stand-in phone).
+// id (ANDROID_ID: 16 hex digits, the same for the life of the stand-in phone), and the action that opens an app's page in
+// the phone's Settings app.
 using System.Collections.Generic;
 using Android.Content;
 
@@ -7,6 +8,9 @@ namespace Android.Provider
 {
     public sealed class Settings
     {
+        /// <summary>The intent action that opens an app's page in the phone's Settings app (data: package:&lt;name&gt;).</summary>
+        public const string ActionApplicationDetailsSettings = "android.settings.APPLICATION_DETAILS_SETTINGS";
+
         private Settings()
         {
         }

@@ -1,4 +1,5 @@
-// Stand-in for Android's Java.Lang (Mono.Android): the base object and the reflection the app reaches through it.
+// Stand-in for Android's Java.Lang (Mono.Android): the base object, the reflection the app reaches through it, and the
+// SecurityException Android throws when the app uses what it holds no permission for.
 using System;
 
 namespace Java.Lang
@@ -35,11 +36,30 @@ namespace Java.Lang
 
     public sealed class Boolean : Object
     {
+        private readonly bool _value;
+
+        public Boolean(bool value)
+        {
+            _value = value;
+        }
+
         public static Class Type => Class.FromType(typeof(bool));
+
+        public bool BooleanValue() => _value;
+
+        public override string ToString() => _value ? "true" : "false";
     }
 
     public sealed class Integer : Object
     {
         public static Class Type => Class.FromType(typeof(int));
+    }
+
+    /// <summary>Thrown by the system when the app lacks a permission the call needs (Java's java.lang.SecurityException).</summary>
+    public class SecurityException : System.Exception
+    {
+        public SecurityException(string message) : base(message)
+        {
+        }
     }
 }
