@@ -249,7 +249,9 @@ namespace SmartApp.Tests.App
             var firmwareUpdate = Mvx.IoCProvider.Resolve<IFirmwareUpdateService>();
             var percentages = new List<int>();
             firmwareUpdate.PercentageCompleteChanged += (sender, e) => percentages.Add(firmwareUpdate.PercentageComplete);
-            await firmwareUpdate.PerformUpdateAsync(Side.Left);
+            Task update = null;
+            OnMainThread(() => update = firmwareUpdate.PerformUpdateAsync(Side.Left));
+            await update;
             Assert.Equal(100, percentages.Max());
             Assert.Equal("1.5.0", System.Text.Encoding.UTF8.GetString(pair.Left.Value("CyveZo.App.HI.DevInfo.DevInfoFWRevision")));
         }

@@ -27,6 +27,14 @@ namespace SmartApp.Tests.Model
             return JsonConvert.DeserializeObject<FirmwareUpdatePackageData>(reader.ReadToEnd()).FirmwareData;
         }
 
+        /// <summary>The app drives the update from its main thread, as the hearing-instrument layer expects.</summary>
+        private static Task FromMainThread(Func<Task> update)
+        {
+            var started = new TaskCompletionSource<Task>();
+            new Android.OS.Handler(Android.OS.Looper.MainLooper).Post(() => started.SetResult(update()));
+            return started.Task.Unwrap();
+        }
+
         [Fact]
         public async Task TheUpdateGoesThroughItsPhasesAndTheInstrumentComesBackWithTheNewFirmware()
         {
@@ -38,7 +46,7 @@ namespace SmartApp.Tests.Model
             var completed = false;
             manager.FirmwareUpdateCompleted += (sender, e) => completed = true;
 
-            await manager.ApplyFirmwareUpdateAsync(system.HILeft.Info.HIID, BundledFirmware());
+            await FromMainThread(() => manager.ApplyFirmwareUpdateAsync(system.HILeft.Info.HIID, BundledFirmware()));
 
             Assert.Equal(new[]
             {
@@ -70,7 +78,7 @@ namespace SmartApp.Tests.Model
             foreach (var package in new[] { otherModel, olderFirmware })
             {
                 Assert.NotNull(manager.CanApplyFirmwareUpdate(system.HILeft, package));
-                var refused = await Assert.ThrowsAsync<FirmwareUpdateException>(() => manager.ApplyFirmwareUpdateAsync(system.HILeft.Info.HIID, package));
+                var refused = await Assert.ThrowsAsync<FirmwareUpdateException>(() => FromMainThread(() => manager.ApplyFirmwareUpdateAsync(system.HILeft.Info.HIID, package)));
                 Assert.Equal(FirmwareUpdateManagerFirmwareUpdateIdleStatus.FailedWrongRFUPackage, refused.IdleStatus);
             }
             Assert.Equal(0, reported);
@@ -87,7 +95,7 @@ namespace SmartApp.Tests.Model
             manager.FirmwareUpdateRecoveryRequired += info => recovery = info;
             pair.Left.DropAfterChunks = 5;
 
-            var lost = await Assert.ThrowsAsync<FirmwareUpdateException>(() => manager.ApplyFirmwareUpdateAsync(system.HILeft.Info.HIID, BundledFirmware()));
+            var lost = await Assert.ThrowsAsync<FirmwareUpdateException>(() => FromMainThread(() => manager.ApplyFirmwareUpdateAsync(system.HILeft.Info.HIID, BundledFirmware())));
 
             Assert.Equal(FirmwareUpdateManagerFirmwareUpdateIdleStatus.FailedHIDisconnected, lost.IdleStatus);
             Assert.Equal(FirmwareUpdateManagerFirmwareUpdatePhase.WritingChunks, lost.FailedWithProgress.Phase);
@@ -95,7 +103,7 @@ namespace SmartApp.Tests.Model
             Assert.Equal(FirmwareUpdateManagerState.AwaitingRecovery, manager.FirmwareUpdateManagerState);
             Assert.Equal(FirmwareUpdateManagerHIMode.HIFoundInDFUMode, await manager.GetFirmwareUpdateRecoveryHIModeAsync(false));
 
-            await manager.ApplyFirmwareUpdateAsync(system.HILeft.Info.HIID, BundledFirmware());
+            await FromMainThread(() => manager.ApplyFirmwareUpdateAsync(system.HILeft.Info.HIID, BundledFirmware()));
 
             Assert.Equal(FirmwareUpdateManagerState.Idle, manager.FirmwareUpdateManagerState);
             Assert.Null(manager.GetFirmwareUpdateRecoveryInfo());
