@@ -118,8 +118,10 @@ namespace SmartApp.Tests.App
             var connectionService = await ConnectDemo();
             var hearingSystem = Singleton.Get<IHearingModel>().Result.CurrentHearingSystem;
             var melodies = new List<HearingInstrumentMelody>();
+            var changed = new List<string>();
             hearingSystem.HILeft.PropertyChanged += (sender, e) =>
             {
+                changed.Add(e.PropertyName);
                 if (e.PropertyName == nameof(IHearingInstrument.Melody))
                 {
                     melodies.Add(hearingSystem.HILeft.Melody);
@@ -128,18 +130,25 @@ namespace SmartApp.Tests.App
             var left = connectionService.Devices[Side.Left];
             var program = Mvx.IoCProvider.Resolve<IProgramRepository>().Programs.First(p => p.Side != ProgramSide.Right && !p.IsActive);
 
+            var streamingLevel = left.StreamingLevel - 1;
             OnMainThread(() =>
             {
                 connectionService.ChangeProgram(program.Id);
                 left.VolumeLevel = left.VolumeLevel - 1;
                 left.VolumeMute = true;
                 left.ApplyPreset(Mvx.IoCProvider.Resolve<IPresetRepository>().GetPreset(2));
+                left.StreamingLevel = streamingLevel;
+                left.BassLevel = 2;
+                left.TrebleLevel = -1;
             });
             await connectionService.PlayMelody(Melody.LowBatteryWarning);
+            await connectionService.IndicatePattern(VisualIndication.Program1Selected);
 
             Assert.Equal(program.ProgramNumber - 1, (int)hearingSystem.HILeft.SelectedProgramIndex);
             Assert.True(left.VolumeMute);
             Assert.Contains(HearingInstrumentMelody.LowBatteryWarning, melodies);
+            Assert.Equal((2, -1, streamingLevel), (left.BassLevel, left.TrebleLevel, left.StreamingLevel));
+            Assert.Contains(nameof(IHearingInstrument.Led), changed);
         }
 
         [Fact]
