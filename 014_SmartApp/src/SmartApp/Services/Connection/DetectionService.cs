@@ -74,7 +74,7 @@ namespace SmartApp.Core.Services.Connection
                 var model = await ReadModelNumber(device);
                 DetectedSoundProcessors.Add(new DetectInfo(advertisement.IsLeftSide ? Side.Left : Side.Right, device.Name, model,
                     advertisement.SerialnumberAsLong.ToString(), advertisement.OwnNetworkId.ToString("X8"),
-                    advertisement.OtherNetworkId == 0 ? string.Empty : advertisement.OtherNetworkId.ToString("X8"), device.UUID));
+                    advertisement.OtherNetworkId == 0 ? string.Empty : advertisement.OtherNetworkId.ToString("X8"), string.Empty, device.UUID));
             }
             catch (BLEDeviceException e)
             {
@@ -116,29 +116,6 @@ namespace SmartApp.Core.Services.Connection
                 CurrentProgress = progress;
                 ProgressChanged?.Invoke(this, EventArgs.Empty);
             }
-        }
-
-        private class DetectInfo : IDetectInfo
-        {
-            public DetectInfo(Side side, string deviceName, string model, string serialNumber, string ownId, string otherId, Guid guid)
-            {
-                Side = side;
-                DeviceName = deviceName;
-                Model = model;
-                SerialNumber = serialNumber;
-                OwnId = ownId;
-                OtherId = otherId;
-                Guid = guid;
-            }
-
-            public Side Side { get; }
-            public string DeviceName { get; }
-            public string Model { get; }
-            public string SerialNumber { get; }
-            public string BilaterallyPairedToSerialNumber => string.Empty;
-            public string OwnId { get; }
-            public string OtherId { get; }
-            public Guid Guid { get; }
         }
     }
 }
