@@ -11,6 +11,7 @@ namespace MvvmCross.IoC
     {
         T Resolve<T>() where T : class;
         bool TryResolve<T>(out T resolved) where T : class;
+        bool TryResolve(Type type, out object resolved);
         T GetSingleton<T>() where T : class;
         void RegisterSingleton<TInterface>(TInterface instance) where TInterface : class;
         void LazyConstructAndRegisterSingleton(Type type, Func<object> constructor);
@@ -34,6 +35,13 @@ namespace MvvmCross.IoC
         {
             var entry = Find(typeof(T));
             resolved = entry == null ? null : (T)Build(entry);
+            return entry != null;
+        }
+
+        public bool TryResolve(Type type, out object resolved)
+        {
+            var entry = Find(type);
+            resolved = entry == null ? null : Build(entry);
             return entry != null;
         }
 

@@ -1,4 +1,5 @@
-// Stand-in for MvvmCross's MvxNotifyPropertyChanged: INotifyPropertyChanged raised by name or by a property expression.
+// Stand-in for MvvmCross's MvxNotifyPropertyChanged: INotifyPropertyChanged raised by name, by a property expression,
+// or for all properties at once.
 using System;
 using System.ComponentModel;
 using System.Linq.Expressions;
@@ -25,5 +26,8 @@ namespace MvvmCross.ViewModels
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(whichProperty));
             return Task.CompletedTask;
         }
+
+        /// <summary>Tells the listeners that every property may have changed (an empty property name).</summary>
+        public Task RaiseAllPropertiesChanged() => RaisePropertyChanged(string.Empty);
     }
 }

@@ -1,0 +1,29 @@
+// Stand-in for Xamarin.Essentials' MainThread on Android: the app's main thread is the main looper of the Android
+// stand-in (where the start runs and the phone's callbacks arrive); code for it runs at once when already there, else
+// is posted to the looper.
+using System;
+using Android.OS;
+
+namespace Xamarin.Essentials
+{
+    public static class MainThread
+    {
+        public static bool IsMainThread => System.Threading.Thread.CurrentThread == Looper.MainLooper.Thread;
+
+        public static void BeginInvokeOnMainThread(Action action)
+        {
+            if (action == null)
+            {
+                throw new ArgumentNullException(nameof(action));
+            }
+            if (IsMainThread)
+            {
+                action();
+            }
+            else
+            {
+                new Handler(Looper.MainLooper).Post(action);
+            }
+        }
+    }
+}
