@@ -21,6 +21,12 @@ namespace SmartApp.Core
         BtPhoneRinging,
         FlightModeSelected,
         BtbStreamingEnabled,
-        WirelessExit = 18
+        WirelessExit = 18,
+        Programmes1 = Program1Selected,
+        Programmes2 = Program2Selected,
+        Programmes3 = Program3Selected,
+        Programmes4 = Program4Selected,
+        VolumeLimit = VolumeLimitReached,
+        FlightmodeSelected = FlightModeSelected
     }
 }

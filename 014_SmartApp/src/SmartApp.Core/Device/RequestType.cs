@@ -9,6 +9,7 @@ namespace SmartApp.Core
         LoginCompleted,
         OpenUrl,
         OpenRedirectUrl,
-        SeeTermsOfService
+        SeeTermsOfService,
+        AccountCreationRequest
     };
 }

@@ -11,6 +11,7 @@ namespace SmartApp.Core
         Unknown,
         Right,
         Left,
+        Both = Right | Left,
         None = Unknown
     }
 }

@@ -15,6 +15,14 @@ namespace SmartApp.Core
         ProgramStreamingSelected,
         LowBatteryWarning,
         SoundProcessorOn,
-        FlightModeSelected
+        FlightModeSelected,
+        ActiveProgramme1 = Program1Selected,
+        ActiveProgramme2 = Program2Selected,
+        ActiveProgramme3 = Program3Selected,
+        ActiveProgramme4 = Program4Selected,
+        ChangeVolume = VolumeChange,
+        BatteryLow = LowBatteryWarning,
+        ListenToStream = ProgramStreamingSelected,
+        FlightModeOn = FlightModeSelected
     }
 }

@@ -12,6 +12,7 @@ namespace SmartApp.Core
         // Battery medium
         Mid,
         // Battery high
-        High
+        High,
+        Full = High
     }
 }

@@ -8,6 +8,10 @@ namespace SmartApp.Core.Enumerations
         Started,
         Finished,
         Failed,
-        NotPerformedSoundProcessorDisconnected
+        NotPerformedSoundProcessorDisconnected,
+        TimedOut,
+        Completed = Finished,
+        Succeeded = Finished,
+        Inprogress = Started
     }
 }

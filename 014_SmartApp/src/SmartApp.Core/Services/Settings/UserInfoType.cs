@@ -35,7 +35,15 @@ namespace SmartApp.Core.Services.Settings
         RecipientFamilyName,
 
         [Description("RecipientCallanoId")]
-        RecipientCallanoId
+        RecipientCallanoId,
 
+        [Description("RecipientGivenName")]
+        GivenName = RecipientGivenName,
+
+        [Description("RecipientFamilyName")]
+        FamilyName = RecipientFamilyName,
+
+        [Description("RecipientCallanoId")]
+        RecipientId = RecipientCallanoId
     }
 }

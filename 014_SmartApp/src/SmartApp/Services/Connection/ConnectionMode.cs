@@ -25,5 +25,11 @@ namespace SmartApp.Core.Services.Connection
         /// No second side: one side fitted.
         /// </summary>
         None = Unilateral,
+
+        /// <summary>Two sides fitted, not sync:ed (016's name).</summary>
+        Bimodal = Bilateral,
+
+        /// <summary>Two sides fitted and sync:ed (016's name).</summary>
+        Synchronized = BilateralSync,
     }
 }

@@ -36,6 +36,19 @@ namespace SmartApp.Core.Services.Connection
 
         RefittingFinished,
 
-        BluetoothStateOff
+        BluetoothStateOff,
+
+        Idle,
+
+        ShouldConnect,
+
+        None = Unknown,
+        ConnectingSoundProcessor = Connecting,
+        DevicesConnecting = Connecting,
+        ConnectFailed = Failed,
+        DeviceNotFound = NoDevicesFound,
+        Synchronized = Connected,
+        SynchronisedDifferentConnectedSoundProcessors = SynchronizationPerformed,
+        NoUdpProgramsAvailable = SynchronizationPerformedNoProgramChanged
     }
 }

@@ -11,6 +11,10 @@ namespace SmartApp.Core.Services.Connection
 
         Averell,
 
-        Joe
+        Joe,
+
+        Mobile,
+
+        Auto
     }
 }

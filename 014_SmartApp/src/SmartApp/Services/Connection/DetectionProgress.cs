@@ -18,6 +18,15 @@ namespace SmartApp.Core.Services.Connection
         /// <summary>
         /// Fake state between discovery and bonding.
         /// </summary>
-        ReadingData
+        ReadingData,
+
+        /// <summary>Same as Idle.</summary>
+        None = Idle,
+
+        /// <summary>Same as Searching.</summary>
+        SearchingStart = Searching,
+
+        /// <summary>Same as ReadingData.</summary>
+        SearchingEnd = ReadingData
     }
 }

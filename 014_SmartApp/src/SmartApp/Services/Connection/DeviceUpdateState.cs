@@ -71,6 +71,19 @@ namespace SmartApp.Core.Services.Connection
         /// </summary>
         DataLogChanged,
 
-        BatteryLevel = BatteryChange
+        /// <summary>A sound processor has been initialized.</summary>
+        InitializationCompleted,
+
+        /// <summary>The firmware of a sound processor is compatible with a firmware update.</summary>
+        FirmwareUpdateCompatibleFirmware,
+
+        /// <summary>The firmware of a sound processor is not compatible with a firmware update.</summary>
+        FirmwareUpdateIncompatibleFirmware,
+
+        BatteryLevel = BatteryChange,
+        BatteryLevelChanged = BatteryChange,
+        Rssi = RssiChange,
+        VolumeChanged = MicrophoneVolumeChange,
+        StreamingChanged = StreamingVolumeChange
     }
 }

@@ -9,6 +9,11 @@ namespace SmartApp.Core.Services.Connection
 
         LocationAlways,
 
-        Bluetooth
+        Bluetooth,
+
+        Location = LocationInUse,
+        ForegroundLocation = LocationInUse,
+        BackgroundLocation = LocationAlways,
+        BluetoothLE = Bluetooth
     }
 }

@@ -9,6 +9,9 @@ namespace SmartApp.Core.Services.Connection
         Baha6,
         Demo,
         Unknown,
-        Coho
+        Coho,
+        DualSoundProcessor,
+        FONAKOR_X,
+        BAHA5 = Baha5
     }
 }

@@ -8,6 +8,11 @@ namespace SmartApp.Core.Services.Connection
         Thor,
         Baha6Max,
         Demo,
-        Undefined = Unknown
+        SoundProcessorX,
+        Undefined = Unknown,
+        BAHA5 = Joe,
+        BAHA5Power = Averell,
+        BAHA5Superpower = Thor,
+        BAHA6 = Baha6Max
     }
 }

@@ -9,5 +9,8 @@ namespace SmartApp.Core.Services.Connection
         Connected,
         Disconnecting,
         Disconnected,
+        Paired,
+        Detected,
+        FittingModeRequested,
     }
 }

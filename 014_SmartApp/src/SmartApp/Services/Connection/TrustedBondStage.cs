@@ -9,6 +9,15 @@ namespace SmartApp.Core.Services.Connection
         WaitingForBoot,
         BootingDisconnected,
         BootingNotTrustedConnected,
-        TrustedConnected
+        TrustedConnected,
+        Stage2,
+        Stage4,
+        Stage5,
+        Stage6,
+        Stage7A,
+        Stage7B,
+        Failed,
+        Established = TrustedConnected,
+        TrustedBondSetupFailedAfterRetry = Failed
     }
 }

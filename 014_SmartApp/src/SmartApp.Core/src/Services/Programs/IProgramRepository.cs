@@ -30,7 +30,9 @@ namespace SmartApp.Core.Services.Programs
     {
         Left = 0,
         Right = 1,
-        Both = 2
+        Both = 2,
+        None = 3,
+        Bilateral = Both
     }
 
     public enum ProgramType
@@ -40,6 +42,11 @@ namespace SmartApp.Core.Services.Programs
         Plus = 2,
         Streaming = 3,
         PlusStreaming = 4,
-        LiveListen = 5
+        LiveListen = 5,
+        OriginalProgram = Original,
+        Manual = Original,
+        AcousticPlus = Plus,
+        ConnectivityPlus = PlusStreaming,
+        Connectivity = Streaming
     }
 }
