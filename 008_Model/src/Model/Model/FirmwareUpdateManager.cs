@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using BLE;
 using Common;
 using Common.Logging;
+using CyveZo.App.BLE.Extensions;
 using CyveZo.App.HI;
 using CyveZo.App.HI.GN;
 using CyveZo.App.HI.Platform;
@@ -170,35 +171,28 @@ namespace Model
                     logger.Warn(e, "ApplyFirmwareUpdateAsync: no trusted bond in DFU mode");
                     throw Failed(FirmwareUpdateManagerFirmwareUpdateIdleStatus.FailedTrustedBondEstablishment);
                 }
-                var lost = new TaskCompletionSource<bool>();
-                dfuDevice.OnDeviceStateChanged += device =>
-                {
-                    if (device.State != BLEDeviceState.Connected)
-                    {
-                        lost.TrySetResult(true);
-                    }
-                };
+                var lost = dfuDevice.WaitForState(BLEDeviceState.Disconnected);
                 var command = await dfuPlatform.Get<PlatformCommand>();
                 var notify = await dfuPlatform.Get<PlatformNotify>();
                 var image = Convert.FromBase64String(firmwareUpdateData.Image);
 
                 Report(progressObserver, FirmwareUpdateManagerFirmwareUpdatePhase.WritingCertificate, 0.05);
                 criticalChangesMade = true;
-                await Send(command, notify, lost.Task, new[] { DfuCertificate }.Concat(Convert.FromBase64String(firmwareUpdateData.Certificate)),
+                await Send(command, notify, lost, new[] { DfuCertificate }.Concat(Convert.FromBase64String(firmwareUpdateData.Certificate)),
                     FirmwareUpdateManagerFirmwareUpdateIdleStatus.FailedCertificateError);
 
                 for (var offset = 0; offset < image.Length; offset += ChunkSize)
                 {
                     Report(progressObserver, FirmwareUpdateManagerFirmwareUpdatePhase.WritingChunks, 0.05 + 0.85 * offset / image.Length);
-                    await Send(command, notify, lost.Task, new[] { DfuChunk }.Concat(BitConverter.GetBytes(offset)).Concat(image.Skip(offset).Take(ChunkSize)),
+                    await Send(command, notify, lost, new[] { DfuChunk }.Concat(BitConverter.GetBytes(offset)).Concat(image.Skip(offset).Take(ChunkSize)),
                         FirmwareUpdateManagerFirmwareUpdateIdleStatus.FailedChunkError);
                 }
 
                 Report(progressObserver, FirmwareUpdateManagerFirmwareUpdatePhase.CompletingUpdate, 0.9);
-                await Send(command, notify, lost.Task, new[] { DfuComplete }, FirmwareUpdateManagerFirmwareUpdateIdleStatus.FailedUpdateCompleteError);
+                await Send(command, notify, lost, new[] { DfuComplete }, FirmwareUpdateManagerFirmwareUpdateIdleStatus.FailedUpdateCompleteError);
 
                 Report(progressObserver, FirmwareUpdateManagerFirmwareUpdatePhase.SwitchingToNormalMode, 0.95);
-                await Send(command, notify, lost.Task, new[] { DfuReboot }, FirmwareUpdateManagerFirmwareUpdateIdleStatus.FailedRebootError);
+                await Send(command, notify, lost, new[] { DfuReboot }, FirmwareUpdateManagerFirmwareUpdateIdleStatus.FailedRebootError);
                 platformDeviceManager.Disconnect(dfuPlatform);
                 await dfuDevice.Disconnect();
                 dfuPlatform = null;
