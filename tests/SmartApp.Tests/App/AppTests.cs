@@ -72,22 +72,13 @@ namespace SmartApp.Tests.App
             }
         }
 
-        internal static async Task WaitUntil(Func<bool> condition, int seconds = 20)
-        {
-            for (var waited = 0; !condition(); waited += 100)
-            {
-                Assert.True(waited < seconds * 1000, "timed out");
-                await Task.Delay(100);
-            }
-        }
-
         private static async Task<IConnectionService> ConnectDemo()
         {
             Launch();
             var connectionService = Mvx.IoCProvider.Resolve<IConnectionService>();
             OnMainThread(() => connectionService.SetDemoMode(true));
             await connectionService.Connect(true);
-            await WaitUntil(() => connectionService.Devices.Values.All(d => d.State == SoundProcessorState.Connected));
+            await LiveModelTests.WaitUntil(() => connectionService.Devices.Values.All(d => d.State == SoundProcessorState.Connected), 20);
             return connectionService;
         }
 
@@ -188,10 +179,10 @@ namespace SmartApp.Tests.App
             Android.Bluetooth.BluetoothAdapter.DefaultAdapter.Disable();
             try
             {
-                await WaitUntil(() => !connectionService.IsBluetoothEnabled);
+                await LiveModelTests.WaitUntil(() => !connectionService.IsBluetoothEnabled, 20);
                 await connectionService.Connect(true);
 
-                await WaitUntil(() => connectionService.CurrentConnectionStatus == ConnectionProgressStatus.BluetoothStateOff);
+                await LiveModelTests.WaitUntil(() => connectionService.CurrentConnectionStatus == ConnectionProgressStatus.BluetoothStateOff, 20);
                 Assert.All(connectionService.Devices.Values, device => Assert.Equal(SoundProcessorState.Disconnected, device.State));
             }
             finally
@@ -227,7 +218,7 @@ namespace SmartApp.Tests.App
                 connectionService.SetDemoMode(false);
                 detection.StartScanning();
             });
-            await WaitUntil(() => detection.DetectedSoundProcessors.Count(d => d.Guid == DroidBLE.Uuid(pair.Left) || d.Guid == DroidBLE.Uuid(pair.Right)) == 2);
+            await LiveModelTests.WaitUntil(() => detection.DetectedSoundProcessors.Count(d => d.Guid == DroidBLE.Uuid(pair.Left) || d.Guid == DroidBLE.Uuid(pair.Right)) == 2, 20);
             await detection.StopScanning();
             var left = detection.DetectedSoundProcessors.Single(d => d.Guid == DroidBLE.Uuid(pair.Left));
             var right = detection.DetectedSoundProcessors.Single(d => d.Guid == DroidBLE.Uuid(pair.Right));
@@ -238,7 +229,7 @@ namespace SmartApp.Tests.App
                 trustedBond.StartProcedure();
                 connectionService.Connect(left, right);
             });
-            await WaitUntil(() => connectionService.Devices.Values.All(d => d.State == SoundProcessorState.Connected), 60);
+            await LiveModelTests.WaitUntil(() => connectionService.Devices.Values.All(d => d.State == SoundProcessorState.Connected), 60);
 
             Assert.Equal(TrustedBondStage.TrustedConnected, stages.Last());
             Assert.True(stages.IndexOf(TrustedBondStage.StartingTrustedBond) < stages.IndexOf(TrustedBondStage.TrustedConnected));
@@ -247,9 +238,9 @@ namespace SmartApp.Tests.App
 
             var programs = Mvx.IoCProvider.Resolve<IProgramRepository>();
             Func<Program, bool> secondOnTheLeft = p => p.ProgramNumber == 2 && p.Side != ProgramSide.Right;
-            await WaitUntil(() => programs.Programs.Any(secondOnTheLeft), 40);
+            await LiveModelTests.WaitUntil(() => programs.Programs.Any(secondOnTheLeft), 40);
             OnMainThread(() => connectionService.ChangeProgram(programs.Programs.First(secondOnTheLeft).Id));
-            await WaitUntil(() => pair.Left.Value("CyveZo.App.HI.GN.GNCurrentActiveProgram")[0] == 1);
+            await LiveModelTests.WaitUntil(() => pair.Left.Value("CyveZo.App.HI.GN.GNCurrentActiveProgram")[0] == 1, 20);
 
             Assert.True(connectionService.IsFirmwareUpdateAvailable(Side.Left));
             Mvx.IoCProvider.Resolve<IBadgeService>().UpdateBadgeNotification();

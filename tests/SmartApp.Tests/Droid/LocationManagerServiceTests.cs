@@ -10,6 +10,7 @@ using SmartApp.Core.Services.Connection;
 using SmartApp.Core.Services.Locations;
 using SmartApp.Core.Services.Programs;
 using Xunit;
+using SmartApp.Tests.Model;
 using static SmartApp.Tests.App.AppTests;
 using Location = SmartApp.Core.Services.Locations.Location;
 using Program = SmartApp.Core.Services.Programs.Program;
@@ -49,7 +50,7 @@ namespace SmartApp.Tests.Droid
             await Task.Delay(500);
             phone.SetLocation(55.6763, 12.5683);
 
-            await WaitUntil(() => changing == 1);
+            await LiveModelTests.WaitUntil(() => changing == 1, 20);
             Assert.Equal(55.6763, locationService.CurrentLatitude, 4);
             Mvx.IoCProvider.Resolve<IMvxMessenger>().Unsubscribe<DeviceUpdateMessage>(token);
             OnMainThread(() => connectionService.SetDemoMode(true));
