@@ -1,6 +1,5 @@
 // Stand-in for Xamarin.Essentials' DeviceInfo on Android: the phone the app runs on, the Android stand-in's (its
-// platform and Android release), and the platforms a device can be, compared by value. (Essentials' DeviceType is left
-// out: SmartApp.Core's ConnectionDevice imports both Xamarin.Essentials and its own Enumerations.DeviceType.)
+// platform and Android release; a physical phone, not an emulator), and the platforms a device can be, compared by value.
 using Android.OS;
 
 namespace Xamarin.Essentials
@@ -31,8 +30,17 @@ namespace Xamarin.Essentials
         public static bool operator !=(DevicePlatform left, DevicePlatform right) => !left.Equals(right);
     }
 
+    public enum DeviceType
+    {
+        Unknown,
+        Physical,
+        Virtual,
+    }
+
     public static class DeviceInfo
     {
+        public static DeviceType DeviceType => DeviceType.Physical;
+
         public static DevicePlatform Platform => DevicePlatform.Android;
 
         public static string VersionString => Build.VERSION.Release;

@@ -16,6 +16,8 @@ using MvvmCross;
 using MvvmCross.Plugin.JsonLocalization;
 using Persistence;
 using Persistence.Droid;
+using SmartApp.Analytics.Interfaces;
+using SmartApp.Analytics.Services;
 using SmartApp.Core.Configuration;
 using SmartApp.Core.Helpers;
 using SmartApp.Core.Interfaces;
@@ -71,6 +73,7 @@ namespace SmartApp.Droid
             Mvx.IoCProvider.RegisterSingleton<IPermissionService>(permissionService);
             Mvx.IoCProvider.RegisterSingleton<IAndroidPermissionService>(permissionService);
             Mvx.IoCProvider.RegisterSingleton<ITrackingService>(new GoogleAnalyticsService());
+            Mvx.IoCProvider.RegisterSingleton<IAppCenterAnalyticsService>(new AppCenterAnalyticsService());
             Mvx.IoCProvider.RegisterSingleton<IDeviceSettings>(new DeviceSettings());
             Mvx.IoCProvider.RegisterSingleton<IAppSettings>(new AppSettings(context, settingsService));
             Mvx.IoCProvider.RegisterSingleton<ILocationManagerService>(new LocationManagerService(context));

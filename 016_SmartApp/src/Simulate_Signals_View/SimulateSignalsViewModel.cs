@@ -23,7 +23,7 @@ namespace SmartApp.ViewModel
 
             MessagingCenter.Subscribe<AndroidBackButtonPressedMessage>(this, "AndroidBackButtonPressedMessage", async message =>
             {
-                await CloseModal(animate: true);
+                await CloseModal(animated: true);
             });
         }
 
@@ -51,7 +51,7 @@ namespace SmartApp.ViewModel
 
         public string MelodyStreamingEnabledText => TextSource.GetText("GUI.Signal.Streaming");
 
-        public Command CloseCommand => closeCommand ?? (closeCommand = new Command(async () => await CloseModal(animate:true)));
+        public Command CloseCommand => closeCommand ?? (closeCommand = new Command(async () => await CloseModal(animated:true)));
 
         public ICommand ItemTappedCommand => itemTappedCommand ?? (itemTappedCommand = new Command<MelodyItem>(melody =>
         {

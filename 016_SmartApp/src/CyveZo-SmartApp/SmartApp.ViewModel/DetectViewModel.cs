@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Specialized;
-using MvvmCross.Navigation;
 using System.Threading.Tasks;
 using MvvmCross.ViewModels;
 using MvvmCross;
 using SmartApp.Core;
 using System.Collections.ObjectModel;
-using HearingAid.ViewModel;
 using MvvmCross.Plugin.Messenger;
 using System.Linq;
 using System.Collections.Generic;

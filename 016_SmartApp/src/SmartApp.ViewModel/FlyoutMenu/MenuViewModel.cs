@@ -5,8 +5,6 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using MvvmCross;
 using MvvmCross.Plugin.Messenger;
-using SmartApp.Analytics.Builders;
-using SmartApp.Analytics.Events;
 using SmartApp.Core;
 using SmartApp.Core.Enumerations;
 using SmartApp.Core.Exceptions;
@@ -26,7 +24,7 @@ using Microsoft.AppCenter.Crashes;
 
 namespace SmartApp.ViewModel.FlyoutMenu
 {
-    public class MenuViewModel : ViewModelBase
+    public partial class MenuViewModel : ViewModelBase
     {
         private readonly IConnectionService connectionService;
         private readonly IFeatureConfiguration featureConfiguration;

@@ -1,9 +1,7 @@
 using System.Windows.Input;
 using MvvmCross.Commands;
 using MvvmCross.Logging;
-using SmartApp.Core.Services.Navigation;
 using SmartApp.Core.Services.Tracking;
-using SmartApp.ViewModel.Validation;
 using Xamarin.Forms;
 using SmartApp.Core;
 using System;

@@ -7,7 +7,7 @@ using SmartApp.Core.Services.Tracking;
 using MvvmCross;
 
 #pragma warning disable 618
-namespace SmartApp.ViewModels
+namespace SmartApp.ViewModel
 {
     public static class BrowserHelper
     {

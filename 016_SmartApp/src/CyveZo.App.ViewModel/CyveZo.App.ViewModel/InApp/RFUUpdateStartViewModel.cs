@@ -34,7 +34,7 @@ namespace SmartApp.ViewModel.InApp
                     ("side", sideString)
                 };
 
-                await NavigateTo(NavigationRoute.RFUUpdateConfirmView.SetValueInPayload(queryParameter), preserveBackStack: false, clearBackStack: true);
+                await NavigateTo(NavigationRoute.RFUUpdateConfirmView.SetValueInPayload(queryParameter));
             });
 
         public ICommand BackCommand =>

@@ -6,8 +6,6 @@ namespace SmartApp.ViewModel
     using Nito.AsyncEx;
     using Serilog;
     using SmartApp.Core.Services.Settings;
-    using SmartApp.Analytics.WarningsAndErrors;
-    using SmartApp.Analytics.WarningsAndErrors.Constants;
     using SmartApp.Core;
     using SmartApp.Core.Enumerations;
     using SmartApp.Core.Events;
@@ -18,7 +16,6 @@ namespace SmartApp.ViewModel
     using SmartApp.Core.Services.Connection;
     using SmartApp.Core.Services.Locations;
     using SmartApp.Core.Services.Tracking;
-    using SmartApp.Core.Utilities;
     using SmartApp.ViewModel.Enumerations;
     using SmartApp.ViewModel.Messages;
     using SmartApp.ViewModel.RxEvents;
@@ -31,8 +28,6 @@ namespace SmartApp.ViewModel
     using System.Timers;
     using System.Windows.Input;
 
-    using Application = Xamarin.Forms.Application;
-    using DependencyFetchTarget = Xamarin.Forms.DependencyFetchTarget;
     using DependencyService = Xamarin.Forms.DependencyService;
     using Device = Xamarin.Forms.Device;
     using DeviceInfo = Xamarin.Essentials.DeviceInfo;
@@ -40,7 +35,7 @@ namespace SmartApp.ViewModel
     using Environment = System.Environment;
     using Timer = System.Timers.Timer;
 
-    public class GuidedConnectViewModel : ViewModelBase
+    public partial class GuidedConnectViewModel : ViewModelBase
     {
         private const int DIAGNOSTIC_TIMOUT_BAHA5_UNILATERAL_IN_MS = 15000;
         private const int DIAGNOSTIC_TIMOUT_BAHA5_BILATERAL_IN_MS = 25000;
@@ -1221,7 +1216,7 @@ namespace SmartApp.ViewModel
                         else
                         {
                             this.connectionService.StopConnect();
-                            await this.connectionService.Connect(shouldTransferDataFromSP: false);
+                            await this.connectionService.Connect(useCachedSpInfoForFasterConnection: false);
                         }
                     }
                 }
@@ -1452,7 +1447,7 @@ namespace SmartApp.ViewModel
                 this.Clear();
                 this.IsOkToClearOnViewDisappear = true;
                 this.settingsService.ApplicationStartCount = 1;
-                await this.NavigateTo(NavigationRoute.HomeView, forceResetNavigation: false, forceReloadView: true);
+                await this.NavigateTo(NavigationRoute.HomeView);
             }
         }
 
@@ -1602,7 +1597,7 @@ namespace SmartApp.ViewModel
         {
             if (DeviceInfo.DeviceType == Xamarin.Essentials.DeviceType.Virtual)
             {
-                this.NavigateTo(NavigationRoute.HomeView, forceResetNavigation: false, forceReloadView: true).ContinueWith(_ => this.Clear());
+                this.NavigateTo(NavigationRoute.HomeView).ContinueWith(_ => this.Clear());
             }
         }
 

@@ -26,6 +26,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Reactive.Linq;
 using Program = SmartApp.Core.Services.Programs.Program;
+using DeviceType = SmartApp.Core.Enumerations.DeviceType;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 

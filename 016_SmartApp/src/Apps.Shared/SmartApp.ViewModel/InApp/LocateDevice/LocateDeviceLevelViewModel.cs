@@ -1,8 +1,6 @@
 using MvvmCross;
-using MvvmCross.Navigation;
 using MvvmCross.Plugin.Messenger;
 using SmartApp.Core;
-using SmartApp.Core.Resources.Texts;
 using SmartApp.Core.Services.Connection;
 using SmartApp.Core.Services.Settings;
 using System;

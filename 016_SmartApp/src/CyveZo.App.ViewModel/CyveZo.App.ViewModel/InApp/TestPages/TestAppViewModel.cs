@@ -1,6 +1,4 @@
 using SmartApp.Core;
-using SmartApp.Core.ExceptionHandling;
-using SmartApp.Core.Services.Navigation;
 using SmartApp.Core.Services.Settings;
 using Nito.AsyncEx;
 using Serilog;
@@ -46,7 +44,7 @@ namespace SmartApp.ViewModel.InApp.TestPages
         public ICommand ShowDataLogTestViewView => showDataLogTestViewView ?? (showDataLogTestViewView = new Command(
             async () =>
             {
-                await NavigateTo(NavigationRoute.DataLogTestView, preserveBackStack: false, clearBackStack: true);
+                await NavigateTo(NavigationRoute.DataLogTestView);
             }
         ));
 

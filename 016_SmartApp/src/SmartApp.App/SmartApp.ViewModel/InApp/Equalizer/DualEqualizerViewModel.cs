@@ -1,7 +1,6 @@
 using System.Linq;
 using MvvmCross.Commands;
 using Microsoft.AppCenter.Analytics;
-using SmartApp.Core.Services.Automation;
 using SmartApp.Core.Services.Connection;
 using SmartApp.Core.Services.Presets;
 using SmartApp.Core.Services.Programs;

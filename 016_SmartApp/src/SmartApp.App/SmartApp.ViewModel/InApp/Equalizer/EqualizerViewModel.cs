@@ -3,7 +3,6 @@ using Xamarin.Forms;
 using MvvmCross.Commands;
 using Microsoft.AppCenter.Analytics;
 using SmartApp.Core;
-using SmartApp.Core.Services.Automation;
 using SmartApp.Core.Services.Connection;
 using SmartApp.Core.Services.Presets;
 using SmartApp.Core.Services.Programs;

@@ -112,7 +112,7 @@ namespace SmartApp.ViewModel.InApp.HearingTracker
                     return DateTime.Now.ToString("d", CultureInfo.InvariantCulture);
                 }
 
-                int fittingId = currentSide == Side.Left ? settingsService.FittingIdLeftSide : settingsService.FittingIdRightSide;
+                var fittingId = currentSide == Side.Left ? settingsService.FittingIdLeftSide : settingsService.FittingIdRightSide;
                 return DateTimeHelper.GetFittingDateForDeviceWithTodayOnError(fittingId).ToString("d", CultureInfo.InvariantCulture);
             }
         }

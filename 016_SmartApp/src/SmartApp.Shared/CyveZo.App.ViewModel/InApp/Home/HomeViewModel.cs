@@ -15,7 +15,6 @@ using Xamarin.Forms;
 using Environment = System.Environment;
 using Timer = System.Timers.Timer;
 using Task = System.Threading.Tasks.Task;
-using Xamarin.Forms.Internals;
 using Microsoft.AppCenter.Crashes;
 using MvvmCross;
 using MvvmCross.Plugin.Messenger;

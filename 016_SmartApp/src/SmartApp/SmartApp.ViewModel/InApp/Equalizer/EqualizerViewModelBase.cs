@@ -6,7 +6,6 @@ using MvvmCross;
 using SmartApp.Core;
 using SmartApp.Core.Events;
 using SmartApp.Core.Helpers;
-using SmartApp.Core.NavigationParameters;
 using SmartApp.Core.Services.Connection;
 using SmartApp.Core.Services.Presets;
 using SmartApp.Core.Services.Programs;
@@ -311,14 +310,14 @@ namespace SmartApp.ViewModel.InApp.Equalizer
             switch (currentProgram.Side)
             {
                 case ProgramSide.Left:
-                    connectionService.Devices[Side.Left].SetProgramBassMiddleAndTrebleLevel(bassLevel, middleLevel, trebleLevel);
+                    connectionService.Devices[Side.Left].SetProgramBassMiddleAndTrebleLevel(bassLevel, middleLevel, trebleLevel, true);
                     break;
                 case ProgramSide.Right:
-                    connectionService.Devices[Side.Right].SetProgramBassMiddleAndTrebleLevel(bassLevel, middleLevel, trebleLevel);
+                    connectionService.Devices[Side.Right].SetProgramBassMiddleAndTrebleLevel(bassLevel, middleLevel, trebleLevel, true);
                     break;
                 default:
-                    connectionService.Devices[Side.Left].SetProgramBassMiddleAndTrebleLevel(bassLevel, middleLevel, trebleLevel);
-                    connectionService.Devices[Side.Right].SetProgramBassMiddleAndTrebleLevel(bassLevel, middleLevel, trebleLevel);
+                    connectionService.Devices[Side.Left].SetProgramBassMiddleAndTrebleLevel(bassLevel, middleLevel, trebleLevel, true);
+                    connectionService.Devices[Side.Right].SetProgramBassMiddleAndTrebleLevel(bassLevel, middleLevel, trebleLevel, true);
                     break;
             }
 

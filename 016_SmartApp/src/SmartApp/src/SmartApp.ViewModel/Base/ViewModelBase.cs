@@ -9,11 +9,9 @@ using Serilog;
 using SmartApp.Core;
 using SmartApp.Core.Interfaces;
 using SmartApp.Core.Services.Connection;
-using SmartApp.Core.Services.Manage;
 using SmartApp.Core.Services.Tracking;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using Xamarin.Forms.Internals;
 using IAppSettings = SmartApp.Core.Interfaces.IAppSettings;
 
 namespace SmartApp.ViewModel

@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using MvvmCross;
-using MvvmCross.Binding.Bindings.Target.Construction;
 using MvvmCross.Plugin.Messenger;
 using SmartApp.Core.Interfaces;
 using SmartApp.Core.Services.Connection;

@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using System.Windows.Input;
 using MvvmCross;
-using MvvmCross.Binding.Bindings.Target.Construction;
 using MvvmCross.Logging;
 using MvvmCross.Plugin.Messenger;
 using Serilog;

@@ -1,8 +1,6 @@
 using System;
 using System.Globalization;
 using System.Windows.Input;
-using SmartApp.Analytics.Builders;
-using SmartApp.Analytics.Events;
 using SmartApp.Core;
 using SmartApp.Core.Interfaces;
 using SmartApp.Core.Services.Settings;

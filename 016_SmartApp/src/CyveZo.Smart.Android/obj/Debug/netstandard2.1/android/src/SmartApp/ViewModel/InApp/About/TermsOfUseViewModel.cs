@@ -1,8 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using SmartApp.Analytics.Builders;
-using SmartApp.Analytics.Events;
 using SmartApp.Core;
 using SmartApp.Core.Services.Connection;
 using SmartApp.Core.Services.ContentHandler;

@@ -1,7 +1,6 @@
 using MvvmCross.Plugin.Messenger;
-using SmartApp.Core.Services.Connection;
 
-namespace SmartApp.Core.Messages
+namespace SmartApp.Core.Services.Connection
 {
     /// <summary>
     /// Where the connection of a sound processor (or of both) is.

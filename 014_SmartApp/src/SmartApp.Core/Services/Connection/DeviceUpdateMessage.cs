@@ -1,7 +1,6 @@
 using MvvmCross.Plugin.Messenger;
-using SmartApp.Core.Services.Connection;
 
-namespace SmartApp.Core.Messages
+namespace SmartApp.Core.Services.Connection
 {
     /// <summary>
     /// The sound processors' settings changed or are being synchronized; Side names the one concerned, where one is.

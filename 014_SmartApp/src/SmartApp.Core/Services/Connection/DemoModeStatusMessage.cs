@@ -1,7 +1,6 @@
 using MvvmCross.Plugin.Messenger;
-using SmartApp.Core.Services.Connection;
 
-namespace SmartApp.Core.Messages
+namespace SmartApp.Core.Services.Connection
 {
     /// <summary>
     /// Demo mode was switched on or off.

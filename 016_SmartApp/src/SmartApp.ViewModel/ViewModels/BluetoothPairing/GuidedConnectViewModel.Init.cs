@@ -1,0 +1,36 @@
+namespace SmartApp.ViewModel
+{
+    using SmartApp.Core.Rx;
+    using SmartApp.Core.Services.Connection;
+    using SmartApp.ViewModel.Messages;
+    using SmartApp.ViewModel.RxEvents;
+
+    using Timer = System.Timers.Timer;
+
+    public partial class GuidedConnectViewModel
+    {
+        /// <summary>
+        /// Subscribes what <see cref="Clear"/> and <see cref="Restart"/> unsubscribe, and starts the checks of the
+        /// screen (Bluetooth, pairing, detection, connection) as on entering it.
+        /// </summary>
+        private void Init()
+        {
+            this.IsInitialized = true;
+
+            this.diagnosticTimer ??= new Timer(DIAGNOSTIC_TIMOUT_DEFAULT_UNILATERAL_IN_MS);
+            this.bluetoothQueue ??= new RxQueuePubSub();
+            this.bluetoothQueue.Subscribe<BluetoothOnOffEvent>(this.HandleBluetoothOnOffEvent);
+
+            this.trustedBondService.TrustedBondSetupCompleted += this.HandleTrustedBondSetupCompleted;
+            this.trustedBondService.TrustedBondStateChanged += this.HandleTrustedBondStateChanged;
+            this.connectionService.DiscoveryAttemptTriggered += this.HandleDiscoveryAttemptTrigger;
+            this.connectionService.DiscoveryAttemptFailedOrTimedOut += this.HandleDiscoveryAttemptFailedOrTimedOut;
+            this.diagnostics.TrustedBondRequired += this.HandleTrustedBondRequired;
+
+            this.trustedBondStatusToken = this.messenger.SubscribeOnMainThread<TrustedBondStageMessage>(this.HandleTrustedBondStateChanged);
+            this.messenger.SubscribeOnMainThread<DemoModeStatusMessage>(this.DemoModeChange);
+
+            _ = this.InitializeOnEnterOrBluetoothStateChange();
+        }
+    }
+}
