@@ -26,6 +26,14 @@ namespace Xamarin.Forms
 
         public static Color DarkRed { get; } = FromRgb(0x8B, 0x00, 0x00);
 
+        /// <summary>A colour written "#RRGGBB" or "#AARRGGBB".</summary>
+        public static Color FromHex(string hex)
+        {
+            var value = System.Convert.ToUInt32(hex.TrimStart('#'), 16);
+            var alpha = hex.TrimStart('#').Length == 8 ? (value >> 24) / 255.0 : 1;
+            return new Color(((value >> 16) & 0xFF) / 255.0, ((value >> 8) & 0xFF) / 255.0, (value & 0xFF) / 255.0, alpha);
+        }
+
         private static Color FromRgb(int r, int g, int b) => new Color(r / 255.0, g / 255.0, b / 255.0, 1);
 
         public override string ToString() => $"[Color: A={A}, R={R}, G={G}, B={B}]";

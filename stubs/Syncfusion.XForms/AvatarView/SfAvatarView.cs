@@ -1,5 +1,5 @@
 // Stand-in for Syncfusion's avatar view (Syncfusion.XForms.AvatarView): a view that shows a person's picture, initials
-// or one of the drawn characters. It renders nothing; the app names only the view and its two content enumerations.
+// or one of the drawn characters. It renders nothing; the app names the view and its two content enumerations.
 using Xamarin.Forms;
 
 namespace Syncfusion.XForms.AvatarView
@@ -10,6 +10,7 @@ namespace Syncfusion.XForms.AvatarView
 
     public enum ContentType
     {
+        Initials,
     }
 
     public enum AvatarCharacter

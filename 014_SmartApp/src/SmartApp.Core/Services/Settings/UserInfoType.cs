@@ -37,6 +37,9 @@ namespace SmartApp.Core.Services.Settings
         [Description("RecipientCallanoId")]
         RecipientCallanoId,
 
+        [Description("RemoteAlertMobileNumber")]
+        RemoteAlertMobileNumber,
+
         [Description("RecipientGivenName")]
         GivenName = RecipientGivenName,
 
