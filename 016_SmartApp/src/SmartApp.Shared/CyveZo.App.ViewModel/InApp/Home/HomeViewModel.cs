@@ -1085,6 +1085,8 @@ namespace SmartApp.ViewModel.InApp.Home
         private void SubscribeToAndHandleApplicationMessages()
         {
             messenger.SubscribeOnMainThread<DemoModeStatusMessage>(msg => { RaisePropertyChanged(nameof(DemoModeEnabled)); });
+            messenger.SubscribeOnMainThread<ConnectStatusMessage>(OnConnectionStatus);
+            messenger.SubscribeOnMainThread<DeviceUpdateMessage>(OnDeviceUpdate);
 
             MessagingCenter.Subscribe<ActivateLoggingMessage>(this, nameof(ActivateLoggingMessage),
                 async (message) =>
