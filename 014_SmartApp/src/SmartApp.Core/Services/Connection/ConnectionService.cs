@@ -781,7 +781,7 @@ namespace SmartApp.Core.Services.Connection
                 basedOnProgram.TrebleLevel,
                 isDemo: basedOnProgram.IsDemo,
                 programType: ProgramType.Original,
-                parentProgramId: "")
+                parentProgramId: basedOnProgram.Id)
             {
                 ProgramType =
                     (basedOnProgram.ProgramType == ProgramType.Original ? ProgramType.Plus : ProgramType.PlusStreaming),
