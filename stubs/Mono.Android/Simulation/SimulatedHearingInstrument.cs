@@ -2,7 +2,8 @@
 // platform's description, the same data the hearing-instrument layer reads (007 GATT/Descriptions): on a characteristics
 // based platform (P5) every property is its own characteristic; on a handle based one (P6) the properties sit behind
 // handles, reached through the command and notify characteristics, and those that need the trusted bond travel encrypted
-// once the app has bonded (by boot, by passcode, or again with the shared key it was given).
+// once the app has bonded (by boot, by passcode, or again with the shared key it was given). Its advertisement carries
+// the side and the network ids (its own, its partner's) it holds.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -27,6 +28,10 @@ namespace Simulation
         private const string LeftRight = "CyveZo.App.HI.GN.GNLeftRight";
         private const byte ManufacturerData = 0xFF;
         private const int BrandReceiverConfiguration = 8;
+        private const int OwnNetworkId = 19;
+        private const int OtherNetworkId = 23;
+        private const string OwnNetworkIdValue = "CyveZo.App.HI.GN.GNOwnID";
+        private const string OtherNetworkIdValue = "CyveZo.App.HI.GN.GNOtherID";
         private const string StartDfu = "CyveZo.App.HI.GN.GNStartDFU";
         private const string FirmwareRevision = "CyveZo.App.HI.DevInfo.DevInfoFWRevision";
         private const string SerialNumber = "CyveZo.App.HI.DevInfo.DevInfoSerialNumber";
@@ -102,7 +107,10 @@ namespace Simulation
             }
         }
 
-        /// <summary>A GN instrument advertises the side it holds (bit 0 of the brand/receiver byte of its manufacturer data: 1 is left).</summary>
+        /// <summary>
+        /// A GN instrument advertises the side it holds (bit 0 of the brand/receiver byte of its manufacturer data: 1 is left)
+        /// and its own and its partner's network ids (little-endian, the reverse of the GNOwnID and GNOtherID values).
+        /// </summary>
         internal override byte[] AdvertisementRecord
         {
             get
@@ -114,6 +122,11 @@ namespace Simulation
                     {
                         var side = at + 2 + BrandReceiverConfiguration;
                         record[side] = (byte)((record[side] & ~1) | (Value(LeftRight)[0] == 0 ? 1 : 0));
+                    }
+                    if (record[at + 1] == ManufacturerData && record[at] > OtherNetworkId + 4)
+                    {
+                        Value(OwnNetworkIdValue).Reverse().ToArray().CopyTo(record, at + 2 + OwnNetworkId);
+                        Value(OtherNetworkIdValue).Reverse().ToArray().CopyTo(record, at + 2 + OtherNetworkId);
                     }
                 }
                 return record;

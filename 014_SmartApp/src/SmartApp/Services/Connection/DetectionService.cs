@@ -12,7 +12,8 @@ namespace SmartApp.Core.Services.Connection
     /// <summary>
     /// Finds the sound processors nearby. A GN hearing instrument that advertises is listed with its side, network ids and
     /// serial number from its advertisement, once its model number is read from its Device Information service (reading
-    /// data); bonding the chosen ones pairs them with the phone.
+    /// data), and with the serial number of its partner when the partner (whose own id is its other id) was found before;
+    /// bonding the chosen ones pairs them with the phone.
     /// </summary>
     public class DetectionService : IDetectionService
     {
@@ -72,9 +73,11 @@ namespace SmartApp.Core.Services.Connection
             {
                 SetProgress(DetectionProgress.ReadingData);
                 var model = await ReadModelNumber(device);
+                var otherId = advertisement.OtherNetworkId == 0 ? string.Empty : advertisement.OtherNetworkId.ToString("X8");
+                var partner = DetectedSoundProcessors.FirstOrDefault(d => otherId != string.Empty && d.OwnId == otherId);
                 DetectedSoundProcessors.Add(new DetectInfo(advertisement.IsLeftSide ? Side.Left : Side.Right, device.Name, model,
                     advertisement.SerialnumberAsLong.ToString(), advertisement.OwnNetworkId.ToString("X8"),
-                    advertisement.OtherNetworkId == 0 ? string.Empty : advertisement.OtherNetworkId.ToString("X8"), string.Empty, device.UUID));
+                    otherId, partner?.SerialNumber ?? string.Empty, device.UUID));
             }
             catch (BLEDeviceException e)
             {
