@@ -69,7 +69,7 @@ namespace SmartApp.Tests.ViewModels
         private Task Go(ShellUri uri)
         {
             Routes.Add(uri);
-            return Go(Regex.Match(uri.Payload, @"'View'\s*:\s*'(\w+)'").Groups[1].Value);
+            return Go(Regex.Match(uri.Payload, @"['""]View['""]\s*:\s*['""](\w+)").Groups[1].Value);
         }
 
         private Task Go(string where)
