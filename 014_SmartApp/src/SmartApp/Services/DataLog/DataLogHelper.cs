@@ -21,7 +21,8 @@ namespace SmartApp.Core.Services.DataLog
         }
 
         /// <summary>
-        /// The use time the instrument logged, in total and per preset where its platform keeps it.
+        /// The use time the instrument logged, in total and per preset where its platform keeps it (else none per preset:
+        /// the readers take a preset's time by its index).
         /// </summary>
         public static async Task<SoundProcessorDataLogging> ReadSoundProcessorDataLoggingInformation(IConnectionDevice connectionDevice, IHearingInstrument hearingInstrument, IHIPlatformBinding hiPlatformBinding)
         {
@@ -29,7 +30,7 @@ namespace SmartApp.Core.Services.DataLog
             await dataLog.Read();
             var useTimePerPreset = dataLog.IsUseTimePerPresetSupported
                 ? Enumerable.Range(0, NumberOfPresets).Select(i => (double)dataLog.GetUseTimePerPreset((byte)i)).ToArray()
-                : new double[] { dataLog.GetTotalUseTime() };
+                : new double[NumberOfPresets];
             return new SoundProcessorDataLogging(dataLog.GetTotalUseTime(), useTimePerPreset, new int[24], 0, 0, new double[0],
                 new double[NumberOfPresets, 0], new double[0], new double[NumberOfPresets], new double[0], 0, true, false);
         }
