@@ -15,6 +15,22 @@ namespace SmartApp.ViewModel.Enumerations
         SoundProcessorDetectSuccess,
         SoundProcessorDetectError,
         SoundProcessorConnectionError,
-        SoundProcessorConnectionSuccess
+        SoundProcessorConnectionSuccess,
+
+        // The names GuidedConnectView shows its sub-screens under.
+        Reset = BluetoothOfError,
+        SPRestart = SoundProcessorPairingProgress,
+        SPPair = SoundProcessorPairingAndroid,
+        SPPairConnecting = SoundProcessorPairingFailed,
+        SPCBAccessRestricted = SoundProcessorNotPairedErroriOS,
+        SPRestarted = SoundProcessorNeedsRestartToDetectAndroid,
+        TrustedConnection = TrustedBondRequired,
+        PairingRequest = StartBondProcedure,
+        TrustedBondingFailed = TrustedBondFailedError,
+        SPProgramming = SoundProcessorDetectSuccess,
+        SPDetectAndConnectTimeout = SoundProcessorDetectError,
+        AppSynchronisedFail = SoundProcessorConnectionError,
+        AppSynchronised = SoundProcessorConnectionSuccess,
+        ConnectFlowFinished = None
     }
 }
