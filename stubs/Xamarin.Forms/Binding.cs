@@ -110,12 +110,16 @@ namespace Xamarin.Forms
             context = bindingContext;
             if (binding is MultiBinding multi)
             {
-                foreach (var part in multi.Bindings)
+                parts.AddRange(multi.Bindings.Select(part => new BindingExpression(part, typeof(object), BindingMode.OneWay, _ =>
                 {
-                    var expression = new BindingExpression(part, typeof(object), BindingMode.OneWay, _ => Update(), null);
-                    parts.Add(expression);
-                    expression.Apply(bindingContext);
-                }
+                    if (!applying)
+                    {
+                        Update();
+                    }
+                }, null)));
+                applying = true;
+                parts.ForEach(part => part.Apply(bindingContext));
+                applying = false;
             }
             if (mode == BindingMode.OneWayToSource)
             {

@@ -28,6 +28,10 @@ namespace Xamarin.Forms
                     SetInheritedBindingContext(this, parent.BindingContext);
                 }
                 OnParentSet();
+                foreach (var element in new[] { this }.Concat(Descendants()))
+                {
+                    element.OnTreeChanged();
+                }
                 OnPropertyChanged();
             }
         }
@@ -117,6 +121,11 @@ namespace Xamarin.Forms
         }
 
         protected virtual void OnParentSet()
+        {
+        }
+
+        /// <summary>The element, or one above it, has a new parent: what is looked up the tree may have changed.</summary>
+        internal virtual void OnTreeChanged()
         {
         }
 

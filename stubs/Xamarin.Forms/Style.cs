@@ -96,8 +96,8 @@ namespace Xamarin.Forms
     [ContentProperty(nameof(Setters))]
     public abstract class TriggerBase
     {
-        private readonly Dictionary<VisualElement, List<(BindableProperty Property, object Value)>> formerValues =
-            new Dictionary<VisualElement, List<(BindableProperty, object)>>();
+        private readonly Dictionary<VisualElement, List<(BindableProperty Property, object Former, object Set)>> formerValues =
+            new Dictionary<VisualElement, List<(BindableProperty, object, object)>>();
 
         protected TriggerBase(Type targetType)
         {
@@ -115,16 +115,17 @@ namespace Xamarin.Forms
             Set(element, false);
         }
 
-        /// <summary>Applies the setters on the element (keeping what they replace) or puts the former values back.</summary>
+        /// <summary>Applies the setters on the element (keeping what they replace) or puts the former values back (where the
+        /// values are still the trigger's: another trigger may have set its own since).</summary>
         internal void Set(VisualElement element, bool active)
         {
             if (active && !formerValues.ContainsKey(element))
             {
-                var former = new List<(BindableProperty, object)>();
+                var former = new List<(BindableProperty, object, object)>();
                 foreach (var setter in Setters)
                 {
-                    former.Add((setter.Property, element.GetValue(setter.Property)));
                     var value = setter.ValueFor(setter.Property);
+                    former.Add((setter.Property, element.GetValue(setter.Property), value));
                     if (value is BindingBase binding)
                     {
                         element.SetBinding(setter.Property, binding);
@@ -139,9 +140,16 @@ namespace Xamarin.Forms
             else if (!active && formerValues.TryGetValue(element, out var former))
             {
                 formerValues.Remove(element);
-                foreach (var (property, value) in former)
+                foreach (var (property, value, set) in former)
                 {
-                    element.SetValueCore(property, value);
+                    if (set is BindingBase)
+                    {
+                        element.RemoveBinding(property);
+                    }
+                    if (set is BindingBase || Equals(element.GetValue(property), set))
+                    {
+                        element.SetValueCore(property, value);
+                    }
                 }
             }
         }

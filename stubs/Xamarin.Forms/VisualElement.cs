@@ -124,9 +124,8 @@ namespace Xamarin.Forms
             Unfocused?.Invoke(this, new FocusEventArgs(this, false));
         }
 
-        protected override void OnParentSet()
+        internal override void OnTreeChanged()
         {
-            base.OnParentSet();
             if (Style == null && Parent != null && TryFindResource(GetType().FullName, out var found) && found is Style style && style != implicitStyle)
             {
                 implicitStyle?.Unapply(this);

@@ -247,9 +247,16 @@ namespace Xamarin.Forms
     [ContentProperty(nameof(Value))]
     public sealed class On
     {
+        [TypeConverter(typeof(ListStringTypeConverter))]
         public System.Collections.Generic.IList<string> Platform { get; set; } = new System.Collections.Generic.List<string>();
 
         public object Value { get; set; }
+    }
+
+    /// <summary>"iOS, Android": the names, trimmed.</summary>
+    public sealed class ListStringTypeConverter : TypeConverter
+    {
+        public override object ConvertFromInvariantString(string value) => value.Split(',').Select(p => p.Trim()).ToList();
     }
 
     public class OnIdiom<T>
