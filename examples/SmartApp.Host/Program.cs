@@ -1,6 +1,4 @@
 using System;
-using System.Threading;
-using Android.OS;
 using Common;
 using MvvmCross;
 using SmartApp.Core;
@@ -10,32 +8,54 @@ using SmartApp.Droid;
 namespace SmartApp.Host
 {
     /// <summary>
-    /// Plays Android: starts the app's MainActivity on the main looper of the Android stand-in, as the system does when
-    /// the app is launched, then prints the connection state and the current hearing system.
+    /// Plays Android and the screen: starts the app's MainActivity on the main looper of the Android stand-in, as the
+    /// system does when the app is launched, prints the connection state, then the current page; then does the commands
+    /// read from the standard input (tap, type, toggle, slide, back, alert, quit), printing the page after each.
     /// </summary>
     public static class Program
     {
         public static void Main(string[] args)
         {
+            Xamarin.Forms.Page.AnswerAlert = Screen.WaitForAnswer;
             var activity = new MainActivity();
-            var started = new ManualResetEventSlim();
-            new Handler(Looper.MainLooper).Post(() =>
+            Screen.OnMain(() =>
             {
                 activity.PerformCreate(null);
                 activity.PerformStart();
                 activity.PerformResume();
-                started.Set();
+                return 0;
             });
-            started.Wait();
 
             var connectionService = Mvx.IoCProvider.Resolve<IConnectionService>();
             var hearingSystem = Singleton.Get<Model.IHearingModel>().Result.CurrentHearingSystem;
-            Console.WriteLine($"Bluetooth enabled: {connectionService.IsBluetoothEnabled}");
-            foreach (var side in new[] { Side.Left, Side.Right })
+            Console.WriteLine($"Bluetooth {(connectionService.IsBluetoothEnabled ? "on" : "off")}, left {connectionService.Devices[Side.Left].State}, right {connectionService.Devices[Side.Right].State}, "
+                + $"hearing system {hearingSystem.GetHearingSystemConfiguration()}");
+
+            for (var command = "start"; command != null && command.Trim() != "quit"; command = Console.ReadLine())
             {
-                Console.WriteLine($"{side} sound processor: {connectionService.Devices[side].State}");
+                if (command != "start")
+                {
+                    if (Console.IsInputRedirected)
+                    {
+                        Console.WriteLine($"> {command}");
+                    }
+                    string said;
+                    try
+                    {
+                        said = Screen.Do(command);
+                    }
+                    catch (Exception e)
+                    {
+                        said = $"error: {e.Message}";
+                    }
+                    if (said != null)
+                    {
+                        Console.WriteLine(said);
+                    }
+                }
+                Screen.Settle();
+                Console.Write(Screen.Describe());
             }
-            Console.WriteLine($"Hearing system: {hearingSystem.GetHearingSystemConfiguration()}, left {hearingSystem.HILeft.State}, right {hearingSystem.HIRight.State}");
         }
     }
 }
