@@ -12,6 +12,8 @@ namespace SmartApp.Core
         Right,
         Left,
         Both = Right | Left,
-        None = Unknown
+        None = Unknown,
+        RIGHT = Right,
+        LEFT = Left
     }
 }

@@ -5,6 +5,8 @@ namespace SmartApp.Core.Enumerations
         Unknown = 0,
         Start,
         Fail,
-        Complete
+        Complete,
+        Cleared,
+        TimedOut
     }
 }

@@ -6,6 +6,9 @@ namespace SmartApp.Core.Enumerations
         Volume,
         Battery,
         RemoteConnectionSoundProcessor,
-        SoundProcessorUpdate
+        SoundProcessorUpdate,
+        App,
+        Network,
+        Other
     }
 }

@@ -3,6 +3,8 @@ using SmartApp.ViewModel.InApp.RemoteLiveAssist;
 namespace SmartApp.Views;
 
 using System;
+using XamlCompilation = Xamarin.Forms.Xaml.XamlCompilationAttribute;
+using XamlCompilationOptions = Xamarin.Forms.Xaml.XamlCompilationOptions;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Windows.Input;

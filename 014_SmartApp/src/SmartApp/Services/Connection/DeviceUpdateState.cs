@@ -80,6 +80,13 @@ namespace SmartApp.Core.Services.Connection
         /// <summary>The firmware of a sound processor is not compatible with a firmware update.</summary>
         FirmwareUpdateIncompatibleFirmware,
 
+        /// <summary>
+        /// A signal is being played on the sound processors (SimulateSignalsView), and it has ended.
+        /// </summary>
+        DEVICE_SIMULATING_SIGNAL,
+
+        DEVICE_SIMULATIONG_SIGNAL_ENDED,
+
         BatteryLevel = BatteryChange,
         BatteryLevelChanged = BatteryChange,
         Rssi = RssiChange,

@@ -7,7 +7,6 @@ using SmartApp.Views.Models;
 using System;
 using System.Collections.Generic;
 using System.Windows.Input;
-using Xamarin.CommunityToolkit.UI.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;

@@ -1,4 +1,6 @@
 using Xamarin.Forms;
+using XamlCompilation = Xamarin.Forms.Xaml.XamlCompilationAttribute;
+using XamlCompilationOptions = Xamarin.Forms.Xaml.XamlCompilationOptions;
 using Xamarin.Forms.Internals;
 using SmartApp.ViewModel.InApp.About;
 

@@ -1,15 +1,10 @@
-using Xamarin.CommunityToolkit.ObjectModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 using SmartApp.ViewModel.InApp.HearingTracker;
-using SmartApp.ViewModel.Foundation;
-using SmartApp.ViewModel.InApp.Common;
 using SmartApp.Core.Services;
 
-using SmartApp.Views.Helpers;
 
-using static SmartApp.Core.Enums;
 
 namespace SmartApp.Views.Views.InApp.HearingTracker
 {

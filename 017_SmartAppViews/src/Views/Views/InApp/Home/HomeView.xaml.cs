@@ -21,8 +21,6 @@ using SmartApp.Views.Controls;
 using SmartApp.Views.Controls.Enumerations;
 using SmartApp.Views.Controls.Events;
 using SmartApp.Views.Models;
-using SmartApp.Views.Resources.Styles;
-using SmartApp.Views.Views.InApp.Favorite;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -32,6 +30,8 @@ namespace SmartApp.Views.Views.InApp.Home
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class HomeView : ViewBase<HomeViewModel>
     {
+        private static readonly Easing EASING_IN_ANIMATION = Easing.CubicIn;
+        private static readonly Easing EASING_OUT_ANIMATION = Easing.CubicOut;
         private const int FADE_INTERVAL_IN_MS = 300;
         private const int EXPAND_COLLAPSE_INTERVAL_IN_MS = 200;
         private readonly InformationView informationView;
@@ -561,6 +561,43 @@ namespace SmartApp.Views.Views.InApp.Home
                 }
                 isNotifyingConnectionIssues = false;
             }
+        }
+
+        private static DataTemplate CreateNameItemTemplate()
+        {
+            return new DataTemplate(() =>
+            {
+                var nameLabel = new Label
+                {
+                    FontAttributes = FontAttributes.Bold,
+                    Margin = new Thickness(20, 0, 10, 0),
+                    VerticalTextAlignment = TextAlignment.Center,
+                    VerticalOptions = LayoutOptions.FillAndExpand
+                };
+                nameLabel.SetBinding(Label.TextProperty, "Name");
+
+                if (Device.RuntimePlatform == Device.iOS)
+                {
+                    nameLabel.FontSize = 16;
+                }
+                else if (Device.RuntimePlatform == Device.Android)
+                {
+                    nameLabel.FontSize = 14;
+                }
+
+                var itemFrame = new Frame
+                {
+                    Margin = new Thickness(3, 3, 3, 0),
+                    Padding = new Thickness(10),
+                    BackgroundColor = new Color(1, 1, 1, 0.3137255012989044),
+                    VerticalOptions = LayoutOptions.CenterAndExpand,
+                    HasShadow = false,
+                    CornerRadius = 0f,
+                    Content = nameLabel
+                };
+
+                return new ViewCell { View = itemFrame };
+            });
         }
     }
 }

@@ -244,7 +244,7 @@ namespace SmartApp.ViewModel.InApp.LocateDevice
 
         public string MapViewTitle => this.TextSource.GetText("GUI.LocateDevice.MostRecentLocation");
 
-        public System.Collections.IEnumerable SPlocations => this.locations;
+        public System.Collections.Generic.IEnumerable<Location> SPlocations => this.locations;
 
         public string LeftSoundProcessor => this.TextSource.GetText("GUI.Soundprocessor.Left");
 

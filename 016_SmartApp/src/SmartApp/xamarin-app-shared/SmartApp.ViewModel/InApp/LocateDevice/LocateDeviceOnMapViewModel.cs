@@ -38,7 +38,7 @@ namespace SmartApp.ViewModel.InApp.LocateDevice
 
         public string LocateMapToolTip => this.TextSource.GetText("ContextualSupport.LocateMap.01");
 
-        public System.Collections.IEnumerable SPLocations => this.MapViewModel.SPlocations;
+        public IEnumerable<SmartApp.Core.Services.Locations.Location> SPLocations => this.MapViewModel.SPlocations;
 
         public async Task HandleViewAppearing()
         {

@@ -1,13 +1,8 @@
 using Microsoft.AppCenter.Analytics;
 using SmartApp.Core;
 using SmartApp.Views.Controls.Enumerations;
-using Syncfusion.SfPopupLayout.XForms;
 using Syncfusion.XForms.Buttons;
-using SmartApp.Core.Interfaces.Managers;
-using SmartApp.Core.Models.Devices.Settings;
-using SmartApp.Core.Models.Language.Languages;
 using SmartApp.ViewModel.InApp.Home;
-using Xamarin.CommunityToolkit.ObjectModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
