@@ -247,6 +247,7 @@ namespace Xamarin.Forms
     [ContentProperty(nameof(Value))]
     public sealed class On
     {
+        [TypeConverter(typeof(ListStringTypeConverter))]
         public System.Collections.Generic.IList<string> Platform { get; set; } = new System.Collections.Generic.List<string>();
 
         public object Value { get; set; }

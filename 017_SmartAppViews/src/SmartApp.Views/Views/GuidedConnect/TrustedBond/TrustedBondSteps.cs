@@ -1,4 +1,5 @@
 using SmartApp.ViewModel;
+using Xamarin.Forms;
 
 namespace SmartApp.Views.Views.GuidedConnect.TrustedBond
 {
@@ -17,9 +18,16 @@ namespace SmartApp.Views.Views.GuidedConnect.TrustedBond
 
         public TrustedBondViewModel ViewModel { get; }
 
+        /// <summary>
+        /// Starts the bond procedure for the guided connect the user sees (the shell's guided connect page, not one
+        /// that is only loaded).
+        /// </summary>
         public void InitiateTrustedBond()
         {
-            ViewModel.InitializeTrustedBondProcess();
+            if (Shell.Current?.CurrentPage is GuidedConnectView)
+            {
+                ViewModel.InitializeTrustedBondProcess();
+            }
         }
 
         public void OnDisappear()
