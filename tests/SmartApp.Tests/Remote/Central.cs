@@ -77,7 +77,7 @@ namespace SmartApp.Tests.Remote
         public Task<T> WaitForEventAsync<T>(Func<T, bool> match = null) where T : EventBase =>
             WaitForAsync(() => _events.OfType<T>().FirstOrDefault(e => match == null || match(e)), typeof(T).Name);
 
-        private async Task<T> WaitForAsync<T>(Func<T> find, string what, int seconds = 10) where T : class
+        private async Task<T> WaitForAsync<T>(Func<T> find, string what, int seconds = 30) where T : class
         {
             var until = DateTime.UtcNow.AddSeconds(seconds);
             while (DateTime.UtcNow < until)

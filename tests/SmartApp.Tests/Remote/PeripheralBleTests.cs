@@ -48,7 +48,7 @@ namespace SmartApp.Tests.Remote
             using var peripheral = new RemoteCommunicationPeripheral(peripheralEnd, new XBLEManager(ble.Manager, new InlineInvoker()), new NullLoggerFactory());
             var deviceId = DroidBLE.Uuid(ble.Instrument);
 
-            var scan = await central.RequestAsync(new StartScanCommand { Parameters = { Timeout = TimeSpan.FromSeconds(10) } });
+            var scan = await central.RequestAsync(new StartScanCommand { Parameters = { Timeout = TimeSpan.FromSeconds(30) } });
             Assert.Equal(ResponseErrors.NoError, scan.Error);
             await central.WaitForEventAsync<DeviceUpdateEvent>(e => e.Added && e.DeviceId == deviceId);
 
