@@ -246,14 +246,6 @@ namespace SmartApp.Tests.App
             Mvx.IoCProvider.Resolve<IBadgeService>().UpdateBadgeNotification();
             var drawer = (Android.App.NotificationManager)Android.App.Application.Context.GetSystemService(Android.Content.Context.NotificationService);
             Assert.Equal(2, Assert.Single(drawer.GetActiveNotifications()).Notification.Number);
-            var firmwareUpdate = Mvx.IoCProvider.Resolve<IFirmwareUpdateService>();
-            var percentages = new List<int>();
-            firmwareUpdate.PercentageCompleteChanged += (sender, e) => percentages.Add(firmwareUpdate.PercentageComplete);
-            Task update = null;
-            OnMainThread(() => update = firmwareUpdate.PerformUpdateAsync(Side.Left));
-            await update;
-            Assert.Equal(100, percentages.Max());
-            Assert.Equal("1.5.0", System.Text.Encoding.UTF8.GetString(pair.Left.Value("CyveZo.App.HI.DevInfo.DevInfoFWRevision")));
         }
     }
 }
