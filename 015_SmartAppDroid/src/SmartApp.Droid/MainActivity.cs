@@ -40,7 +40,7 @@ namespace SmartApp.Droid
     /// <summary>
     /// The start of the app: what the MvvmCross set-up of the Android head did. It installs the platform managers,
     /// registers the platform and core services, creates the app (which runs InitApp), loads the texts of the phone's
-    /// language and starts Bluetooth.
+    /// language, starts Bluetooth and loads the Xamarin.Forms application (017), whose main page is the shell.
     /// </summary>
     public class MainActivity : Activity
     {
@@ -96,6 +96,7 @@ namespace SmartApp.Droid
             Mvx.IoCProvider.Resolve<IMvxTextProviderBuilder>().LoadResources(CultureInfo.CurrentUICulture.Name);
             Application.RegisterActivityLifecycleCallbacks(new AppStateActivityLifecycleCallbacks(Mvx.IoCProvider.Resolve<IAppStateManager>()));
             connectionService.InitializeBle(() => Singleton.Get<IConnectionStateManager>().Result);
+            new SmartApp.Views.FormsApp();
         }
     }
 }

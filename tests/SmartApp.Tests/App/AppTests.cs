@@ -10,6 +10,7 @@ using CyveZo.App.Model.Managers;
 using Model;
 using MvvmCross;
 using MvvmCross.Localization;
+using MvvmCross.Plugin.Messenger;
 using SmartApp.Core;
 using SmartApp.Core.Services.Connection;
 using SmartApp.Core.Services.Locations;
@@ -29,10 +30,12 @@ namespace SmartApp.Tests.App
     {
         /// <summary>
         /// The phone starts the app: MainActivity is created, started and resumed on the main looper. A fresh install has
-        /// no settings and no stored programs yet.
+        /// no settings and no stored programs yet. Each launch is a new process: its messenger is new, so what earlier
+        /// launches left subscribed hears nothing of it.
         /// </summary>
         internal static void Launch(bool freshInstall = true)
         {
+            Mvx.IoCProvider.RegisterSingleton<IMvxMessenger>(new MvxMessengerHub());
             if (freshInstall)
             {
                 var context = Android.App.Application.Context;
