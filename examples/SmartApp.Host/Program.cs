@@ -10,7 +10,7 @@ namespace SmartApp.Host
     /// <summary>
     /// Plays Android and the screen: starts the app's MainActivity on the main looper of the Android stand-in, as the
     /// system does when the app is launched, prints the connection state, then the current page; then does the commands
-    /// read from the standard input (tap, type, toggle, slide, back, alert, quit), printing the page after each.
+    /// read from the standard input (tap, type, toggle, slide, scroll, back, alert, quit), printing the page after each.
     /// </summary>
     public static class Program
     {

@@ -6,6 +6,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Android.OS;
+using SmartApp.Views.Controls;
 using Syncfusion.ListView.XForms;
 using Syncfusion.SfCarousel.XForms;
 using Syncfusion.SfRangeSlider.XForms;
@@ -23,7 +24,7 @@ namespace SmartApp.Host
     /// too) and does what they do with it. All UI access runs on the main looper, except while an alert waits for its
     /// answer: the looper is then held inside DisplayAlert, and the screen is read from here.
     /// </summary>
-    internal static class Screen
+    public static class Screen
     {
         private static readonly Handler MainHandler = new Handler(Looper.MainLooper);
         private static readonly ManualResetEventSlim AlertShown = new ManualResetEventSlim();
@@ -106,8 +107,9 @@ namespace SmartApp.Host
                     SfRangeSlider s => Done(() => s.Drag(double.Parse(value, CultureInfo.InvariantCulture))),
                     _ => $"no slider {name}",
                 },
+                "scroll" => Find(name, e => e is ScrollEndDetectionWebView) is ScrollEndDetectionWebView web ? Done(() => web.IsBottomReached = true) : $"no web page {name}",
                 "back" => Back(),
-                _ => "commands: tap <name or text>, type <name> <text>, toggle <name>, slide <name> <value>, back, alert yes|no, quit",
+                _ => "commands: tap <name or text>, type <name> <text>, toggle <name>, slide <name> <value>, scroll <name> (to the end), back, alert yes|no, quit",
             });
         }
 

@@ -1,0 +1,41 @@
+using System.Globalization;
+using System.Threading.Tasks;
+using SmartApp.Host;
+using SmartApp.Tests.ViewModels;
+using Xunit;
+
+namespace SmartApp.Tests.Views
+{
+    /// <summary>
+    /// The phone, in English, with the app started as the host starts it: a person reads the screen the host prints
+    /// (<see cref="Screen.Describe"/>) and does the host's commands on it (<see cref="Screen.Do"/>).
+    /// </summary>
+    internal static class Phone
+    {
+        public static void Start(bool freshInstall = true)
+        {
+            CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo("en-US");
+            Screens.Launch(freshInstall);
+        }
+
+        /// <summary>Does the command, as typed into the host; the screen must take it without a word.</summary>
+        public static void Do(string command)
+        {
+            Assert.Null(Screen.Do(command));
+            Screen.Settle();
+        }
+
+        /// <summary>Waits until the screen shows the text (a page's name, a text, a [name]...) and returns the screen.</summary>
+        public static async Task<string> Shows(string text, int seconds = 20)
+        {
+            var screen = Screen.Describe();
+            for (var waited = 0; !screen.Contains(text); waited += 200)
+            {
+                Assert.True(waited < seconds * 1000, $"the screen does not show {text}:\n{screen}");
+                await Task.Delay(200);
+                screen = Screen.Describe();
+            }
+            return screen;
+        }
+    }
+}
