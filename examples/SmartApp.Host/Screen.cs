@@ -130,6 +130,14 @@ namespace SmartApp.Host
                     Write(text, child, 1);
                 }
             }
+            if (Flyout().Any())
+            {
+                text.AppendLine("flyout");
+            }
+            foreach (var part in Flyout())
+            {
+                Write(text, part, 1);
+            }
             foreach (var popup in SfPopupLayout.OpenPopups)
             {
                 text.AppendLine($"popup{Name(popup)}");
@@ -171,9 +179,13 @@ namespace SmartApp.Host
             return page;
         }
 
-        /// <summary>Where a person can look: the open popups (the last opened first), then the page.</summary>
-        private static IEnumerable<Element> Shown() =>
-            SfPopupLayout.OpenPopups.Reverse().Select(p => (Element)p.PopupView).Append(CurrentPage()).Where(e => e != null).SelectMany(Visible);
+        /// <summary>The shell's flyout while it is open: its content and footer.</summary>
+        private static IEnumerable<Element> Flyout() => Application.Current?.MainPage is Shell shell && shell.FlyoutIsPresented
+            ? new[] { shell.FlyoutContent, shell.FlyoutFooter }.OfType<Element>() : Enumerable.Empty<Element>();
+
+        /// <summary>Where a person can look: the open popups (the last opened first), the open flyout, then the page.</summary>
+        private static IEnumerable<Element> Shown() => SfPopupLayout.OpenPopups.Reverse().Select(p => (Element)p.PopupView)
+            .Concat(Flyout()).Append(CurrentPage()).Where(e => e != null).SelectMany(Visible);
 
         private static IEnumerable<Element> Visible(Element element) =>
             IsShown(element) ? new[] { element }.Concat(Children(element).SelectMany(Visible)) : Enumerable.Empty<Element>();
@@ -249,6 +261,7 @@ namespace SmartApp.Host
             ToggleButton toggle => toggle.Text,
             TextCell cell => cell.Text,
             Entry entry => entry.Placeholder,
+            Image image => (image.Source as FileImageSource)?.File,
             _ => null,
         };
 
