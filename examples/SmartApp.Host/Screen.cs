@@ -107,9 +107,10 @@ namespace SmartApp.Host
                     SfRangeSlider s => Done(() => s.Drag(double.Parse(value, CultureInfo.InvariantCulture))),
                     _ => $"no slider {name}",
                 },
+                "hold" => Find(rest, e => e is CarouselImage) is CarouselImage image ? Done(image.LongPress) : $"nothing to hold: {rest}",
                 "scroll" => Find(name, e => e is ScrollEndDetectionWebView) is ScrollEndDetectionWebView web ? Done(() => web.IsBottomReached = true) : $"no web page {name}",
                 "back" => Back(),
-                _ => "commands: tap <name or text>, type <name> <text>, toggle <name>, slide <name> <value>, scroll <name> (to the end), back, alert yes|no, quit",
+                _ => "commands: tap <name or text>, type <name> <text>, toggle <name>, slide <name> <value>, hold <name> (a long press), scroll <name> (to the end), back, alert yes|no, quit",
             });
         }
 
@@ -271,12 +272,13 @@ namespace SmartApp.Host
             return text.Length <= length ? text : text.Substring(0, length - 3) + "...";
         }
 
-        /// <summary>The first shown element of the kind with the name, else with the text, else whose text holds it.</summary>
+        /// <summary>The first shown element of the kind with the name, else with the text, else whose text holds it, else of that kind ("entry").</summary>
         private static Element Find(string target, Func<Element, bool> kind)
         {
             var shown = Shown().Where(kind).ToList();
             return shown.FirstOrDefault(e => e.StyleId == target)
                 ?? shown.FirstOrDefault(e => string.Equals(TextOf(e), target, StringComparison.OrdinalIgnoreCase))
+                ?? shown.FirstOrDefault(e => string.Equals(e.GetType().Name, target, StringComparison.OrdinalIgnoreCase))
                 ?? shown.FirstOrDefault(e => TextOf(e)?.IndexOf(target, StringComparison.OrdinalIgnoreCase) >= 0);
         }
 

@@ -1,5 +1,7 @@
 // Stand-in for Xamarin.Forms' animations: nothing moves on a screen, so an animation sets its end value at once and
-// completes (answering false: not cancelled). Easing is kept as the function it is.
+// completes (answering false: not cancelled); a rotation completes after its length, as a wobble repeated until a
+// popup closes (the home page's delete box) would otherwise never give the main looper back. Easing is kept as the
+// function it is.
 using System;
 using System.Threading.Tasks;
 
@@ -53,10 +55,11 @@ namespace Xamarin.Forms
             return Task.FromResult(false);
         }
 
-        public static Task<bool> RotateTo(this VisualElement view, double rotation, uint length = 250, Easing easing = null)
+        public static async Task<bool> RotateTo(this VisualElement view, double rotation, uint length = 250, Easing easing = null)
         {
             view.Rotation = rotation;
-            return Task.FromResult(false);
+            await Task.Delay((int)length);
+            return false;
         }
 
         public static void CancelAnimations(VisualElement view)
