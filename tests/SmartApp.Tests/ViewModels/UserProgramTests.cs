@@ -1,43 +1,37 @@
 using System.Linq;
 using System.Threading.Tasks;
 using MvvmCross;
-using Newtonsoft.Json.Linq;
 using SmartApp.Core.Services.Connection;
 using SmartApp.Core.Services.Locations;
 using SmartApp.Core.Services.Programs;
 using SmartApp.Tests.App;
+using SmartApp.Tests.Model;
 using SmartApp.ViewModel.InApp;
 using SmartApp.ViewModel.InApp.Home;
+using SmartApp.ViewModel.Onboarding;
 using Xunit;
 
 namespace SmartApp.Tests.ViewModels
 {
     public class UserProgramTests
     {
+        /// <summary>
+        /// The location edit is the icon selection's next step on iOS only (on Android the icon selection goes home), so the
+        /// screen tests (Views.ProgramTests) do not reach it: a user program made as the icon selection makes it, then its location.
+        /// </summary>
         [Fact]
-        public async Task AnIconAndANameMakeAUserProgramItsLocationIsSavedHomeListsItAndDeletesItWithItsLocation()
+        public async Task AUserProgramsLocationIsSavedAndHomeDeletesItWithTheProgram()
         {
-            var equalizer = await EqualizerTests.OpenEqualizer();
-            equalizer.Tap(vm => vm.GoToNextViewCommand);
-            await equalizer.WaitForVisit("ProgramPlusIconSelectionView");
-            var basedOn = (string)JObject.Parse(equalizer.Routes.Last().Payload)["ProgramId"];
-            var iconSelection = ViewPart<ProgramPlusIconSelectionViewModel>.Show(() => new ProgramPlusIconSelectionViewModel(basedOn));
-            AppTests.OnMainThread(() => iconSelection.ViewModel.Initialize());
-
-            AppTests.OnMainThread(() =>
-            {
-                iconSelection.ViewModel.SelectedIconPath = iconSelection.ViewModel.GetIconItem(2).Item2;
-                iconSelection.ViewModel.UpdatedProgramName = "Concert hall";
-            });
-            iconSelection.Tap(vm => vm.GoToNextViewCommand);
-            await iconSelection.WaitForVisit("root");
-
+            Screens.Launch();
+            var welcome = ViewPart<WelcomeViewModel>.Show(() => new WelcomeViewModel());
+            welcome.Tap(vm => vm.StartDemoCommand);
+            await welcome.WaitForVisit("HomeView");
+            var connectionService = Mvx.IoCProvider.Resolve<IConnectionService>();
+            await LiveModelTests.WaitUntil(() => connectionService.Devices.Values.All(d => d.State == SoundProcessorState.Connected), 20);
             var programs = Mvx.IoCProvider.Resolve<IProgramRepository>();
-            var created = programs.Programs.Single(p => p.Name == "Concert hall");
-            Assert.True(created.IsUserDefined && created.IsActive);
-            Assert.Equal("udp_icon_music_default", created.IconPathNormal);
             var home = HomeViewModel.Instance;
-            Assert.Contains(home.ProgramSelector.ProgramItems, item => item.Id == created.Id);
+            AppTests.OnMainThread(() => connectionService.CreateAddAndActivateNewUserDefinedProgram(programs.Programs.First(p => p.IsActive), "udp_icon_music_default", null, "Concert hall"));
+            var created = programs.Programs.Single(p => p.Name == "Concert hall");
 
             var locationEdit = ViewPart<ProgramPlusLocationEditViewModel>.Show(() => new ProgramPlusLocationEditViewModel(created.Id, created.IconPathNormal, created.Name));
             AppTests.OnMainThread(() => locationEdit.ViewModel.OnUseLocation(Mvx.IoCProvider.Resolve<IPermissionService>()));
