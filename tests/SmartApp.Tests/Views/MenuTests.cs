@@ -11,6 +11,7 @@ using SmartApp.Core.Services.Tracking;
 using SmartApp.Tests.Model;
 using SmartApp.Tests.ViewModels;
 using Xamarin.Essentials;
+using Xamarin.Forms;
 using Xunit;
 
 namespace SmartApp.Tests.Views
@@ -102,6 +103,14 @@ namespace SmartApp.Tests.Views
             screen = await Phone.Shows("page RegulatoryView");
             Assert.Contains("\"Regulatory information\"", screen);
             Assert.Contains("\"Made in Sweden\"", screen);
+
+            // The terms of use are a PDF document downloaded from Link.TermsOfUse, a host this machine cannot reach.
+            Phone.Do("back");
+            await Phone.Shows("page AboutView");
+            var alerts = Page.Alerts.Count;
+            Phone.Do("tap Terms of use");
+            await LiveModelTests.WaitUntil(() => Page.Alerts.Count > alerts, 20);
+            Assert.Equal("No connection", Page.Alerts[alerts].Title);
         }
 
         [Fact]
