@@ -86,12 +86,12 @@ namespace SmartApp.Tests.ViewModels
     {
         /// <summary>
         /// Starts the app as <see cref="AppTests.Launch"/> does; the home screen's one view model (HomeViewModel.Instance)
-        /// is made anew, as in a new process.
+        /// is made anew, as in a new process, before the shell's home page takes it.
         /// </summary>
         public static void Launch(bool freshInstall = true)
         {
-            AppTests.Launch(freshInstall);
             typeof(HomeViewModel).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            AppTests.Launch(freshInstall);
         }
     }
 }

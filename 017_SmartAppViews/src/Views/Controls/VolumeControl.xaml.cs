@@ -52,7 +52,7 @@ namespace SmartApp.Views.Controls
 
             Model = new VolumeControlModel
             {
-                CurrentDisplayMode = DisplayMode.Unilateral,
+                CurrentDisplayMode = DisplayMode.None,
                 ControlType = ControlType
             };
 
