@@ -1,3 +1,5 @@
+using MvvmCross;
+using SmartApp.Core.Services.Connection;
 using SmartApp.ViewModel;
 using Xamarin.Forms;
 
@@ -20,11 +22,13 @@ namespace SmartApp.Views.Views.GuidedConnect.TrustedBond
 
         /// <summary>
         /// Starts the bond procedure for the guided connect the user sees (the shell's guided connect page, not one
-        /// that is only loaded).
+        /// that is only loaded), unless the bond is made already: the procedure would then wait for a setup that is
+        /// over, and the guided connect, which stops its checks while it runs, would not go on to connect.
         /// </summary>
         public void InitiateTrustedBond()
         {
-            if (Shell.Current?.CurrentPage is GuidedConnectView)
+            if (Shell.Current?.CurrentPage is GuidedConnectView
+                && Mvx.IoCProvider.Resolve<ITrustedBondService>().CurrentStage != TrustedBondStage.Established)
             {
                 ViewModel.InitializeTrustedBondProcess();
             }
