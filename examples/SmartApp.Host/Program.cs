@@ -1,8 +1,10 @@
 using System;
+using System.Linq;
 using Common;
 using MvvmCross;
 using SmartApp.Core;
 using SmartApp.Core.Services.Connection;
+using SmartApp.Core.Services.Settings;
 using SmartApp.Droid;
 using Simulation;
 
@@ -12,7 +14,9 @@ namespace SmartApp.Host
     /// Plays Android and the screen: starts the app's MainActivity on the main looper of the Android stand-in, as the
     /// system does when the app is launched, prints the connection state, then the current page; then does the commands
     /// read from the standard input (tap, type, toggle, slide, scroll, back, alert, quit), printing the page after each.
-    /// With the argument `pair`, a simulated P6 pair (left and right sound processor) is in range from the start.
+    /// With the argument `pair`, a simulated P6 pair (left and right sound processor) is in range from the start; with
+    /// `country=XX`, the recipient's country is XX, as the clinic's registration would have stored it (the firmware
+    /// update is offered only in the countries its bundle names; no code of the app sets it).
     /// </summary>
     public static class Program
     {
@@ -31,6 +35,11 @@ namespace SmartApp.Host
                 activity.PerformResume();
                 return 0;
             });
+
+            foreach (var country in args.Where(a => a.StartsWith("country=")))
+            {
+                Mvx.IoCProvider.Resolve<ISettingsService>().RecipientCountry = country.Substring("country=".Length);
+            }
 
             var connectionService = Mvx.IoCProvider.Resolve<IConnectionService>();
             var hearingSystem = Singleton.Get<Model.IHearingModel>().Result.CurrentHearingSystem;
