@@ -1,7 +1,14 @@
+using System;
+using System.Linq;
 using System.Threading.Tasks;
+using Common;
+using Model;
 using MvvmCross;
 using MvvmCross.Localization;
+using SmartApp.Core.Services.Connection;
 using SmartApp.Core.Services.Settings;
+using SmartApp.Tests.App;
+using SmartApp.Tests.BLE;
 using SmartApp.Tests.Model;
 using SmartApp.ViewModel.FlyoutMenu;
 using SmartApp.ViewModel.InApp;
@@ -9,8 +16,8 @@ using SmartApp.ViewModel.InApp.About;
 using SmartApp.ViewModel.InApp.HearingTracker;
 using SmartApp.ViewModel.InApp.LocateDevice;
 using Xamarin.Essentials;
-using Connectivity = Xamarin.Essentials.Connectivity;
 using Xunit;
+using Connectivity = Xamarin.Essentials.Connectivity;
 
 namespace SmartApp.Tests.ViewModels
 {
@@ -45,7 +52,7 @@ namespace SmartApp.Tests.ViewModels
         {
             using var pair = new LiveModelTests.Pair("7C:A1:5D:00:56:01", "7C:A1:5D:00:56:02");
             Screens.Launch();
-            await FirmwareUpdateScreensTests.ConnectLivePair(pair);
+            await ConnectLivePair(pair);
             var settings = Mvx.IoCProvider.Resolve<ISettingsService>();
             await LiveModelTests.WaitUntil(() => !string.IsNullOrEmpty(settings.SerialLeftSide) && !string.IsNullOrEmpty(settings.SerialRightSide), 40);
 
@@ -62,6 +69,34 @@ namespace SmartApp.Tests.ViewModels
             await LiveModelTests.WaitUntil(() => level.RssiLevelLeft < 50, 20);
             locate.Tap(vm => vm.CloseCommand);
             Assert.Equal(new[] { "modal back" }, locate.Visited);
+        }
+
+        /// <summary>
+        /// The app finds, bonds and connects the simulated pair, as guided connect does (see AppTests' live test).
+        /// </summary>
+        private static async Task<IConnectionService> ConnectLivePair(LiveModelTests.Pair pair)
+        {
+            pair.Connection = Singleton.Get<IConnectionManager>().Result;
+            Mvx.IoCProvider.Resolve<ISettingsService>().RecipientCountry = "DK";
+            var detection = Mvx.IoCProvider.Resolve<IDetectionService>();
+            var connectionService = Mvx.IoCProvider.Resolve<IConnectionService>();
+            AppTests.OnMainThread(() =>
+            {
+                connectionService.SetDemoMode(false);
+                detection.StartScanning();
+            });
+            Func<IDetectInfo> left = () => detection.DetectedSoundProcessors.FirstOrDefault(d => d.Guid == DroidBLE.Uuid(pair.Left));
+            Func<IDetectInfo> right = () => detection.DetectedSoundProcessors.FirstOrDefault(d => d.Guid == DroidBLE.Uuid(pair.Right));
+            await LiveModelTests.WaitUntil(() => left() != null && right() != null, 20);
+            await detection.StopScanning();
+            await detection.CreateBond(left(), right());
+            AppTests.OnMainThread(() =>
+            {
+                Mvx.IoCProvider.Resolve<ITrustedBondService>().StartProcedure();
+                connectionService.Connect(left(), right());
+            });
+            await LiveModelTests.WaitUntil(() => connectionService.Devices.Values.All(d => d.State == SoundProcessorState.Connected), 60);
+            return connectionService;
         }
     }
 }

@@ -19,14 +19,16 @@ namespace SmartApp.Tests.Views
 
         /// <summary>
         /// The simulated pair in range and the recipient in Denmark, as the host's `pair country=DK` has it (the right one
-        /// tells its side and names the left as its partner), and a fresh install that a new user gets started: guided connect lists the pair, and continuing
-        /// with it pairs both, makes the trusted bond and connects them; home shows their programs.
+        /// tells its side and names the left as its partner), and a fresh install that a new user gets started, choosing
+        /// not to send diagnostics (AppCenter goes off): guided connect lists the pair, and continuing with it pairs both,
+        /// makes the trusted bond and connects them; home shows their programs.
         /// </summary>
         private static async Task<(LiveModelTests.Pair Pair, string Home)> ConnectThePair(string left, string right)
         {
             var pair = new LiveModelTests.Pair(left, right);
             pair.Right.Change("CyveZo.App.HI.GN.GNOwnID", new byte[] { 0x11, 0x22, 0x33, 0x44 });
             pair.Right.Change("CyveZo.App.HI.GN.GNOtherID", new byte[] { 0xAA, 0xBB, 0xCC, 0xDD });
+            await Microsoft.AppCenter.Analytics.Analytics.SetEnabledAsync(true);
             Phone.Start();
             Mvx.IoCProvider.Resolve<ISettingsService>().RecipientCountry = "DK";
             await Phone.Shows("page TermsAgreementView");
@@ -37,6 +39,8 @@ namespace SmartApp.Tests.Views
             await Phone.Shows("page PrivacyView");
             Phone.Do("toggle DontSendDiagnostics");
             Phone.Do("tap Submit");
+            Assert.False(Mvx.IoCProvider.Resolve<ISettingsService>().UserHasSelectedSendAnalytics);
+            Assert.Equal("", MenuTests.TrackedEvents(() => Microsoft.AppCenter.Analytics.Analytics.TrackEvent("GuidedConnectView")));
             await Phone.Shows("\"HI P6 Left\" [patientName]", 30);
             Phone.Do("tap listView 1");
             Phone.Do("tap Continue");

@@ -1,14 +1,11 @@
-using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Common;
 using Model;
 using MvvmCross;
 using SmartApp.Core;
-using SmartApp.Core.Services.Connection;
 using SmartApp.Core.Services.Programs;
 using SmartApp.Core.Services.Settings;
-using SmartApp.Tests.Model;
 using SmartApp.ViewModel.InApp.Home;
 using Xunit;
 
@@ -19,7 +16,7 @@ namespace SmartApp.Tests.Views
         [Fact]
         public async Task ADemoFromWelcomeShowsHomeWithBothSidesProgramsAndVolumes()
         {
-            var devices = await DemoHome();
+            var devices = await Phone.StartDemo();
 
             Assert.True(Mvx.IoCProvider.Resolve<ISettingsService>().DemoMode);
             var screen = await Phone.Shows("image expand_volume [expandCollapseButton] (tap)");
@@ -41,7 +38,7 @@ namespace SmartApp.Tests.Views
         [Fact]
         public async Task OnTheDemoHomeAPersonSelectsAProgramSetsAndMutesEachSideAndOpensTheMenu()
         {
-            var devices = await DemoHome();
+            var devices = await Phone.StartDemo();
             var hearingSystem = Singleton.Get<IHearingModel>().Result.CurrentHearingSystem;
 
             await Phone.Shows("- Music\n");
@@ -73,22 +70,6 @@ namespace SmartApp.Tests.Views
             var menu = screen.Substring(screen.IndexOf("flyout"));
             // the empty rows are the menu groups' headers: the separator lines (AppShell's GroupHeaderTemplate)
             Assert.Contains("    - \n    - Data log\n    - Find my sound processor\n    - Audible signals\n    - \n    - Online support\n    - About\n    - \n", menu);
-        }
-
-        /// <summary>A fresh install taken through the terms and Welcome's demo to Home, with both demo sides connected.</summary>
-        private static async Task<Dictionary<Side, IConnectionDevice>> DemoHome()
-        {
-            Phone.Start();
-            await Phone.Shows("page TermsAgreementView");
-            Phone.Do("tap Agree");
-            await Phone.Shows("page WelcomeView");
-            Phone.Do("scroll webView");
-            await Phone.Shows("button \"Demo\" [welcomeButton]\n");
-            Phone.Do("tap Demo");
-            await Phone.Shows("page HomeView");
-            var devices = Mvx.IoCProvider.Resolve<IConnectionService>().Devices;
-            await LiveModelTests.WaitUntil(() => devices.Values.All(d => d.State == SoundProcessorState.Connected), 20);
-            return devices;
         }
     }
 }

@@ -21,12 +21,7 @@ namespace SmartApp.Tests.Views
         /// <summary>A fresh install in demo mode, on Home, with the flyout open; then a tap on the menu's item.</summary>
         private static async Task<string> OpenFromMenu(string item, string page)
         {
-            Phone.Start();
-            await Phone.Shows("page TermsAgreementView");
-            Phone.Do("tap Agree");
-            await Phone.Shows("button \"Demo\" [welcomeButton]\n");
-            Phone.Do("tap Demo");
-            await Phone.Shows("\"Connected\"");
+            await Phone.StartDemo();
             Phone.Do("tap hamburger_menu_empty");
             var menu = await Phone.Shows("flyout");
             Assert.Contains($"- {item}\n", menu);
@@ -153,7 +148,7 @@ namespace SmartApp.Tests.Views
         }
 
         /// <summary>What AppCenter Analytics writes while the action runs: the events it tracks.</summary>
-        private static string TrackedEvents(Action action)
+        internal static string TrackedEvents(Action action)
         {
             var error = Console.Error;
             var written = new StringWriter();

@@ -1,6 +1,12 @@
+using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using System.Threading.Tasks;
+using MvvmCross;
+using SmartApp.Core;
+using SmartApp.Core.Services.Connection;
 using SmartApp.Host;
+using SmartApp.Tests.Model;
 using SmartApp.Tests.ViewModels;
 using Xunit;
 
@@ -16,6 +22,22 @@ namespace SmartApp.Tests.Views
         {
             CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo("en-US");
             Screens.Launch(freshInstall);
+        }
+
+        /// <summary>A fresh install taken through the terms and Welcome's demo to Home, with both demo sides connected.</summary>
+        public static async Task<Dictionary<Side, IConnectionDevice>> StartDemo()
+        {
+            Start();
+            await Shows("page TermsAgreementView");
+            Do("tap Agree");
+            await Shows("page WelcomeView");
+            Do("scroll webView");
+            await Shows("button \"Demo\" [welcomeButton]\n");
+            Do("tap Demo");
+            await Shows("page HomeView");
+            var devices = Mvx.IoCProvider.Resolve<IConnectionService>().Devices;
+            await LiveModelTests.WaitUntil(() => devices.Values.All(d => d.State == SoundProcessorState.Connected), 20);
+            return devices;
         }
 
         /// <summary>Does the command, as typed into the host; the screen must take it without a word.</summary>

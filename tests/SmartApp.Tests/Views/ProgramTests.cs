@@ -4,7 +4,6 @@ using MvvmCross;
 using SmartApp.Core;
 using SmartApp.Core.Services.Connection;
 using SmartApp.Core.Services.Programs;
-using SmartApp.Tests.Model;
 using Xunit;
 
 namespace SmartApp.Tests.Views
@@ -14,14 +13,7 @@ namespace SmartApp.Tests.Views
         /// <summary>A fresh install in demo mode, on Home once both demo instruments are connected; then the equalizer from the bottom bar.</summary>
         private static async Task OpenEqualizer()
         {
-            Phone.Start();
-            await Phone.Shows("page TermsAgreementView");
-            Phone.Do("tap Agree");
-            await Phone.Shows("button \"Demo\" [welcomeButton]\n");
-            Phone.Do("tap Demo");
-            await Phone.Shows("page HomeView");
-            var devices = Mvx.IoCProvider.Resolve<IConnectionService>().Devices;
-            await LiveModelTests.WaitUntil(() => devices.Values.All(d => d.State == SoundProcessorState.Connected), 20);
+            await Phone.StartDemo();
             Phone.Do("tap equalizerButton");
             await Phone.Shows("page EqualizerView");
         }
