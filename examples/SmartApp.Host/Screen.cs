@@ -193,9 +193,10 @@ namespace SmartApp.Host
 
         private static bool IsShown(Element element) => element is VisualElement visual ? visual.IsVisible : element is Cell;
 
-        /// <summary>The children on the screen: a popup's view only while it is open, an expander's content while expanded.</summary>
+        /// <summary>The children on the screen: a popup's view only while it is open, an expander's content while expanded, a page's title view while its nav bar shows.</summary>
         private static IEnumerable<Element> Children(Element element) => element.LogicalChildren.Where(c => IsShown(c) && !(c is PopupView)
-            && !(element is SfExpander expander && !expander.IsExpanded && c == expander.Content));
+            && !(element is SfExpander expander && !expander.IsExpanded && c == expander.Content)
+            && !(element is Page && c == Shell.GetTitleView(element) && !Shell.GetNavBarIsVisible(element)));
 
         private static void Write(StringBuilder text, Element element, int depth, bool textsShown = false)
         {

@@ -39,7 +39,7 @@ namespace SmartApp.Tests.Views
         public async Task OnTheDemoHomeAPersonSelectsAProgramSetsAndMutesEachSideAndOpensTheMenu()
         {
             var devices = await Phone.StartDemo();
-            var hearingSystem = Singleton.Get<IHearingModel>().Result.CurrentHearingSystem;
+            var hearingSystem = (await Singleton.Get<IHearingModel>()).CurrentHearingSystem;
 
             await Phone.Shows("- Music\n");
             var music = Mvx.IoCProvider.Resolve<IProgramRepository>().GetById(HomeViewModel.Instance.ProgramSelector.ProgramItems.Single(i => i.Name == "Music").Id);

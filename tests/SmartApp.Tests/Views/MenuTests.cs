@@ -39,7 +39,7 @@ namespace SmartApp.Tests.Views
                 Assert.Contains($"- {signal}\n", screen);
             }
             var melodies = new List<HearingInstrumentMelody>();
-            var left = Singleton.Get<IHearingModel>().Result.CurrentHearingSystem.HILeft;
+            var left = (await Singleton.Get<IHearingModel>()).CurrentHearingSystem.HILeft;
             left.PropertyChanged += (sender, e) =>
             {
                 if (e.PropertyName == nameof(IHearingInstrument.Melody))
