@@ -157,6 +157,7 @@ namespace CyveZo.App.HI
                     .Concat(operation == PlatformHandleOperation.Write && gc.TrustedBondRequired ? encoder.Encrypt(payload) : payload ?? new byte[0]).ToArray();
 
                 response.Handle.Reset();
+                response.Success = false;
                 response.Disconnected = false;
                 pendingOperation = ((int)operation << 16) | gc.Handle;
                 await WriteDataToCommandInterface(command);

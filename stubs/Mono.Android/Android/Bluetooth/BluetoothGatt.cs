@@ -222,8 +222,12 @@ namespace Android.Bluetooth
             }
             if (characteristic != null)
             {
-                characteristic.SetValue(value);
-                Answer(c => c.OnCharacteristicChanged(this, characteristic));
+                // as on Android, the value is set just before its own callback: a later notification must not overwrite it first
+                Answer(c =>
+                {
+                    characteristic.SetValue(value);
+                    c.OnCharacteristicChanged(this, characteristic);
+                });
             }
         }
 
