@@ -10,12 +10,14 @@ using SmartApp.Core.Services.Settings;
 using SmartApp.Tests.App;
 using SmartApp.Tests.BLE;
 using SmartApp.Tests.Model;
+using SmartApp.Tests.Views;
 using SmartApp.ViewModel.FlyoutMenu;
 using SmartApp.ViewModel.InApp;
 using SmartApp.ViewModel.InApp.About;
 using SmartApp.ViewModel.InApp.HearingTracker;
 using SmartApp.ViewModel.InApp.LocateDevice;
 using Xamarin.Essentials;
+using Xamarin.Forms;
 using Xunit;
 using Connectivity = Xamarin.Essentials.Connectivity;
 
@@ -25,14 +27,23 @@ namespace SmartApp.Tests.ViewModels
     {
         private static readonly MvxLanguageBinder Text = new MvxLanguageBinder("General", "Common");
 
+        /// <summary>
+        /// The menu's profile command opens the profile in the running app (the Shell's navigation); its Edit button
+        /// shows the details on its second tap, as ProfileView.CmdButton_Clicked does.
+        /// </summary>
         [Fact]
-        public async Task TheProfileCommandGoesToTheProfileAndTheTermsOfUseNeedTheInternet()
+        public async Task TheProfileCommandOpensTheProfileWhoseEditShowsTheDetailsAndTheTermsOfUseNeedTheInternet()
         {
-            Screens.Launch();
-            var menu = ViewPart<MenuViewModel>.Show(() => new MenuViewModel());
-            menu.Tap(vm => vm.NavigateToProfileViewCommand);
-            await menu.WaitForVisit("ProfileView");
-            Assert.Equal(new[] { "ProfileView" }, menu.Visited);
+            await Phone.StartDemo();
+            AppTests.OnMainThread(() => ((MenuViewModel)Shell.Current.BindingContext).NavigateToProfileViewCommand.Execute(null));
+            var screen = await Phone.Shows("page ProfileView");
+            Assert.Contains("SfAvatarView [avatarView]\n  button \"Edit\"\n", screen);
+            Assert.DoesNotContain("\"E-Mail\"", screen);
+
+            Phone.Do("tap Edit");
+            Phone.Do("tap Edit");
+
+            await Phone.Shows("button \"Done\"\n  \"E-Mail\"");
 
             var about = ViewPart<AboutViewModel>.Show(() => new AboutViewModel());
             Connectivity.NetworkAccess = NetworkAccess.None;
