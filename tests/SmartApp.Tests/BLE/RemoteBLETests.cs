@@ -5,43 +5,18 @@ using System.Text;
 using System.Threading.Tasks;
 using BLE;
 using BLE.Remote;
+using Remote.Example;
 using Xunit;
 
 namespace SmartApp.Tests.BLE
 {
     public class RemoteBLETests
     {
-        /// <summary>One end of an in-memory channel: what one end sends reaches the other, in order, on another thread.</summary>
-        private class Channel : IBLERemoteChannel
-        {
-            private Task _delivered = Task.CompletedTask;
-            public Channel Peer;
-
-            public ManagerState State => ManagerState.CONNECTED;
-            public event ManagerStateChanged OnManagerStateChanged;
-            public event BLEManagerData OnData;
-
-            public void StartListening(string ip, int port = 8080) { }
-            public void StopListening() { }
-            public Task Connect(string ip, int port = 8080) => Task.CompletedTask;
-            public void Disconnect() { }
-
-            public void SendCommand(string command, byte[] payload = null)
-            {
-                lock (this)
-                {
-                    _delivered = _delivered.ContinueWith(_ => Peer.OnData?.Invoke(command, payload));
-                }
-            }
-        }
-
         [Fact]
         public async Task ARemoteManagerScansConnectsReadsAndWritesThroughTheProxy()
         {
             using var ble = new DroidBLE("7C:A1:5D:00:03:11");
-            var client = new Channel();
-            var host = new Channel { Peer = client };
-            client.Peer = host;
+            var (client, host) = InMemoryBLEChannel.CreatePair();
             var proxy = new BLEProxy(host, ble.Manager);
             var remote = (IBLEManager)await new RemoteManagerFactory(client).CreateInstance();
             remote.Initialize();

@@ -13,6 +13,7 @@ using CyveZo.XPlatform.RemoteCommunication.Domain.Objects.BleDevice;
 using CyveZo.XPlatform.RemoteCommunication.Domain.Objects.BleManager;
 using CyveZo.XPlatform.RemoteCommunication.Domain.Objects.BleService;
 using CyveZo.XPlatform.RemoteCommunication.Peripheral;
+using Remote.Example;
 using SmartApp.Tests.BLE;
 using Xunit;
 
@@ -31,12 +32,6 @@ namespace SmartApp.Tests.Remote
         private static readonly Uuid Fitting = new Uuid(Guid.Parse("e3a1c0de-0001-4000-8000-00000000b451"));
 
         private static Uuid Ble16(string id) => new Uuid(Guid.Parse($"0000{id}-0000-1000-8000-00805f9b34fb"));
-
-        /// <summary>Runs each action at once, as the app's ConnectionService does.</summary>
-        private sealed class InlineInvoker : IXBLEInvoker
-        {
-            public T Invoke<T>(IXBLAction<T> action) => action();
-        }
 
         [Fact]
         public async Task CentralScansConnectsReadsWritesAndGetsNotifications()

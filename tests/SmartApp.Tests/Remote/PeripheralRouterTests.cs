@@ -10,6 +10,7 @@ using CyveZo.XPlatform.RemoteCommunication.Domain.Objects.System;
 using CyveZo.XPlatform.RemoteCommunication.Domain.System.ProtocolVersion;
 using CyveZo.XPlatform.RemoteCommunication.Domain.System.RemoteLogging;
 using CyveZo.XPlatform.RemoteCommunication.Peripheral;
+using Remote.Example;
 using Xunit;
 
 namespace SmartApp.Tests.Remote

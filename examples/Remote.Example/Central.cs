@@ -6,12 +6,12 @@ using CyveZo.XPlatform.RemoteCommunication.Contracts;
 using CyveZo.XPlatform.RemoteCommunication.Domain.BaseClasses;
 using CyveZo.XPlatform.RemoteCommunication.Domain.JSON;
 
-namespace SmartApp.Tests.Remote
+namespace Remote.Example
 {
     /// <summary>
-    /// Test stand-in for the transport: one end of an in-memory pair; what one end sends the other receives.
+    /// The transport in memory: one end of a pair; what one end sends the other receives.
     /// </summary>
-    internal sealed class InMemoryChannel : IRemoteChannel
+    public sealed class InMemoryChannel : IRemoteChannel
     {
         private InMemoryChannel _other;
 
@@ -34,9 +34,9 @@ namespace SmartApp.Tests.Remote
     }
 
     /// <summary>
-    /// Test stand-in for the remote Central: sends serialized command roots and collects what comes back.
+    /// The remote Central: sends serialized command roots and collects what comes back.
     /// </summary>
-    internal sealed class Central
+    public sealed class Central
     {
         private readonly InMemoryChannel _channel;
         private readonly RemoteCommunicationJsonSerializer _serializer = new RemoteCommunicationJsonSerializer();
