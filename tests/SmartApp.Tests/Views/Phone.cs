@@ -13,14 +13,15 @@ using Xunit;
 namespace SmartApp.Tests.Views
 {
     /// <summary>
-    /// The phone, in English, with the app started as the host starts it: a person reads the screen the host prints
-    /// (<see cref="Screen.Describe"/>) and does the host's commands on it (<see cref="Screen.Do"/>).
+    /// The phone, in English unless a test names another language, with the app started as the host starts it: a
+    /// person reads the screen the host prints (<see cref="Screen.Describe"/>) and does the host's commands on it
+    /// (<see cref="Screen.Do"/>).
     /// </summary>
     internal static class Phone
     {
-        public static void Start(bool freshInstall = true)
+        public static void Start(bool freshInstall = true, string language = "en-US")
         {
-            CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo("en-US");
+            CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo(language);
             Screens.Launch(freshInstall);
         }
 

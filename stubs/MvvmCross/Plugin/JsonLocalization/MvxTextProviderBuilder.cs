@@ -1,5 +1,7 @@
 // Stand-in for MvvmCross's JsonLocalization plugin: a builder that loads flat JSON text files ({"key": "text"})
-// under a root folder, one per type, into the text provider it hands out.
+// under a root folder, one per type, into the text provider it hands out. When created it loads its default texts
+// (LoadResources with an empty folder, which a derived builder may turn into another folder); a language loaded
+// later replaces the texts it names.
 using System.Collections.Generic;
 using MvvmCross.Localization;
 
@@ -29,6 +31,7 @@ namespace MvvmCross.Plugin.JsonLocalization
             _generalNamespaceKey = generalNamespaceKey;
             this.rootFolderForResources = rootFolderForResources;
             _textLoader = provider;
+            LoadResources(string.Empty);
         }
 
         public IMvxTextProvider TextProvider => provider;
