@@ -1,11 +1,16 @@
 using System;
 using System.Linq;
+using System.Reflection;
+using Android.App;
+using Android.Bluetooth;
 using Common;
 using MvvmCross;
+using MvvmCross.Plugin.Messenger;
 using SmartApp.Core;
 using SmartApp.Core.Services.Connection;
 using SmartApp.Core.Services.Settings;
 using SmartApp.Droid;
+using SmartApp.ViewModel.InApp.Home;
 using Simulation;
 
 namespace SmartApp.Host
@@ -16,10 +21,14 @@ namespace SmartApp.Host
     /// read from the standard input (tap, type, toggle, slide, scroll, back, alert, quit), printing the page after each.
     /// With the argument `pair`, a simulated P6 pair (left and right sound processor) is in range from the start; with
     /// `country=XX`, the recipient's country is XX, as the clinic's registration would have stored it (the firmware
-    /// update is offered only in the countries its bundle names; no code of the app sets it).
+    /// update is offered only in the countries its bundle names; no code of the app sets it); with `nolock`, the phone
+    /// has no screen lock. The phone's own commands: `restart` (the app swiped away and opened again) and
+    /// `bluetooth on|off` (its quick settings).
     /// </summary>
     public static class Program
     {
+        private static MainActivity running;
+
         public static void Main(string[] args)
         {
             Xamarin.Forms.Page.AnswerAlert = Screen.WaitForAnswer;
@@ -27,14 +36,11 @@ namespace SmartApp.Host
             {
                 PairInRange();
             }
-            var activity = new MainActivity();
-            Screen.OnMain(() =>
+            if (Array.IndexOf(args, "nolock") >= 0)
             {
-                activity.PerformCreate(null);
-                activity.PerformStart();
-                activity.PerformResume();
-                return 0;
-            });
+                ((KeyguardManager)Application.Context.GetSystemService(Android.Content.Context.KeyguardService)).IsKeyguardSecure = false;
+            }
+            Launch();
 
             foreach (var country in args.Where(a => a.StartsWith("country=")))
             {
@@ -57,7 +63,13 @@ namespace SmartApp.Host
                     string said;
                     try
                     {
-                        said = Screen.Do(command);
+                        said = command.Trim() switch
+                        {
+                            "restart" => Restart(),
+                            "bluetooth on" => BluetoothAdapter.DefaultAdapter.Enable() ? null : "Bluetooth is on already",
+                            "bluetooth off" => BluetoothAdapter.DefaultAdapter.Disable() ? null : "Bluetooth is off already",
+                            _ => Screen.Do(command, Console.Write),
+                        };
                     }
                     catch (Exception e)
                     {
@@ -71,6 +83,52 @@ namespace SmartApp.Host
                 Screen.Settle();
                 Console.Write(Screen.Describe());
             }
+        }
+
+        /// <summary>
+        /// Starts the app as the phone does when a person opens it: MainActivity is created, started and resumed on the
+        /// main looper. Each start stands for a new process on the same phone (settings, secure storage, files and the
+        /// instruments kept): its messenger and the home screen's one view model (HomeViewModel.Instance, which the
+        /// shell's home page takes) are new, so what an earlier start left behind hears nothing of it.
+        /// </summary>
+        public static void Launch()
+        {
+            Mvx.IoCProvider.RegisterSingleton<IMvxMessenger>(new MvxMessengerHub());
+            typeof(HomeViewModel).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            running = new MainActivity();
+            Screen.OnMain(() =>
+            {
+                running.PerformCreate(null);
+                running.PerformStart();
+                running.PerformResume();
+                return 0;
+            });
+        }
+
+        /// <summary>Closes the app started last, as a person swiping it away: the system pauses, stops and destroys its activity.</summary>
+        public static void Close()
+        {
+            var closed = running;
+            running = null;
+            Screen.OnMain(() =>
+            {
+                closed?.PerformPause();
+                closed?.PerformStop();
+                closed?.PerformDestroy();
+                return 0;
+            });
+        }
+
+        /// <summary>The app swiped away and opened again; not while an alert holds the main looper.</summary>
+        private static string Restart()
+        {
+            if (Screen.AlertWaits)
+            {
+                return "an alert waits: alert yes|no";
+            }
+            Close();
+            Launch();
+            return null;
         }
 
         /// <summary>A simulated P6 pair in range: the right one tells its side, and each names the other as its partner.</summary>

@@ -5,7 +5,10 @@ using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
+using Android.App;
+using Android.Content;
 using Android.OS;
+using Android.Service.Notification;
 using SmartApp.Views.Controls;
 using Syncfusion.ListView.XForms;
 using Syncfusion.SfCarousel.XForms;
@@ -13,24 +16,35 @@ using Syncfusion.SfRangeSlider.XForms;
 using Syncfusion.XForms.Buttons;
 using Syncfusion.XForms.Expander;
 using Syncfusion.XForms.PopupLayout;
+using Xamarin.Essentials;
 using Xamarin.Forms;
 
 namespace SmartApp.Host
 {
+    using Application = Xamarin.Forms.Application;
     using View = Xamarin.Forms.View;
 
     /// <summary>
     /// Plays the phone's screen: prints what a person sees of the current page (its open popups and a pending alert
     /// too) and does what they do with it. All UI access runs on the main looper, except while an alert waits for its
-    /// answer: the looper is then held inside DisplayAlert, and the screen is read from here.
+    /// answer: the looper is then held inside DisplayAlert, and the screen is read from here. After the screen it tells
+    /// what the app handed to the phone since, read from the stand-ins' own records.
     /// </summary>
     public static class Screen
     {
         private static readonly Handler MainHandler = new Handler(Looper.MainLooper);
         private static readonly ManualResetEventSlim AlertShown = new ManualResetEventSlim();
         private static readonly SemaphoreSlim AlertAnswered = new SemaphoreSlim(0);
+        private static readonly TimeSpan ElementWait = TimeSpan.FromSeconds(60);
         private static volatile Alert pendingAlert;
         private static bool alertAnswer;
+        private static bool missing;
+        private static bool looking;
+        private static StatusBarNotification[] notified = new StatusBarNotification[0];
+        private static int started;
+        private static string browsed;
+        private static IReadOnlyList<string> shared = Share.LastShared;
+        private static string copied;
 
         /// <summary>Page.AnswerAlert: the alert stays up until the user answers it with `alert yes|no`.</summary>
         public static bool WaitForAnswer(Alert alert)
@@ -40,6 +54,9 @@ namespace SmartApp.Host
             AlertAnswered.Wait();
             return alertAnswer;
         }
+
+        /// <summary>Whether an alert waits for the user's answer.</summary>
+        public static bool AlertWaits => pendingAlert != null;
 
         /// <summary>Runs the function on the main looper and waits for it, or until an alert waits for the user.</summary>
         public static T OnMain<T>(Func<T> function)
@@ -75,9 +92,32 @@ namespace SmartApp.Host
             OnMain(() => 0);
         }
 
-        /// <summary>Does a user's command; returns what to tell them, or null.</summary>
-        public static string Do(string command)
+        /// <summary>
+        /// Does a user's command; returns what to tell them, or null. A command whose element is not shown yet, or is
+        /// disabled, waits for it as a person would, looking again each time the screen has settled, up to a minute; the
+        /// screen on which it then finds its element is handed to <paramref name="waited"/> before the command is done.
+        /// </summary>
+        public static string Do(string command, Action<string> waited = null)
         {
+            var said = DoOnce(command);
+            for (var until = DateTime.UtcNow + ElementWait; missing && DateTime.UtcNow < until;)
+            {
+                Settle();
+                looking = true;
+                said = DoOnce(command);
+                looking = false;
+                if (!missing)
+                {
+                    waited?.Invoke(Describe());
+                    said = DoOnce(command);
+                }
+            }
+            return said;
+        }
+
+        private static string DoOnce(string command)
+        {
+            missing = false;
             var words = command.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
             var verb = words.ElementAtOrDefault(0);
             var rest = words.ElementAtOrDefault(1)?.Trim() ?? string.Empty;
@@ -93,24 +133,24 @@ namespace SmartApp.Host
             return OnMain(() => verb switch
             {
                 "tap" => Tap(rest),
-                "type" => Find(name, e => e is Entry) is Entry entry ? Typed(entry, value) : $"no entry {name}",
+                "type" => Find(name, e => e is Entry) is Entry entry ? Done(() => Typed(entry, value)) : Missing($"no entry {name}"),
                 "toggle" => Find(name, e => e is Switch || e is ToggleButton) switch
                 {
                     Switch s => Done(() => s.IsToggled = !s.IsToggled),
                     ToggleButton t => Done(t.Tap),
-                    _ => $"no switch {name}",
+                    _ => Missing($"no switch {name}"),
                 },
                 "slide" when !double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out _) => "slide <name> <number>",
                 "slide" => Find(name, e => e is Slider || e is SfRangeSlider) switch
                 {
                     Slider s => Done(() => s.Drag(double.Parse(value, CultureInfo.InvariantCulture))),
                     SfRangeSlider s => Done(() => s.Drag(double.Parse(value, CultureInfo.InvariantCulture))),
-                    _ => $"no slider {name}",
+                    _ => Missing($"no slider {name}"),
                 },
-                "hold" => Find(rest, e => e is CarouselImage) is CarouselImage image ? Done(image.LongPress) : $"nothing to hold: {rest}",
-                "scroll" => Find(name, e => e is ScrollEndDetectionWebView) is ScrollEndDetectionWebView web ? Done(() => web.IsBottomReached = true) : $"no web page {name}",
+                "hold" => Find(rest, e => e is CarouselImage) is CarouselImage image ? Done(image.LongPress) : Missing($"nothing to hold: {rest}"),
+                "scroll" => Find(name, e => e is ScrollEndDetectionWebView) is ScrollEndDetectionWebView web ? Done(() => web.IsBottomReached = true) : Missing($"no web page {name}"),
                 "back" => Back(),
-                _ => "commands: tap <name or text>, type <name> <text>, toggle <name>, slide <name> <value>, hold <name> (a long press), scroll <name> (to the end), back, alert yes|no, quit",
+                _ => "commands: tap <name or text>, type <name> <text>, toggle <name>, slide <name> <value>, hold <name> (a long press), scroll <name> (to the end), back, alert yes|no, restart, bluetooth on|off, quit",
             });
         }
 
@@ -148,8 +188,52 @@ namespace SmartApp.Host
             {
                 text.AppendLine($"alert \"{alert.Title}\": {Short(alert.Message, 200)} [{string.Join(" / ", new[] { alert.Accept, alert.Cancel }.Where(b => b != null))}]");
             }
+            foreach (var line in Handed())
+            {
+                text.AppendLine(line);
+            }
             return text.ToString();
         });
+
+        /// <summary>
+        /// What the app handed to the phone since the last call, one line each, as the stand-ins keep it: notifications
+        /// posted, screens of other apps opened (the browser, mail, the PDF reader, the phone's settings), files shared and
+        /// text copied.
+        /// </summary>
+        private static IEnumerable<string> Handed()
+        {
+            var lines = new List<string>();
+            var active = ((NotificationManager)Android.App.Application.Context.GetSystemService(Context.NotificationService)).GetActiveNotifications();
+            lines.AddRange(active.Except(notified).Select(n => $"notification \"{n.Notification.Extras.GetString(Notification.ExtraText)}\" ({n.Notification.Number})"));
+            notified = active;
+            var intents = Context.StartedActivities;
+            lines.AddRange(intents.Skip(started).Select(Opened));
+            started = intents.Count;
+            if (Browser.LastOpened != browsed)
+            {
+                browsed = Browser.LastOpened;
+                lines.Add($"opened {browsed}");
+            }
+            if (Share.LastShared != shared)
+            {
+                shared = Share.LastShared;
+                lines.Add($"shared {string.Join(", ", shared)}");
+            }
+            if (Clipboard.Text != copied)
+            {
+                copied = Clipboard.Text;
+                lines.Add($"copied \"{copied}\"");
+            }
+            return lines;
+        }
+
+        /// <summary>A screen opened: what a VIEW intent shows (a file by its file: URI), else the intent's action and data.</summary>
+        private static string Opened(Intent intent)
+        {
+            var uri = intent.Data?.ToString() ?? "";
+            uri = uri.StartsWith('/') ? new Uri(uri).AbsoluteUri : uri;
+            return intent.Action == "android.intent.action.VIEW" ? $"opened {uri}" : $"opened {intent.Action} {uri}";
+        }
 
         private static string Answer(string answer)
         {
@@ -290,18 +374,18 @@ namespace SmartApp.Host
             if (parts.Length == 2 && int.TryParse(parts[1], out var n) && Find(parts[0], e => e is Layout<View> || e is ListView) is Element list)
             {
                 var item = Children(list).ElementAtOrDefault(n - 1);
-                return item == null ? $"{parts[0]} has no item {n}" : Done(TapOf(item) ?? (() => { }));
+                return item == null ? Missing($"{parts[0]} has no item {n}") : Done(TapOf(item) ?? (() => { }));
             }
             var found = Find(target, e => TapOf(e) != null);
             if (found == null)
             {
-                return $"nothing to tap: {target}";
+                return Missing($"nothing to tap: {target}");
             }
             for (var current = found; current != null; current = current.Parent)
             {
                 if (current is VisualElement visual && !visual.IsEnabled)
                 {
-                    return $"{target}: disabled";
+                    return Missing($"{target}: disabled");
                 }
             }
             return Done(TapOf(found));
@@ -354,19 +438,29 @@ namespace SmartApp.Host
             }
         }
 
-        private static string Typed(Entry entry, string text)
+        private static void Typed(Entry entry, string text)
         {
             entry.Focus();
             entry.Text = text;
             entry.SendCompleted();
             entry.Unfocus();
+        }
+
+        /// <summary>Does the action, unless the command only looks whether its element is there yet.</summary>
+        private static string Done(Action action)
+        {
+            if (!looking)
+            {
+                action();
+            }
             return null;
         }
 
-        private static string Done(Action action)
+        /// <summary>What to say when the command's element is not shown, or is disabled: the command waits for it.</summary>
+        private static string Missing(string said)
         {
-            action();
-            return null;
+            missing = true;
+            return said;
         }
 
         /// <summary>The back button: closes the top popup, else the top modal page or the navigation stack's top, else nothing (the phone's home).</summary>

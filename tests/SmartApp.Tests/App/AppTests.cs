@@ -10,7 +10,6 @@ using CyveZo.App.Model.Managers;
 using Model;
 using MvvmCross;
 using MvvmCross.Localization;
-using MvvmCross.Plugin.Messenger;
 using SmartApp.Core;
 using SmartApp.Core.Services.Connection;
 using SmartApp.Core.Services.Locations;
@@ -18,7 +17,6 @@ using SmartApp.Core.Services.Notifications;
 using SmartApp.Core.Services.Presets;
 using SmartApp.Core.Services.Programs;
 using SmartApp.Core.Services.Settings;
-using SmartApp.Droid;
 using SmartApp.Tests.BLE;
 using SmartApp.Tests.Model;
 using Xunit;
@@ -29,26 +27,19 @@ namespace SmartApp.Tests.App
     public class AppTests
     {
         /// <summary>
-        /// The phone starts the app: MainActivity is created, started and resumed on the main looper. A fresh install has
-        /// no settings and no stored programs yet. Each launch is a new process: its messenger is new, so what earlier
-        /// launches left subscribed hears nothing of it.
+        /// The phone starts the app as the host does (<see cref="Host.Program.Launch"/>), after closing the app an earlier
+        /// launch left running: each launch is a new process. A fresh install has no settings and no stored programs yet.
         /// </summary>
         internal static void Launch(bool freshInstall = true)
         {
-            Mvx.IoCProvider.RegisterSingleton<IMvxMessenger>(new MvxMessengerHub());
+            Host.Program.Close();
             if (freshInstall)
             {
                 var context = Android.App.Application.Context;
                 context.DeleteSharedPreferences(context.PackageName + "_preferences");
                 Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateTempSubdirectory("smartapp").FullName);
             }
-            OnMainThread(() =>
-            {
-                var activity = new MainActivity();
-                activity.PerformCreate(null);
-                activity.PerformStart();
-                activity.PerformResume();
-            });
+            Host.Program.Launch();
         }
 
         /// <summary>Runs on the app's main thread, as the screens do, and waits for it.</summary>

@@ -1,6 +1,7 @@
 using System.Threading.Tasks;
 using MvvmCross;
 using SmartApp.Core.Services.Settings;
+using SmartApp.Tests.App;
 using SmartApp.ViewModel.InApp.Home;
 using SmartApp.ViewModel.Onboarding;
 using Xunit;
@@ -13,7 +14,7 @@ namespace SmartApp.Tests.ViewModels
         [Fact]
         public async Task TheDemoStartedFromWelcomeExitsFromHomeToWelcome()
         {
-            Screens.Launch();
+            AppTests.Launch();
             var welcome = ViewPart<WelcomeViewModel>.Show(() => new WelcomeViewModel());
             welcome.Tap(vm => vm.StartDemoCommand);
             await welcome.WaitForVisit("HomeView");

@@ -28,7 +28,7 @@ namespace SmartApp.Tests.ViewModels
         [Fact]
         public async Task TheProfileCommandGoesToTheProfileAndTheTermsOfUseNeedTheInternet()
         {
-            Screens.Launch();
+            AppTests.Launch();
             var menu = ViewPart<MenuViewModel>.Show(() => new MenuViewModel());
             menu.Tap(vm => vm.NavigateToProfileViewCommand);
             await menu.WaitForVisit("ProfileView");
@@ -51,7 +51,7 @@ namespace SmartApp.Tests.ViewModels
         public async Task TheDataLogShowsEachConnectedSideAndLocateFollowsTheSignalStrengthOfEach()
         {
             using var pair = new LiveModelTests.Pair("7C:A1:5D:00:56:01", "7C:A1:5D:00:56:02");
-            Screens.Launch();
+            AppTests.Launch();
             await ConnectLivePair(pair);
             var settings = Mvx.IoCProvider.Resolve<ISettingsService>();
             await LiveModelTests.WaitUntil(() => !string.IsNullOrEmpty(settings.SerialLeftSide) && !string.IsNullOrEmpty(settings.SerialRightSide), 40);

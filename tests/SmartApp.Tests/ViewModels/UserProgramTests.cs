@@ -22,7 +22,7 @@ namespace SmartApp.Tests.ViewModels
         [Fact]
         public async Task AUserProgramsLocationIsSavedAndHomeDeletesItWithTheProgram()
         {
-            Screens.Launch();
+            AppTests.Launch();
             var welcome = ViewPart<WelcomeViewModel>.Show(() => new WelcomeViewModel());
             welcome.Tap(vm => vm.StartDemoCommand);
             await welcome.WaitForVisit("HomeView");

@@ -1,13 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using SmartApp.Core;
 using SmartApp.Tests.App;
 using SmartApp.Tests.Model;
 using SmartApp.ViewModel;
-using SmartApp.ViewModel.InApp.Home;
 
 namespace SmartApp.Tests.ViewModels
 {
@@ -79,19 +77,6 @@ namespace SmartApp.Tests.ViewModels
                 Visited.Add(where);
             }
             return Task.CompletedTask;
-        }
-    }
-
-    internal static class Screens
-    {
-        /// <summary>
-        /// Starts the app as <see cref="AppTests.Launch"/> does; the home screen's one view model (HomeViewModel.Instance)
-        /// is made anew, as in a new process, before the shell's home page takes it.
-        /// </summary>
-        public static void Launch(bool freshInstall = true)
-        {
-            typeof(HomeViewModel).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            AppTests.Launch(freshInstall);
         }
     }
 }

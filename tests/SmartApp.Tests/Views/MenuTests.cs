@@ -1,16 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Threading.Tasks;
 using Common;
 using Model;
 using MvvmCross;
 using SmartApp.Core.Services.Settings;
 using SmartApp.Core.Services.Tracking;
+using SmartApp.Tests.App;
 using SmartApp.Tests.Model;
-using SmartApp.Tests.ViewModels;
-using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xunit;
 
@@ -123,7 +121,7 @@ namespace SmartApp.Tests.Views
             await Phone.Shows("radio \"Send diagnostics and usage data\" [SendDiagnostics] checked");
             Assert.Contains("[AppCenter.Analytics] Menu", TrackedEvents(() => Microsoft.AppCenter.Analytics.Analytics.TrackEvent("Menu")));
             Assert.False(Mvx.IoCProvider.Resolve<ITrackingService>().DisableTracking);
-            Screens.Launch(freshInstall: false);
+            AppTests.Launch(freshInstall: false);
             Assert.True(Mvx.IoCProvider.Resolve<ISettingsService>().UserHasSelectedSendAnalytics);
         }
 
@@ -132,19 +130,15 @@ namespace SmartApp.Tests.Views
         {
             var screen = await OpenFromMenu("Online support", "OnlineSupportView");
 
-            var opened = new List<string>();
             foreach (var link in new[] { "https://smartapp.example/support", "https://smartapp.example/support/android", "https://smartapp.example/compatibility" })
             {
                 Assert.Contains($"\"{link}\" (tap)", screen);
                 Phone.Do($"tap {link}");
-                opened.Add(Browser.LastOpened);
+                await Phone.Shows($"opened {link}\n");
             }
             Phone.Do("tap support@smartapp.example");
 
-            Assert.Equal(new[] { "https://smartapp.example/support", "https://smartapp.example/support/android", "https://smartapp.example/compatibility" }, opened);
-            var mail = Android.Content.Context.StartedActivities.Last();
-            Assert.Equal("android.intent.action.VIEW", mail.Action);
-            Assert.StartsWith("mailto:support@smartapp.example?subject=", mail.Data.ToString());
+            await Phone.Shows("opened mailto:support@smartapp.example?subject=");
         }
 
         /// <summary>What AppCenter Analytics writes while the action runs: the events it tracks.</summary>

@@ -6,8 +6,8 @@ using MvvmCross;
 using SmartApp.Core;
 using SmartApp.Core.Services.Connection;
 using SmartApp.Host;
+using SmartApp.Tests.App;
 using SmartApp.Tests.Model;
-using SmartApp.Tests.ViewModels;
 using Xunit;
 
 namespace SmartApp.Tests.Views
@@ -21,7 +21,7 @@ namespace SmartApp.Tests.Views
         public static void Start(bool freshInstall = true)
         {
             CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo("en-US");
-            Screens.Launch(freshInstall);
+            AppTests.Launch(freshInstall);
         }
 
         /// <summary>A fresh install taken through the terms and Welcome's demo to Home, with both demo sides connected.</summary>
