@@ -271,7 +271,7 @@ namespace BLE
                 Array.Copy(uuids, i, uuid, 0, uuid.Length);
                 i += uuid.Length;
 
-                var resulting_uuid = Guid.Parse($"0000{uuid[0]:x2}{uuid[1]:x2}-0000-1000-8000-00805F9B34FB");
+                var resulting_uuid = Guid.Parse($"0000{uuid[1]:x2}{uuid[0]:x2}-0000-1000-8000-00805F9B34FB");
 
                 if (!Services.Contains(resulting_uuid))
                     Services.Add(resulting_uuid);
@@ -287,7 +287,7 @@ namespace BLE
                 Array.Copy(uuids, i, uuid, 0, uuid.Length);
                 i += uuid.Length;
 
-                var resulting_uuid = Guid.Parse($"{uuid[0]:x2}{uuid[1]:x2}{uuid[2]:x2}{uuid[3]:x2}-0000-1000-8000-00805F9B34FB");
+                var resulting_uuid = Guid.Parse($"{uuid[3]:x2}{uuid[2]:x2}{uuid[1]:x2}{uuid[0]:x2}-0000-1000-8000-00805F9B34FB");
 
                 if (!Services.Contains(resulting_uuid))
                     Services.Add(resulting_uuid);

@@ -35,7 +35,7 @@ namespace SmartApp.Tests.BLE
             var package = new BLEAdvertisementPackage(bytes);
 
             Assert.Equal("Left HI", package.CompleteLocalName);
-            Assert.Equal(new[] { Guid.Parse("0000fefe-0000-1000-8000-00805f9b34fb"), Guid.Parse("00000a18-0000-1000-8000-00805f9b34fb") }, package.Services);
+            Assert.Equal(new[] { Guid.Parse("0000fefe-0000-1000-8000-00805f9b34fb"), Guid.Parse("0000180a-0000-1000-8000-00805f9b34fb") }, package.Services);
             Assert.True(package.IsGnProvider);
             Assert.Equal("C4.5", package.HardwarePlatform);
             Assert.Equal("21436587A9", package.SerialnumberAsText);
