@@ -148,13 +148,29 @@ namespace BLE.Remote
                     while ((State == BLEDeviceState.Connecting))
                     {
                         connectionStateHandle.Reset();
+                        if (State != BLEDeviceState.Connecting)
+                            break;
 
                         connectionStateHandle.WaitOne(timeout);
                     }
                 }
                 else
                 {
+                    DateTime deadline = DateTime.UtcNow.AddMilliseconds(timeout);
                     connectionStateHandle.WaitOne(timeout);
+
+                    while ((State == BLEDeviceState.Connecting))
+                    {
+                        connectionStateHandle.Reset();
+                        if (State != BLEDeviceState.Connecting)
+                            break;
+
+                        int remaining = (int)(deadline - DateTime.UtcNow).TotalMilliseconds;
+                        if (remaining <= 0)
+                            break;
+
+                        connectionStateHandle.WaitOne(remaining);
+                    }
                 }
                 
                 return State;
@@ -192,9 +208,11 @@ namespace BLE.Remote
             // RunTask
             return await Task<BLEBondState>.Run(() =>
             {
-                while (State == BLEDeviceState.Connected && (_bonedstate != BLEBondState.Bonded))
+                Task expiry = Task.Delay(RemoteSettings.CREATE_BOND_TIMEOUT);
+                while (State == BLEDeviceState.Connected && (_bonedstate != BLEBondState.Bonded) && !expiry.IsCompleted)
                 {
-                    bondStateHandle.WaitOne(500);
+                    if (bondStateHandle.WaitOne(500))
+                        bondStateHandle.Reset();
                 }
                 return _bonedstate;
             });
