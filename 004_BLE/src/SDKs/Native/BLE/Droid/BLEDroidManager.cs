@@ -582,7 +582,10 @@ namespace BLE.Droid
             {
                 using (Handler handler = new Handler(Looper.MainLooper))
                 {
-                    handler.Post(ch.ReadFailed);
+                    if (ch != null)
+                    {
+                        handler.Post(ch.ReadFailed);
+                    }
                 }
             }
             else
@@ -608,6 +611,7 @@ namespace BLE.Droid
                                 {
                                     _retryCount--;
                                     gatt.ReadCharacteristic(characteristic);
+                                    return;
                                 }
                                 else
                                 {
@@ -639,7 +643,10 @@ namespace BLE.Droid
             {
                 using (Handler handler = new Handler(Looper.MainLooper))
                 {
-                    handler.Post(ch.WriteFailed);
+                    if (ch != null)
+                    {
+                        handler.Post(ch.WriteFailed);
+                    }
                 }
             }
             else
@@ -662,6 +669,7 @@ namespace BLE.Droid
                                 {
                                     _retryCount--;
                                     gatt.WriteCharacteristic(characteristic);
+                                    return;
                                 }
                                 else
                                 {
