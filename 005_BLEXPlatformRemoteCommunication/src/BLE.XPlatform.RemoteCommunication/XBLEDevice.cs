@@ -129,7 +129,7 @@ namespace BLE.XPlatform.RemoteCommunication
             _tracer.Log("LiveAssistance.Connect", "XBLEDevice.Connect start");
 
             
-            return bleManager.Invoker.Invoke<Task>(() =>
+            return bleManager.Invoker.Invoke<Task>(async () =>
             {
                 try
                 {
@@ -139,11 +139,11 @@ namespace BLE.XPlatform.RemoteCommunication
                     {
                         Device_OnDeviceStateChanged(device);
                         _tracer.Finish("LiveAssistance.Connect");
-                        return Task.FromResult<object>(null);
+                        return;
                     }
 
-                    System.Threading.CancellationToken cancellationToken = default(System.Threading.CancellationToken);
-                    return device.Connect(-1, true, cancellationToken);
+                    System.Threading.CancellationToken cancellationToken = token;
+                    await device.Connect(-1, true, cancellationToken);
                 }
                 catch (BLEDeviceDisconnectedException ex)
                 {
