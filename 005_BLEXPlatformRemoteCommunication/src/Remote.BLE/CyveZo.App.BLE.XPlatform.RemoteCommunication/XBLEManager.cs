@@ -59,11 +59,16 @@ namespace BLE.XPlatform.RemoteCommunication {
     }
 
     private async Task SendStopScanEvent(TimeSpan duration) {
+      var cancel = scanCancel;
       await invoker.Invoke(async () => {
         try {
-          await Task.Delay((int)duration.TotalMilliseconds, scanCancel.Token);
+          await Task.Delay((int)duration.TotalMilliseconds, cancel.Token);
         }
         catch {
+        }
+
+        if (scanCancel != null && scanCancel != cancel) {
+          return Task.FromResult<object>(null);
         }
 
         manager.StopScanning();
