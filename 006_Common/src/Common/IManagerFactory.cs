@@ -13,11 +13,11 @@ namespace Common
     {
         Lazy,
         Strict,
-        OnComponentResolve = Lazy,
         Constructor,
         CreateInstanceOnInit,
         EagerWhenBackground,
         Singleton,
-        Early
+        Early,
+        OnComponentResolve = Lazy
     }
 }
