@@ -48,7 +48,11 @@ namespace CyveZo.App.HI.Platform
 
 		public async Task<byte[]> WaitForResponse()
 		{
-			await Task.Run(() => { return resetEvent.WaitOne(25000); });
+			bool signaled = await Task.Run(() => { return resetEvent.WaitOne(25000); });
+			if (!signaled)
+			{
+				throw new global::BLE.BLEDeviceException(platform.Device, "Timed out waiting for notification");
+			}
 			return data;
 		}
 
