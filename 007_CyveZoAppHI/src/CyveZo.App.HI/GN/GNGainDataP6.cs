@@ -103,7 +103,7 @@ namespace CyveZo.App.HI.GN
                 else if (allGainData.Length == 24)
                 {
                     //Wolverine
-                    Array.Copy(data, 0, allGainData, activeProgram * 24, 24);
+                    Array.Copy(data, 0, allGainData, 0, 24);
                 }
                 gnAllGainData.Data = allGainData;
             }
