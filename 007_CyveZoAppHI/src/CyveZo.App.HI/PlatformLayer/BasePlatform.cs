@@ -171,7 +171,14 @@ namespace CyveZo.App.HI
                     logger.Error(de, "Device was disconnected while initializing");
                 }
 
-                await this.device.RequestMTU(BradeRel.NormalMTU);
+                try
+                {
+                    await this.device.RequestMTU(BradeRel.NormalMTU);
+                }
+                catch (Exception e)
+                {
+                    logger.Error(e, "MTU request failed");
+                }
             }
             else if (enabled && device.State == BLEDeviceState.Disconnected)
             {
@@ -215,9 +222,9 @@ namespace CyveZo.App.HI
             // Wait for device becomes connected
             await Task.Run(() =>
             {
-                while (enabled && device.State != BLEDeviceState.Connected && !token.IsCancellationRequested)
+                while (enabled && !disconnectedFromPlatform && device.State != BLEDeviceState.Connected && !token.IsCancellationRequested)
                 {
-                    connectedEvent.WaitOne();
+                    WaitHandle.WaitAny(new WaitHandle[] { connectedEvent, token.WaitHandle });
                 }
                 token.ThrowIfCancellationRequested();
             }, token);
