@@ -63,7 +63,7 @@ namespace CyveZo.App.HI.SafePlatform
 						for (int i = operations.Count - 1; i >= 1; i--)
 						{
 							var o = operations[i];
-							if (o.OperationUUID == uuid && isWrite)
+							if (o.OperationUUID == uuid && o.IsWrite)
 							{
 								failedList.Add(o);
 							}
@@ -98,6 +98,10 @@ namespace CyveZo.App.HI.SafePlatform
 							// invoke next op.
 							operations[0].Invoke();
 						}
+					}
+					else
+					{
+						operations.Remove(op);
 					}
 				}
 			}
