@@ -43,7 +43,10 @@ namespace CyveZo.App.HI
 			using (await ExclusiveDeviceLock(device))
 			{
 				IHIPlatform platform;
-				if (!_devices.TryGetValue(device,out platform))
+				bool known;
+				lock (_devices)
+					known = _devices.TryGetValue(device,out platform);
+				if (!known)
 				{
 					// We found the device - open it and detect services.
 					logger.Trace("{0} connecting for platform", device.UUID);
@@ -57,7 +60,8 @@ namespace CyveZo.App.HI
                     if (platform != null)
                     {
 						await platform.InitializePlatform(device, platform.ServerDescription);
-						_devices.Add(device, platform);
+						lock (_devices)
+							_devices.Add(device, platform);
 					}
 				}
 			}
@@ -69,7 +73,8 @@ namespace CyveZo.App.HI
 		public IHIPlatform Get(IBLEDevice device)
 		{
 			IHIPlatform platform;
-			return _devices.TryGetValue(device, out platform) ? platform : null;
+			lock (_devices)
+				return _devices.TryGetValue(device, out platform) ? platform : null;
 		}
 
 		public void Disconnect(IHIPlatform platform)
@@ -93,13 +98,10 @@ namespace CyveZo.App.HI
 		private async Task<IDisposable> ExclusiveDeviceLock(IBLEDevice device)
 		{
 			Nito.AsyncEx.AsyncLock gate;
-			if (!_deviceLocks.TryGetValue(device, out gate))
+			using (await _deviceLocksLock.LockAsync())
 			{
-				using (await _deviceLocksLock.LockAsync())
-				{
-					if (!_deviceLocks.TryGetValue(device, out gate))
-						_deviceLocks.Add(device, gate = new Nito.AsyncEx.AsyncLock());
-				}
+				if (!_deviceLocks.TryGetValue(device, out gate))
+					_deviceLocks.Add(device, gate = new Nito.AsyncEx.AsyncLock());
 			}
 
 			return await gate.LockAsync();
