@@ -14,8 +14,8 @@ namespace CyveZo.App.HI
                 UInt32 swapCheckValue = (UInt32)(lastFittedID & 0xFFFFFFFF);
 
                 // When looking at the bytes from binary format the timestamp may have endianess swapped
-                // (timestamps between 2013-01-01 and 2025-01-01 UTC)
-                bool wasSwapped = swapCheckValue >= 1356998400u && swapCheckValue <= 1735689600u;
+                // (timestamps between 2013-01-01 UTC and the current time)
+                bool wasSwapped = swapCheckValue >= 1356998400u && swapCheckValue <= DateTime.UtcNow.ToLastFittedIdTimeStamp();
                 if (wasSwapped)
                 {
                     // Assume all data in bytes with wrong endianess
