@@ -56,10 +56,10 @@ namespace CyveZo.App.Model.PairingProvider
 
         private static bool IsBondingRequired(BleScanPair bleScanPair)
         {
-            return bleScanPair.LeftHearingInstrument.IsRandomResolvable ||
-                   bleScanPair.RightHearingInstrument.IsRandomResolvable ||
-                   bleScanPair.LeftHearingInstrument.IsP4P5 ||
-                   bleScanPair.RightHearingInstrument.IsP4P5;
+            return bleScanPair.LeftHearingInstrument?.IsRandomResolvable == true ||
+                   bleScanPair.RightHearingInstrument?.IsRandomResolvable == true ||
+                   bleScanPair.LeftHearingInstrument?.IsP4P5 == true ||
+                   bleScanPair.RightHearingInstrument?.IsP4P5 == true;
         }
 
         private static async Task<bool> BondDeviceAsync(IBLEDevice device)
