@@ -62,7 +62,7 @@ namespace Model
 
         public static bool AnyMajorRFTVersionBlockers(string rftFirmwareRevision, string hiFirmwareRevision)
         {
-            bool result = HearingInstrumentInfo.TDIMajorAreEqual(rftFirmwareRevision, hiFirmwareRevision);
+            bool result = !HearingInstrumentInfo.TDIMajorAreEqual(rftFirmwareRevision, hiFirmwareRevision);
             logger.Trace($"AnyMajorRFTVersionBlockers: {result}");
             return result;
         }
