@@ -1992,6 +1992,13 @@ namespace Model
                 this.ProgramChangeCompleted += cpd;
 
                 this.SelectedProgramIndex = snapshot.ProgramIndex;
+                if (this.SelectedProgramIndex != snapshot.ProgramIndex)
+                {
+                    this.ProgramChangeCompleted -= cpd;
+                    logger.Trace("Skipped program change {0} (program is not available)", snapshot.ProgramIndex);
+                    return;
+                }
+
                 await tcs.Task;
                 this.ProgramChangeCompleted -= cpd;
                 logger.Trace("Applied program change {0}", snapshot.ProgramIndex);
