@@ -58,6 +58,11 @@ namespace SmartApp.Tests.Views
                 Assert.Contains("\"Connected\"", home);
                 Assert.True(pair.Left.Bonded && pair.Right.Bonded);
                 Assert.Equal(TrustedBondStage.Established, Mvx.IoCProvider.Resolve<ITrustedBondService>().CurrentStage);
+
+                // Started again, the app restores the pair it stored, and home shows both sides connected.
+                Phone.Start(freshInstall: false);
+                pair.Connection = await Singleton.Get<IConnectionManager>();
+                Assert.Contains("\"Connected\"", await Phone.Shows("[expandCollapseButton]", 30));
             }
         }
 

@@ -596,7 +596,7 @@ namespace Model
                     return false; 
                 }
             }
-            if (category == ProgramCategory.NoDevice)
+            if (!Enum.IsDefined(typeof(ProgramCategory), category))
             {
                 return false;
             }

@@ -11,8 +11,12 @@ namespace Model
     /// firmware version (D1C01080101 is 1.8.1.1): its major version is the one the cloud data (TDI) must match, and the whole
     /// version is the configuration (CDI) version.
     /// </summary>
-    public class HearingInstrumentInfo
+    public struct HearingInstrumentInfo
     {
+        public HearingInstrumentInfo()
+        {
+        }
+
         public ulong BluetoothAddress { get; set; }
         public byte[] HIID { get; set; } = new byte[20];
         public string FirmwareRevision { get; set; } = "";
@@ -41,7 +45,7 @@ namespace Model
 
         public HearingInstrumentInfo Clone()
         {
-            var clone = (HearingInstrumentInfo)MemberwiseClone();
+            var clone = this;
             clone.HIID = (byte[])HIID?.Clone();
             return clone;
         }

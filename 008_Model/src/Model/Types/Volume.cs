@@ -6,6 +6,8 @@ namespace Model
     public struct Volume
     {
         private const byte UndefinedVolume = byte.MaxValue;
+        // The attenuation an instrument's and its programs' volumes start at (Program's last known unmuted attenuation).
+        private const byte DefaultVolume = 170;
         private bool undefined;
 
         public Volume(byte currentVolume, bool muted)
@@ -19,7 +21,7 @@ namespace Model
 
         public bool Muted { get; set; }
 
-        public static Volume Default() => new Volume(0, false);
+        public static Volume Default() => new Volume(DefaultVolume, false);
 
         public static Volume Undefined() => new Volume(UndefinedVolume, false) { undefined = true };
 
