@@ -333,6 +333,7 @@ namespace Model
 
                 var oldSource = _cancelPollSource;
                 _cancelPollSource = new CancellationTokenSource();
+                oldSource?.Cancel();
 
                 using (await _discoverLock.LockAsync(_cancelPollSource.Token))
                 {
@@ -898,13 +899,13 @@ namespace Model
                 {
                     Logger.Debug("AuthException: {0}", e);
                     AuthenticationError?.Invoke(e);
-                    continue;
+                    return false;
                 }
                 catch (BLEDeviceWriteException e)
                 {
                     Logger.Debug("BLEDeviceWriteException: {0}", e);
                     BLEDeviceError?.Invoke(e);
-                    continue;
+                    throw;
                 }
             }
         }
