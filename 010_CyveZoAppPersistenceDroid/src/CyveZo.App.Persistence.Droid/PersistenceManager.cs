@@ -103,6 +103,7 @@ namespace Persistence.Droid
         public void SetUserSetting(string preferenceName, double preferenceValue)
         {
             PreferenceUtil.SavePreference(_context, preferenceName, preferenceValue);
+            OnUserSettingChanged?.Invoke(this, UserSettingsChangedEventArgs.Changed(preferenceName, preferenceValue));
         }
 
 
