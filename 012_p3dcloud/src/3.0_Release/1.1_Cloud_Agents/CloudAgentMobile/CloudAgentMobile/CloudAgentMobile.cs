@@ -322,8 +322,8 @@ namespace CyveZo.XPlatform.CloudAgentMobile
                 headers.Add("LeftBTAddress", hiModelLeft.BTAddress);
                 headers.Add("LeftFittingID", hiModelLeft.LastFittedID.ToString());
             }
-            headers.Add("from", from.UtcDateTime.ToString(_DateFormat));
-            headers.Add("to", to.UtcDateTime.ToString(_DateFormat));
+            headers.Add("from", from.UtcDateTime.ToString(_DateFormat, System.Globalization.CultureInfo.InvariantCulture));
+            headers.Add("to", to.UtcDateTime.ToString(_DateFormat, System.Globalization.CultureInfo.InvariantCulture));
             if (!string.IsNullOrWhiteSpace(deviceID))
             {
                 headers.Add("DeviceID", deviceID);
