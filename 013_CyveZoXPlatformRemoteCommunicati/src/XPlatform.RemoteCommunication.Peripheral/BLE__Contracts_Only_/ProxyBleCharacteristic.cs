@@ -243,7 +243,14 @@ namespace CyveZo.XPlatform.RemoteCommunication.Peripheral.Ble
                 Data = e.Data.ToArray()
             };
 
-            await _remoteChannelPeripheralRouter.SendAsync(message);
+            try
+            {
+                await _remoteChannelPeripheralRouter.SendAsync(message);
+            }
+            catch (Exception ex)
+            {
+                _logger.Error(ex, $"Error sending NotificationReceivedEvent: {ex.Message}.");
+            }
         }
 
         private async void OnIndicationReceived(object sender, IndicationReceivedEventArgs e)
@@ -257,7 +264,14 @@ namespace CyveZo.XPlatform.RemoteCommunication.Peripheral.Ble
                 Data = e.Data.ToArray()
             };
 
-            await _remoteChannelPeripheralRouter.SendAsync(message);
+            try
+            {
+                await _remoteChannelPeripheralRouter.SendAsync(message);
+            }
+            catch (Exception ex)
+            {
+                _logger.Error(ex, $"Error sending IndicationReceivedEvent: {ex.Message}.");
+            }
         }
 
         private static Contracts.Ble.Uuid[] GetDiscoveredDescriptors(IEnumerable<IBleDescriptor> result)
