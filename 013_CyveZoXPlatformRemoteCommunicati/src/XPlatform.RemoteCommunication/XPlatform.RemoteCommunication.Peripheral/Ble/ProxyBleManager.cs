@@ -112,25 +112,46 @@ namespace CyveZo.XPlatform.RemoteCommunication.Peripheral.Ble
                 _logger.Debug($"Adding device: {e.Device.DeviceId}");
             }
 
-            await _remoteChannelPeripheralRouter.SendAsync(new DeviceUpdateEvent
+            try
             {
-                Added = e.Added,
-                DeviceId = e.Device.DeviceId,
-                Rssi = e.Device.Rssi,
-                SignalStrength = e.Device.SignalStrength
-            });
+                await _remoteChannelPeripheralRouter.SendAsync(new DeviceUpdateEvent
+                {
+                    Added = e.Added,
+                    DeviceId = e.Device.DeviceId,
+                    Rssi = e.Device.Rssi,
+                    SignalStrength = e.Device.SignalStrength
+                });
+            }
+            catch (Exception ex)
+            {
+                _logger.Error(ex, $"DeviceUpdate event send error: {ex.Message}");
+            }
         }
 
         private async void BleManagerOnStateChanged(object sender, BleManagerStateChangeEventArgs e)
         {
             _logger.Debug($"StateChanged event: Old State={e.OldState}, New State={e.NewState}");
-            await _remoteChannelPeripheralRouter.SendAsync(new BleManagerStateChangedEvent { OldState = e.OldState, NewState = e.NewState });
+            try
+            {
+                await _remoteChannelPeripheralRouter.SendAsync(new BleManagerStateChangedEvent { OldState = e.OldState, NewState = e.NewState });
+            }
+            catch (Exception ex)
+            {
+                _logger.Error(ex, $"StateChanged event send error: {ex.Message}");
+            }
         }
 
         private async void BleManagerScanStateChanged(object sender, ScanStateChangedEventArgs e)
         {
             _logger.Debug($"ScanStateChanged event: New State={e.State}");
-            await _remoteChannelPeripheralRouter.SendAsync(new ScanStateChangedEvent { State = e.State });
+            try
+            {
+                await _remoteChannelPeripheralRouter.SendAsync(new ScanStateChangedEvent { State = e.State });
+            }
+            catch (Exception ex)
+            {
+                _logger.Error(ex, $"ScanStateChanged event send error: {ex.Message}");
+            }
         }
 
         private void CleanupDevices()
