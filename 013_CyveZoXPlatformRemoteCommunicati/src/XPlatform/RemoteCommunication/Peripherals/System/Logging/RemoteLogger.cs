@@ -41,16 +41,22 @@ namespace CyveZo.XPlatform.RemoteCommunication.Peripheral.System.Logging
 
         public override async void WriteLog(LogLevel logLevel, Exception exception, string logMessage)
         {
-            if (logMessage == null)
-                throw new ArgumentNullException(nameof(logMessage));
-            if (LogLevel > logLevel || LogLevel == LogLevel.Off)
-                return;
+            try
+            {
+                if (logMessage == null)
+                    throw new ArgumentNullException(nameof(logMessage));
+                if (LogLevel > logLevel || LogLevel == LogLevel.Off)
+                    return;
 
-            var stackTraceToSend = exception?.StackTrace;
-            if (stackTraceToSend?.Length > MAX_CHARACTERS_OF_STACK_TRACE_TO_TRANSMIT)
-                stackTraceToSend = stackTraceToSend.Remove(MAX_CHARACTERS_OF_STACK_TRACE_TO_TRANSMIT);
+                var stackTraceToSend = exception?.StackTrace;
+                if (stackTraceToSend?.Length > MAX_CHARACTERS_OF_STACK_TRACE_TO_TRANSMIT)
+                    stackTraceToSend = stackTraceToSend.Remove(MAX_CHARACTERS_OF_STACK_TRACE_TO_TRANSMIT);
 
-            await _remoteLoggerFactory.SendAsync(new MessageLoggedEvent(LoggerName, logLevel, logMessage, exception?.Message, stackTraceToSend));
+                await _remoteLoggerFactory.SendAsync(new MessageLoggedEvent(LoggerName, logLevel, logMessage, exception?.Message, stackTraceToSend));
+            }
+            catch (Exception)
+            {
+            }
         }
     }
 }
