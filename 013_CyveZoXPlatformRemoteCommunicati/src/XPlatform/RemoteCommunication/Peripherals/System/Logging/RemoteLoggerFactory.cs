@@ -83,7 +83,7 @@ namespace CyveZo.XPlatform.RemoteCommunication.Peripheral.System.Logging
             if (_disposed)
                 return;
 
-            _dispatcher.UnregisterListener<ConfigureRemoteLoggingCommand>(ConfigureRemoteLoggingForAllLoggers);
+            _dispatcher?.UnregisterListener<ConfigureRemoteLoggingCommand>(ConfigureRemoteLoggingForAllLoggers);
             _dispatcher = null;
             _remoteChannelPeripheralRouter = null;
 
