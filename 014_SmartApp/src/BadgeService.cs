@@ -47,7 +47,7 @@ namespace SmartApp.Core.Services.Notifications
             {
                 if (this.TotalBadgeNumber > 0)
                 {
-                    if (this.RfuBadgeNumber > 0)
+                    if (this.RfuBadgeNumber > 0 && this.BackgroundLocationBadgeNumber > 0)
                     {
                         this.notificationService.CreateBadgeNotification(
                             this.TotalBadgeNumber,

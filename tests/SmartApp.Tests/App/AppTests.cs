@@ -239,7 +239,9 @@ namespace SmartApp.Tests.App
             Assert.True(connectionService.IsFirmwareUpdateAvailable(Side.Left));
             Mvx.IoCProvider.Resolve<IBadgeService>().UpdateBadgeNotification();
             var drawer = (Android.App.NotificationManager)Android.App.Application.Context.GetSystemService(Android.Content.Context.NotificationService);
-            Assert.Equal(2, Assert.Single(drawer.GetActiveNotifications()).Notification.Number);
+            var notification = Assert.Single(drawer.GetActiveNotifications()).Notification;
+            Assert.Equal((2, new MvxLanguageBinder("General", "Common").GetText("RFU.Notification.Description")),
+                (notification.Number, notification.Extras.GetString(Android.App.Notification.ExtraText)));
         }
     }
 }
