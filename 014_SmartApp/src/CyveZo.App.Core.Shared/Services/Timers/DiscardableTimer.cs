@@ -17,11 +17,13 @@ namespace SmartApp.Core.Services.Timers
                 _timer = null;
             }
 
+            int timeoutId = _timeoutId;
+
             _timer = new Timer((parameter) =>
             {
                 _timer.Cancel();
 
-                OnTimeout(_timeoutId);
+                OnTimeout(timeoutId);
             },
             null,
             Convert.ToInt32(span.TotalMilliseconds),
