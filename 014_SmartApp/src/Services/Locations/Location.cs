@@ -101,6 +101,7 @@ namespace SmartApp.Core.Services.Locations
             Latitude = location.Latitude;
             Longitude = location.Longitude;
             Radius = location.Radius;
+            Position = new Position(Latitude, Longitude);
         }
 
         public Location Clone()
