@@ -224,9 +224,8 @@ namespace SmartApp.Core.Services.Programs
 
                 foreach (var pattern in patterns1)
                 {
-                    var itemToModify = repository.DataSource.FirstOrDefault(
-                                            p => p.IconPathNormal.Contains(pattern.Item1));
-                    if (itemToModify != null)
+                    foreach (var itemToModify in repository.DataSource.Where(
+                                            p => p.IconPathNormal.Contains(pattern.Item1)).ToList())
                     {
                         itemToModify.IconPathNormal = itemToModify.IconPathNormal.Replace(pattern.Item1, pattern.Item2);
                         commitChanges = true;
