@@ -17,7 +17,7 @@ namespace SmartApp.Core.Rx
 
         public RxQueuePubSub()
         {
-            queue = jobs.Synchronize();
+            queue = jobs.Synchronize().Publish().RefCount();
         }
 
         public void Subscribe<TJob>(Action<TJob> handler) where TJob : IRxQueueJob
