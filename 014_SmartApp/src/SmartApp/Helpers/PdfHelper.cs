@@ -34,7 +34,7 @@ namespace SmartApp.Core.Helpers
 
             var path = Path.Combine(Path.GetTempPath(), fileName);
             File.WriteAllBytes(path, document);
-            await Launcher.TryOpenAsync(new Uri(path));
+            await Launcher.OpenAsync(new OpenFileRequest { File = new ReadOnlyFile(path) });
         }
     }
 }
