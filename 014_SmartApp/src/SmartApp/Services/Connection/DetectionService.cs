@@ -101,8 +101,10 @@ namespace SmartApp.Core.Services.Connection
             }
             try
             {
-                var service = (await device.DiscoverServices(new List<Guid> { DeviceInformationService })).Single();
-                var modelNumber = (await service.DiscoverCharacteristics(new List<Guid> { ModelNumberCharacteristic })).Single();
+                var service = (await device.DiscoverServices(new List<Guid> { DeviceInformationService })).SingleOrDefault()
+                    ?? throw new BLEDeviceException(device, "no device information service");
+                var modelNumber = (await service.DiscoverCharacteristics(new List<Guid> { ModelNumberCharacteristic })).SingleOrDefault()
+                    ?? throw new BLEDeviceException(device, "no model number characteristic");
                 await modelNumber.Read();
                 return Encoding.UTF8.GetString(modelNumber.Data).TrimEnd('\0');
             }
