@@ -845,7 +845,6 @@ namespace SmartApp.Core.Services.Connection
 				{
 					programNumberIcon = 6;
 					programType = ProgramType.LiveListen;
-					break;
 				}
 
 				var currentProgram = programRepository.Programs.FirstOrDefault(p => p.Side == side && p.Name == programName && p.ProgramNumber == programNumber);
