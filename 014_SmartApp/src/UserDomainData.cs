@@ -22,10 +22,10 @@ namespace SmartApp.Core.Services.Onboarding
                 return false;
             }
 
-            var selfId = userDomainData.self.actual._id;
-            var hasSelfAsTarget = userDomainData.related.Any(x => x.relationship?.ref_Target == selfId);
+            var selfId = userDomainData.self?.actual?._id;
+            var hasSelfAsTarget = selfId != null && userDomainData.related.Any(x => x.relationship?.ref_Target == selfId);
 
-            return (userDomainData.related.Any(related => related.relationship.relationshipRoles.Any(role => role.schema._class == CARER_CHILD_ACCOUNT_SCHEMA
+            return (userDomainData.related.Any(related => related.relationship != null && related.relationship.relationshipRoles.Any(role => role.schema._class == CARER_CHILD_ACCOUNT_SCHEMA
               || role.schema._class == CARER_SPOUSE_ACCOUNT_SCHEMA
               || role.schema._class == CARER_RELATIVE_ACCOUNT_SCHEMA
               || role.schema._class == CARER_DEPENDENT_ACCOUNT_SCHEMA)
@@ -40,7 +40,7 @@ namespace SmartApp.Core.Services.Onboarding
 
         public static bool IsUserNewCarer(GetUserDomainData userDomainData)
         {
-            return string.IsNullOrEmpty(userDomainData.self.actual.familyName) || string.IsNullOrEmpty(userDomainData.self.actual.givenName);
+            return string.IsNullOrEmpty(userDomainData.self?.actual?.familyName) || string.IsNullOrEmpty(userDomainData.self?.actual?.givenName);
         }
 
         public static string GetNullUID()
@@ -55,7 +55,7 @@ namespace SmartApp.Core.Services.Onboarding
                 return Enumerations.AccountType.Unknown;
             }
 
-            if (userDomainData.self.actual.personRoles.Any(role => role.schema._class == PROFESSIONAL_ACCOUNT_SCHEMA))
+            if (userDomainData.self?.actual != null && userDomainData.self.actual.personRoles.Any(role => role.schema._class == PROFESSIONAL_ACCOUNT_SCHEMA))
             {
                 return Enumerations.AccountType.Professional;
             }
