@@ -88,8 +88,8 @@ namespace SmartApp.View.Droid.Services.Settings
         {
             get
             {
-                TelephonyManager telephonyManager = applicationContext.GetSystemService(Context.TelecomService) as TelephonyManager;
-                return telephonyManager != null ? 
+                TelephonyManager telephonyManager = applicationContext.GetSystemService(Context.TelephonyService) as TelephonyManager;
+                return telephonyManager != null && !string.IsNullOrEmpty(telephonyManager.SimCountryIso) ? 
                     new DeviceCountry(telephonyManager.SimCountryIso.ToUpperInvariant(), LocationResolverType.LocationSimCard)  : 
                     new DeviceCountry(applicationContext.Resources.Configuration.Locales.Get(0).Country.ToUpperInvariant(), LocationResolverType.LocationFallbackDevice);
             }
