@@ -49,7 +49,10 @@ namespace SmartApp.Droid.Controls.Equalizer
         public event EventHandler<int> BassValueChanged;
         public event EventHandler<int> TrebleValueChanged;
 
-        public DualEqualizerChart(Context context) : base(context) { }
+        public DualEqualizerChart(Context context) : base(context)
+        {
+            Initialize();
+        }
 
         public DualEqualizerChart(Context context, IAttributeSet attrs) : base(context, attrs)
         {
