@@ -56,7 +56,7 @@ namespace SmartApp.Droid.Controls.Equalizer
         public event EventHandler<int> MidValueChanged;
         public event EventHandler<int> TrebleValueChanged;
 
-        public Chart(Context context) : base(context) { }
+        public Chart(Context context) : base(context) { Initialize(); }
         public Chart(Context context, IAttributeSet attrs) : base(context, attrs)
         {
             Initialize();
