@@ -366,6 +366,8 @@ namespace SmartApp.ViewModel
                 this.RestartDetectingTimer();
 
                 this.connectionService.StopConnect();
+                this.detectionService.DetectedSoundProcessors.CollectionChanged -= this.DetectedSoundProcessorsCollectionChanged;
+                this.detectionService.DetectedSoundProcessors.CollectionChanged += this.DetectedSoundProcessorsCollectionChanged;
                 this.detectionService.StartScanning();
             }
         }
