@@ -22,11 +22,16 @@ namespace SmartApp.ViewModel.InApp
 
             MessagingCenter.Subscribe<SmartApp.Core.Messages.AndroidBackButtonPressedMessage>(this, nameof(SmartApp.Core.Messages.AndroidBackButtonPressedMessage), async message =>
             {
+                MessagingCenter.Unsubscribe<SmartApp.Core.Messages.AndroidBackButtonPressedMessage>(this, nameof(SmartApp.Core.Messages.AndroidBackButtonPressedMessage));
                 await CloseModal(true, true);
             });
         }
 
-        public ICommand CloseCommand => closeCommand ?? (closeCommand = new Command(async () => { await CloseModal(true, true); }));
+        public ICommand CloseCommand => closeCommand ?? (closeCommand = new Command(async () =>
+        {
+            MessagingCenter.Unsubscribe<SmartApp.Core.Messages.AndroidBackButtonPressedMessage>(this, nameof(SmartApp.Core.Messages.AndroidBackButtonPressedMessage));
+            await CloseModal(true, true);
+        }));
 
         public string AboutTitleText => TextSource.GetText("GUI.BurgerMenu.About");
     }
