@@ -165,6 +165,7 @@ namespace SmartApp.ViewModel.InApp
                 }
 
                 RaisePropertyChanged(() => FirmwareUpgradeCompleted);
+                RaisePropertyChanged(() => FirmwareUpgradeFailedText);
                 RaisePropertyChanged(() => ProgressStatusText);
                 RaisePropertyChanged(() => ProgressStatusIcon);
                 RaisePropertyChanged(() => UpgradeCompletedButtonText);
