@@ -99,6 +99,7 @@ namespace SmartApp.ViewModel.InApp.Home
         private ICommand forgetDeviceAndNavigateToWelcomeView;
         private readonly IDeviceSettings deviceSettings;
         private readonly IPermissionService permissionService;
+        private readonly List<MvxSubscriptionToken> subscriptionTokens = new List<MvxSubscriptionToken>();
 
         public HomeViewModel()
         {
@@ -1084,9 +1085,9 @@ namespace SmartApp.ViewModel.InApp.Home
 
         private void SubscribeToAndHandleApplicationMessages()
         {
-            messenger.SubscribeOnMainThread<DemoModeStatusMessage>(msg => { RaisePropertyChanged(nameof(DemoModeEnabled)); });
-            messenger.SubscribeOnMainThread<ConnectStatusMessage>(OnConnectionStatus);
-            messenger.SubscribeOnMainThread<DeviceUpdateMessage>(OnDeviceUpdate);
+            subscriptionTokens.Add(messenger.SubscribeOnMainThread<DemoModeStatusMessage>(msg => { RaisePropertyChanged(nameof(DemoModeEnabled)); }));
+            subscriptionTokens.Add(messenger.SubscribeOnMainThread<ConnectStatusMessage>(OnConnectionStatus));
+            subscriptionTokens.Add(messenger.SubscribeOnMainThread<DeviceUpdateMessage>(OnDeviceUpdate));
 
             MessagingCenter.Subscribe<ActivateLoggingMessage>(this, nameof(ActivateLoggingMessage),
                 async (message) =>
