@@ -14,6 +14,7 @@ namespace SmartApp.ViewModel.FlyoutMenu
 {
     public partial class MenuViewModel
     {
+        private MvxSubscriptionToken demoModeChangedToken;
         /// <summary>
         /// Resolves the services, builds the flyout items and keeps them up to date: on firmware update progress,
         /// the RFU badge update, demo mode changes and the logging menu switch.
@@ -34,7 +35,7 @@ namespace SmartApp.ViewModel.FlyoutMenu
             firmwareUpdateService.UpdateProgressChanged += HandleProgressChanged;
             connectionStatusToken = messenger.SubscribeOnMainThread<ConnectStatusMessage>(OnConnectionStatus);
             checkForRfuUpdatesToken = messenger.SubscribeOnMainThread<UpdateRfuBadgeIconStatusActionMessage>(UpdateFlyoutMenuItems);
-            messenger.SubscribeOnMainThread<DemoModeStatusMessage>(OnDemoModeChanged);
+            demoModeChangedToken = messenger.SubscribeOnMainThread<DemoModeStatusMessage>(OnDemoModeChanged);
             MessagingCenter.Subscribe<ActivateLoggingMenuMessage>(this, nameof(ActivateLoggingMenuMessage), OnMenuItemChangeActivity);
 
             UpdateFlyoutMenuItems();
