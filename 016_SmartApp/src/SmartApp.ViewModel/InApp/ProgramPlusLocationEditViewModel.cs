@@ -110,6 +110,7 @@ namespace SmartApp.ViewModel.InApp
             {
                 askedPermissionToGeoTagUDP = value;
                 RaisePropertyChanged(() => AskedPermissionToGeoTagUDP);
+                (goToNextViewCommand as Command)?.ChangeCanExecute();
             }
         }
 
