@@ -1,5 +1,6 @@
 namespace SmartApp.ViewModel
 {
+    using MvvmCross.Plugin.Messenger;
     using SmartApp.Core.Rx;
     using SmartApp.Core.Services.Connection;
     using SmartApp.ViewModel.Messages;
@@ -9,6 +10,8 @@ namespace SmartApp.ViewModel
 
     public partial class GuidedConnectViewModel
     {
+        private MvxSubscriptionToken demoModeStatusToken;
+
         /// <summary>
         /// Subscribes what <see cref="Clear"/> and <see cref="Restart"/> unsubscribe, and starts the checks of the
         /// screen (Bluetooth, pairing, detection, connection) as on entering it. The retry commands call it again after
@@ -35,7 +38,12 @@ namespace SmartApp.ViewModel
             this.diagnostics.TrustedBondRequired += this.HandleTrustedBondRequired;
 
             this.trustedBondStatusToken = this.messenger.SubscribeOnMainThread<TrustedBondStageMessage>(this.HandleTrustedBondStateChanged);
-            this.messenger.SubscribeOnMainThread<DemoModeStatusMessage>(this.DemoModeChange);
+            if (this.demoModeStatusToken != null)
+            {
+                this.messenger.Unsubscribe<DemoModeStatusMessage>(this.demoModeStatusToken);
+            }
+
+            this.demoModeStatusToken = this.messenger.SubscribeOnMainThread<DemoModeStatusMessage>(this.DemoModeChange);
 
             _ = this.InitializeOnEnterOrBluetoothStateChange();
         }
