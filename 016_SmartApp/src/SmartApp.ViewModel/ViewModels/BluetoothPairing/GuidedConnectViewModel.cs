@@ -1106,6 +1106,8 @@ namespace SmartApp.ViewModel
                                 {
                                     await this.UpdateSoundProcessorConnectView();
                                 }
+
+                                return;
                             }
                         }
                     }
