@@ -141,7 +141,7 @@ namespace SmartApp.ViewModel
 
         public ICommand NavigationBackCommand => navigationBackCommand ??
                                                  (navigationBackCommand =
-                                                     new Command(async () => { await CloseRequested(); }));
+                                                     new Command(async () => { await Close(); }));
 
         public async Task GoToRoot(bool animated = true)
         {
