@@ -30,6 +30,7 @@ namespace SmartApp.ViewModel.Onboarding
             {
                 buttonEnabled = value;
                 RaisePropertyChanged(() => ButtonEnabled);
+                (goToNextViewCommand as Command)?.ChangeCanExecute();
             }
         }
 
