@@ -6,7 +6,7 @@ using Xamarin.Forms;
 namespace SmartApp.Views.Controls.BannerViewGroup
 {
     /// <summary>
-    /// One banner of a BannerGroup: the banner's text and a close icon that runs CloseBannerViewCommand with its type.
+    /// One banner of a BannerGroup: the banner's text and a close icon that runs CloseBannerViewCommand with its type's name.
     /// </summary>
     public class BannerView : ContentView
     {
@@ -20,12 +20,22 @@ namespace SmartApp.Views.Controls.BannerViewGroup
             var close = new Image { Source = "close_wht.png", HorizontalOptions = LayoutOptions.End };
             var closeTap = new TapGestureRecognizer();
             closeTap.SetBinding(TapGestureRecognizer.CommandProperty, new Binding(nameof(CloseBannerViewCommand), source: this));
-            closeTap.SetBinding(TapGestureRecognizer.CommandParameterProperty, new Binding(nameof(BannerType), source: this));
+            closeTap.SetBinding(TapGestureRecognizer.CommandParameterProperty, new Binding(nameof(BannerType), stringFormat: "{0}", source: this));
             close.GestureRecognizers.Add(closeTap);
             Content = new Grid { Children = { text, close } };
         }
 
-        public BannerType BannerType { get; set; }
+        private BannerType _bannerType;
+
+        public BannerType BannerType
+        {
+            get => _bannerType;
+            set
+            {
+                _bannerType = value;
+                OnPropertyChanged();
+            }
+        }
 
         public BannerDataModel BannerData
         {
