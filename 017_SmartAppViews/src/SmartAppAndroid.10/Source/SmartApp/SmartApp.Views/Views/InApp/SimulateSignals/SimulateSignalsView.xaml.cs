@@ -39,6 +39,17 @@ namespace SmartApp.Views.Views.InApp
         #endregion
 
         #region Override
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+
+            if (deviceUpdateToken == null)
+            {
+                deviceUpdateToken = messenger
+                        .SubscribeOnMainThread<DeviceUpdateMessage>(OnDeviceUpdate);
+            }
+        }
+
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
