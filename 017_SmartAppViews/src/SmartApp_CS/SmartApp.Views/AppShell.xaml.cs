@@ -187,7 +187,8 @@ public partial class AppShell
             {
                 //// Native navigation
                 var targetPage = ViewResolver.GetPageFor(targetPageDescriptor.View, uri.Payload);
-                this.Navigation.InsertPageBefore(targetPage, this);
+                var currentPage = this.Navigation.NavigationStack[this.Navigation.NavigationStack.Count - 1];
+                this.Navigation.InsertPageBefore(targetPage, currentPage);
                 await this.Navigation.PopAsync().ConfigureAwait(false);
             }
         });
