@@ -418,7 +418,7 @@ namespace CyveZo.XPlatform.RemoteCommunication.Peripheral.Ble
         private async void BleDeviceOnDisconnected(object sender, DisconnectedEventArgs e)
         {
             var @event = new BleEvents.DisconnectedEvent(_bleDevice.DeviceId, e.Reason);
-            await _remoteChannelPeripheralRouter.SendAsync(@event);
+            await SendEventAsync(@event);
         }
 
         /// <summary>
@@ -429,7 +429,7 @@ namespace CyveZo.XPlatform.RemoteCommunication.Peripheral.Ble
         private async void BleDeviceOnStateChanged(object sender, StateChangeEventArgs e)
         {
             var @event = new BleEvents.StateChangedEvent(_bleDevice.DeviceId, e.OldState, e.NewState);
-            await _remoteChannelPeripheralRouter.SendAsync(@event);
+            await SendEventAsync(@event);
         }
 
         /// <summary>
@@ -447,7 +447,7 @@ namespace CyveZo.XPlatform.RemoteCommunication.Peripheral.Ble
             _currentSignalLevel = e.SignalStrength;
 
             var @event = new BleEvents.SignalStrengthChangedEvent(_bleDevice.DeviceId, e.SignalStrength);
-            await _remoteChannelPeripheralRouter.SendAsync(@event);
+            await SendEventAsync(@event);
         }
 
         /// <summary>
@@ -458,7 +458,7 @@ namespace CyveZo.XPlatform.RemoteCommunication.Peripheral.Ble
         private async void BleDeviceOnPacketLengthUpdate(object sender, PacketLengthUpdateEventArgs e)
         {
             var @event = new BleEvents.PacketLengthUpdateEvent(_bleDevice.DeviceId, e.MaxRxOctets, e.MaxTxOctets);
-            await _remoteChannelPeripheralRouter.SendAsync(@event);
+            await SendEventAsync(@event);
         }
 
         /// <summary>
@@ -469,7 +469,7 @@ namespace CyveZo.XPlatform.RemoteCommunication.Peripheral.Ble
         private async void BleDeviceOnNameChanged(object sender, NameChangedEventArgs e)
         {
             var @event = new BleEvents.NameChangedEvent(_bleDevice.DeviceId, e.DeviceName);
-            await _remoteChannelPeripheralRouter.SendAsync(@event);
+            await SendEventAsync(@event);
         }
 
         /// <summary>
@@ -480,7 +480,7 @@ namespace CyveZo.XPlatform.RemoteCommunication.Peripheral.Ble
         private async void BleDeviceOnMtuSizeChanged(object sender, MtuSizeChangedEventArgs e)
         {
             var @event = new BleEvents.MtuSizeChangedEvent(_bleDevice.DeviceId, e.OldMtuSize, e.MtuSize);
-            await _remoteChannelPeripheralRouter.SendAsync(@event);
+            await SendEventAsync(@event);
         }
 
         /// <summary>
@@ -489,7 +489,23 @@ namespace CyveZo.XPlatform.RemoteCommunication.Peripheral.Ble
         private async void BleDeviceOnConnectionParameterUpdate(object sender, ConnectionParametersUpdateEventArgs e)
         {
             var @event = new BleEvents.ConnectionParameterUpdateEvent(_bleDevice.DeviceId, e.Latency, e.MaxConnectionIntervalMs, e.MinConnectionIntervalMs, e.SupervisionTimeoutMs);
-            await _remoteChannelPeripheralRouter.SendAsync(@event);
+            await SendEventAsync(@event);
+        }
+
+        /// <summary>
+        /// Sends the event of an event handler; as nothing awaits the handler, a failed send is logged.
+        /// </summary>
+        /// <param name="event">The event.</param>
+        private async Task SendEventAsync(EventBase @event)
+        {
+            try
+            {
+                await _remoteChannelPeripheralRouter.SendAsync(@event);
+            }
+            catch (Exception e)
+            {
+                _logger.Error(e, $"Error sending {@event.GetType().Name}: {e.Message}.");
+            }
         }
     }
 }
