@@ -23,6 +23,7 @@ namespace SmartApp.ViewModel
 
             MessagingCenter.Subscribe<AndroidBackButtonPressedMessage>(this, "AndroidBackButtonPressedMessage", async message =>
             {
+                MessagingCenter.Unsubscribe<AndroidBackButtonPressedMessage>(this, "AndroidBackButtonPressedMessage");
                 await CloseModal(animated: true);
             });
         }
@@ -51,7 +52,11 @@ namespace SmartApp.ViewModel
 
         public string MelodyStreamingEnabledText => TextSource.GetText("GUI.Signal.Streaming");
 
-        public Command CloseCommand => closeCommand ?? (closeCommand = new Command(async () => await CloseModal(animated:true)));
+        public Command CloseCommand => closeCommand ?? (closeCommand = new Command(async () =>
+        {
+            MessagingCenter.Unsubscribe<AndroidBackButtonPressedMessage>(this, "AndroidBackButtonPressedMessage");
+            await CloseModal(animated:true);
+        }));
 
         public ICommand ItemTappedCommand => itemTappedCommand ?? (itemTappedCommand = new Command<MelodyItem>(melody =>
         {

@@ -16,12 +16,23 @@ namespace SmartApp.ViewModels
         {
             ScreenName = ScreenNameType.TermsOfService;
             contentHandler = Mvx.IoCProvider.Resolve<IHtmlContentHandler>();
-            MessagingCenter.Subscribe<AndroidBackButtonPressedMessage>(this, nameof(AndroidBackButtonPressedMessage), async (message) => await CloseModal(true));
+            MessagingCenter.Subscribe<AndroidBackButtonPressedMessage>(this, nameof(AndroidBackButtonPressedMessage), async (message) =>
+            {
+                MessagingCenter.Unsubscribe<AndroidBackButtonPressedMessage>(this, nameof(AndroidBackButtonPressedMessage));
+                await CloseModal(true);
+            });
         }
 
         public ICommand CloseCommand
         {
-            get { return closeCommand ?? (closeCommand = new Command(async () => await CloseModal(true))); }
+            get
+            {
+                return closeCommand ?? (closeCommand = new Command(async () =>
+                {
+                    MessagingCenter.Unsubscribe<AndroidBackButtonPressedMessage>(this, nameof(AndroidBackButtonPressedMessage));
+                    await CloseModal(true);
+                }));
+            }
         }
 
         public string TitleText

@@ -39,6 +39,7 @@ namespace SmartApp.ViewModel.InApp.HearingTracker
             }
             MessagingCenter.Subscribe<AndroidBackButtonPressedMessage>(this, "AndroidBackButtonPressedMessage", async (message) =>
             {
+                MessagingCenter.Unsubscribe<AndroidBackButtonPressedMessage>(this, "AndroidBackButtonPressedMessage");
                 await CloseModal(true, true);
             });
         }
