@@ -28,7 +28,7 @@ namespace SmartApp.ViewModel.InApp
         }
 
         public ICommand NavigationBackCommand =>
-            navigationBackCommand ?? (navigationBackCommand = new Command(async () => await CloseRequested.Invoke()));
+            navigationBackCommand ?? (navigationBackCommand = new Command(async () => await Close()));
 
         public ICommand OpenBrowserOnlineSupportCommand =>
             openBrowserOnlineSupportCommand ?? (openBrowserOnlineSupportCommand = new Command(async () => await BrowserHelper.OpenUrlAsync(OnlineSupportLinkText)));

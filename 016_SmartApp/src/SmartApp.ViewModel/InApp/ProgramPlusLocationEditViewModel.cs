@@ -92,7 +92,7 @@ namespace SmartApp.ViewModel.InApp
             goToNextViewCommand ??
             (goToNextViewCommand = new Command(async () => { await SaveLocationAndCloseView(); }, () => AskedPermissionToGeoTagUDP));
 
-        public ICommand NavigationBackCommand => new Command(async () => await CloseRequested.Invoke());
+        public ICommand NavigationBackCommand => new Command(async () => await Close());
 
         public ICommand ShowContextualHelp =>
             showContextualHelp ??

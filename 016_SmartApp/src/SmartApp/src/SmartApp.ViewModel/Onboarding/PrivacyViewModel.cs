@@ -52,7 +52,7 @@ namespace SmartApp.ViewModel.Onboarding
         public ICommand NavigationBackCommand => backButton ??
                                                  (backButton = new Command(async () =>
                                                  {
-                                                     await CloseRequested();
+                                                     await Close();
 
                                                  }));
     }

@@ -41,7 +41,7 @@ namespace SmartApp.ViewModel.InApp.About
         public ICommand NavigationBackCommand => navigationBackCommand ??
                                                  (navigationBackCommand = new Command(async () =>
                                                  {
-                                                     await CloseRequested();
+                                                     await Close();
                                                  }));
 
         public async Task OpenUrlAsync(string url)

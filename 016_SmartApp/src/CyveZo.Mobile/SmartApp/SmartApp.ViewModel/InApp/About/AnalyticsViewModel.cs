@@ -18,7 +18,7 @@ namespace SmartApp.ViewModel.InApp.About
         public ICommand NavigationBackCommand => navigationBackCommand ??
                                                  (navigationBackCommand = new Command(async () =>
                                                  {
-                                                     await CloseRequested();
+                                                     await Close();
                                                  }));
     }
 }

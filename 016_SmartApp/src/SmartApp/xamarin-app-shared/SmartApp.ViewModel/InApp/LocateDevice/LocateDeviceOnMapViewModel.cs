@@ -27,7 +27,7 @@ namespace SmartApp.ViewModel.InApp.LocateDevice
 
         public ICommand NavigationBackCommand => this.backButton ?? (this.backButton = new Command(async () =>
         {
-            await this.CloseRequested();
+            await this.Close();
         }));
 
         public LocateDeviceMapViewModel MapViewModel { get; set; }

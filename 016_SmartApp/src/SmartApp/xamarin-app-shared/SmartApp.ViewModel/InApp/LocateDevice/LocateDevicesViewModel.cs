@@ -63,7 +63,7 @@ namespace SmartApp.ViewModel.InApp.LocateDevice
 
         public ICommand NavigationBackCommand => this.backButton ?? (this.backButton = new Command(async () =>
         {
-            await this.CloseRequested();
+            await this.Close();
         }));
 
         public bool ShowMapView
