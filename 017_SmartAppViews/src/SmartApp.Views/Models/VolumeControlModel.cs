@@ -46,7 +46,13 @@ namespace SmartApp.Views.Models
                 if (currentDisplayMode != value)
                 {
                     currentDisplayMode = value;
-                    DisplayModeChanged?.Invoke(Sender, EventArgs.Empty);
+                    // The home view keeps the bilateral mode reported here (collapsed or expanded) to show again once
+                    // both sides are there; a unilateral spell (one side connected first) is not reported, or it
+                    // would be kept and shown when the second side comes.
+                    if (value == DisplayMode.Bilateral || value == DisplayMode.BilateralExpanded)
+                    {
+                        DisplayModeChanged?.Invoke(Sender, EventArgs.Empty);
+                    }
                 }
             }
         }
