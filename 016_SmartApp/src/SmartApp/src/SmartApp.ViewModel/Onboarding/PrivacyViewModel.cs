@@ -30,6 +30,7 @@ namespace SmartApp.ViewModel.Onboarding
             {
                 buttonEnabled = value;
                 RaisePropertyChanged(() => ButtonEnabled);
+                (goToNextViewCommand as Command)?.ChangeCanExecute();
             }
         }
 
@@ -51,7 +52,7 @@ namespace SmartApp.ViewModel.Onboarding
         public ICommand NavigationBackCommand => backButton ??
                                                  (backButton = new Command(async () =>
                                                  {
-                                                     await CloseRequested();
+                                                     await Close();
 
                                                  }));
     }
