@@ -36,7 +36,7 @@ namespace SmartApp.Tests.Common
             public ILogger GetLogger(Type type)
             {
                 var logger = DispatchProxy.Create<ILogger, RecordingLogger>();
-                ((RecordingLogger)(object)logger).Lines = Lines;
+                ((RecordingLogger)logger).Lines = Lines;
                 return logger;
             }
 
