@@ -13,15 +13,15 @@ namespace SmartApp.Core.Crypto
     {
         public (string, byte[], byte[]) Encrypt(string plaintext, byte[] key)
         {
-            var associatedText = new byte[12];
-            RandomNumberGenerator.Fill(associatedText);
+            var nonce = new byte[12];
+            RandomNumberGenerator.Fill(nonce);
 
             var payload = Encoding.UTF8.GetBytes(plaintext);
 
             byte[] encryptedBytes = new byte[payload.Length + 16];
 
             var cipher = new GcmBlockCipher(new AesEngine());
-            var parameters = new AeadParameters(new KeyParameter(key), 128, associatedText);
+            var parameters = new AeadParameters(new KeyParameter(key), 128, nonce);
             cipher.Init(true, parameters);
             var len = cipher.ProcessBytes(payload, 0, payload.Length, encryptedBytes, 0);
             cipher.DoFinal(encryptedBytes, len);
@@ -32,7 +32,7 @@ namespace SmartApp.Core.Crypto
             Buffer.BlockCopy(encryptedBytes, 0, cipherText, 0, payload.Length);
             Buffer.BlockCopy(encryptedBytes, payload.Length, tag, 0, 16);
 
-            return (Convert.ToBase64String(cipherText), associatedText, tag);
+            return (Convert.ToBase64String(cipherText), nonce, tag);
         }
 
         public string Decrypt(string cipherText, byte[] key, byte[] tag, byte[] nonce, byte[] associatedData = null)

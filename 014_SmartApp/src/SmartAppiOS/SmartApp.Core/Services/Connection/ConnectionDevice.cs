@@ -947,11 +947,11 @@ namespace SmartApp.Core.Services.Connection
 				{
 					var backgroundNoiseReductionValue = liveListenProgram.GetCurrentFeatureValueNameForFeatureWithName("Pnr.Mode");
 					var impulseNoiseReductionValue = liveListenProgram.GetCurrentFeatureValueNameForFeatureWithName("ImpulseNoiseReductionModeRecipe");
-					var programId = programRepository.Programs.Count(p => p.Side == side) + 1;
+					var programNumber = programRepository.Programs.Count(p => p.Side == side) + 1;
 					const int programIconIndex = 6;
 					var icon = string.Format("sp_program_{0}_selected.png", programIconIndex);
 
-					return new Program(liveListenProgram.Name, string.Empty, side, programId, icon, 0, 0, 0, null, false, ProgramType.LiveListen, null, 0, false, false, String.Empty, String.Empty)
+					return new Program(liveListenProgram.Name, string.Empty, side, programNumber, icon, 0, 0, 0, null, false, ProgramType.LiveListen, null, 0, false, false, String.Empty, String.Empty)
 					{
 						BackgroundNoiseReduction = backgroundNoiseReductionValue,
 						ImpulseNoiseReduction = impulseNoiseReductionValue,
