@@ -63,9 +63,7 @@ namespace SmartApp.Core.Helpers
                 }
             }
 
-            BundleContent bundleContent = new BundleContent(distributionInformation, manifestInformation, firmwareUpdate);
-
-            return bundleContent;
+            return new BundleContent(distributionInformation, manifestInformation, firmwareUpdate);
         }
         private static bool IsHashValid(string input, string hash)
         {

@@ -106,14 +106,12 @@ namespace SmartApp.Core.Services.Locations
 
         public Location Clone()
         {
-            var location = new Location(Name, Latitude, Longitude, Radius)
+            return new Location(Name, Latitude, Longitude, Radius)
             {
                 programId = programId,
                 position = position,
                 Id = Id
             };
-
-            return location;
         }
     }
 }

@@ -113,7 +113,7 @@ namespace SmartApp.Core.Services.Programs
                     this.currentRepository.DataSource.CollectionChanged -= this.HandleSourceChanged;
                 }
 
-                (this.DataSource as ObservableCollection<Program>)?.Clear();
+                this.DataSource?.Clear();
 
                 if (this.currentProgramRepositoryType == ProgramRepositoryType.Live)
                 {

@@ -15,8 +15,7 @@ namespace SmartApp.View.Droid.Services
         {
             Singleton.Set<IPersistenceManager>(new PersistenceDroidManagerFactory(context));
 
-            var manager = Singleton.Get<IPersistenceManager>();
-            new SettingsService(context, manager.Result).NotificationAreScheduled = false;
+            new SettingsService(context, Singleton.Get<IPersistenceManager>().Result).NotificationAreScheduled = false;
         }
     }
 }

@@ -24,8 +24,7 @@ namespace SmartApp.View.Droid.Services
 
            this.DisableTracking = !AnalyticsHelper.ShouldGoogleAnalyticsIsEnabledEnabled();
 
-            IMvxMessenger messenger = Mvx.IoCProvider.Resolve<IMvxMessenger>();
-            deviceStatusToken = messenger.SubscribeOnMainThread<DeviceUpdateMessage>(OnDeviceUpdateMessage);
+            deviceStatusToken = Mvx.IoCProvider.Resolve<IMvxMessenger>().SubscribeOnMainThread<DeviceUpdateMessage>(OnDeviceUpdateMessage);
        }
 
         public bool DisableTracking { get; set; }
@@ -51,7 +50,7 @@ namespace SmartApp.View.Droid.Services
                         if (connectionService.Devices[side].Available &&
                             connectionService.Devices[side].BatteryLevel == BatteryLevel.Low)
                         {
-                            SendEvent("Device Status", "Battery Low");
+                            SendEvent(TrackingEventCategory.DeviceStatus, TrackingEventAction.DeviceBatteryLow);
                         }
                     }
                 }

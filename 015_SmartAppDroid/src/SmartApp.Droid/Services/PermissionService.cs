@@ -24,7 +24,7 @@ namespace SmartApp.View.Droid.Services
         {
             PermissionStatus permission;
 
-            if (((int)Build.VERSION.SdkInt) >= ((int)BuildVersionCodes.S))
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.S)
             {
                 if (await Permissions.CheckStatusAsync<BluetoothConnectPermission>() == PermissionStatus.Granted)
                 {
@@ -64,7 +64,7 @@ namespace SmartApp.View.Droid.Services
         {
             // If the OS is before Android 12 (Api 31), we are not able to display a dialog asking the user to grant us the permission.
             // IN Android S and above, we do not need to ask for location data
-            if ((int)Build.VERSION.SdkInt < (int)BuildVersionCodes.S)
+            if (Build.VERSION.SdkInt < BuildVersionCodes.S)
             {
                 // User did refuse to enable location, and can not be asked about this again. Please inform the user he can at any time change this setting
                 return "Notification.Location.PairingRationalSetting.Text";

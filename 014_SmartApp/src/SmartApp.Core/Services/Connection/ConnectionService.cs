@@ -1582,8 +1582,7 @@ namespace SmartApp.Core.Services.Connection
                 else if (soundProcessor.Available && otherSoundProcessor.Available)
                 {
                     shouldEnableRegularPrograms = true;
-                    var isMixInMode = Devices[GetMasterSide()].IsInMixInMode;
-                    shouldEnableWirelessPrograms = !isMixInMode; //should be wireless enabled?
+                    shouldEnableWirelessPrograms = !Devices[GetMasterSide()].IsInMixInMode; //should be wireless enabled?
                 }
                 else if (!soundProcessor.Available && otherSoundProcessor.Available) // Left off right on
                 {

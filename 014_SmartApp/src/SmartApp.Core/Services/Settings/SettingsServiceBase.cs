@@ -713,8 +713,7 @@ namespace SmartApp.Core.Services.Settings
 
         public void SetUserProfile(User user)
         {
-            var profileString = Newtonsoft.Json.JsonConvert.SerializeObject(user);
-            persistenceManager.SetUserSetting("Profile", profileString);
+            persistenceManager.SetUserSetting("Profile", Newtonsoft.Json.JsonConvert.SerializeObject(user));
         }
 
         public ContentSetting GetContentSetting()

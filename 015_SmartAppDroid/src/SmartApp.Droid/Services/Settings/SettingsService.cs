@@ -36,7 +36,7 @@ namespace SmartApp.View.Droid.Services.Settings
         {
             get
             {
-               return ( (int)Build.VERSION.SdkInt >= (int)BuildVersionCodes.P ) ? applicationContext.PackageManager
+               return ( Build.VERSION.SdkInt >= BuildVersionCodes.P ) ? applicationContext.PackageManager
                     .GetPackageInfo( applicationContext.PackageName , 0 )
                     .LongVersionCode.ToString() : applicationContext.PackageManager
                     .GetPackageInfo( applicationContext.PackageName , 0 )

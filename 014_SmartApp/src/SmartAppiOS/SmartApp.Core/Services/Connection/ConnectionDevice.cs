@@ -201,9 +201,7 @@ namespace SmartApp.Core.Services.Connection
 				{
 					try
 					{
-						var lastFittedID = hearingInstrument.LastFittedId;
-
-						return lastFittedID.ToString();
+						return hearingInstrument.LastFittedId.ToString();
 					}
 					catch (Exception)
 					{
@@ -280,8 +278,7 @@ namespace SmartApp.Core.Services.Connection
 				{
 					try
 					{
-						var rssiInfo = hearingInstrument.RSSI;
-						return rssiInfo.MovingAveragePercent - 100;
+						return hearingInstrument.RSSI.MovingAveragePercent - 100;
 					}
 					catch (Exception)
 					{
@@ -589,9 +586,7 @@ namespace SmartApp.Core.Services.Connection
 			{
 				if (!HasSoundProcessor) return 0;
 
-				var fwVersionComparedToMinRev = HearingInstrumentInfo.GetFWVersionToCDIOrFDIVersion(hearingInstrument.Info.FirmwareRevision, true);
-
-				return fwVersionComparedToMinRev;
+				return HearingInstrumentInfo.GetFWVersionToCDIOrFDIVersion(hearingInstrument.Info.FirmwareRevision, true);
 			}
 		}
 
@@ -785,8 +780,7 @@ namespace SmartApp.Core.Services.Connection
 			}
 			else
 			{
-				IReadOnlyList<IProgram> list = hearingInstrument.AvailablePrograms.Where(program => Constants.SUPPORTED_DEMO_PROGRAMS.Contains(program.Name)).ToList();
-				programs = list;
+				programs = hearingInstrument.AvailablePrograms.Where(program => Constants.SUPPORTED_DEMO_PROGRAMS.Contains(program.Name)).ToList();
 			}
 
 			var indexForFirstPlusStreamingProgram = programs.Count(p => p.IsStreamingProgram) <= 1
@@ -1258,8 +1252,7 @@ namespace SmartApp.Core.Services.Connection
 			{
 				var earpiece = await connectionManager.GetHIPlatformBindingForHI(hearingInstrument).HIPlatform.Get<GNEarPieceConfiguration>();
 				await earpiece.Read();
-				var syncValue = earpiece.GetDomeSize();
-				controlSyncEnabled = syncValue == 1;
+				controlSyncEnabled = earpiece.GetDomeSize() == 1;
 
 				return true;
 			}

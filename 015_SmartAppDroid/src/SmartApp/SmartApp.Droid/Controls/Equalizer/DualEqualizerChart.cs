@@ -239,8 +239,8 @@ namespace SmartApp.Droid.Controls.Equalizer
             var bassOffset = -offset;
             var trebleOffset = offset;
 
-            var bassStartPoint = new Point(2 * -third, (int)(middle + bassOffset));
-            var endPoint = new Point(Width, (int)(middle + trebleOffset));
+            var bassStartPoint = new Point(2 * -third, middle + bassOffset);
+            var endPoint = new Point(Width, middle + trebleOffset);
 
             var bassbassToEnd = new ControlPoints(bassStartPoint, bassPoint);
             var bassTrebleToEnd = new ControlPoints(bassPoint, endPoint);
@@ -265,8 +265,8 @@ namespace SmartApp.Droid.Controls.Equalizer
             var bassOffset = offset;
             var trebleOffset = -offset;
 
-            var bassStartPoint = new Point(0, (int)(middle + bassOffset));
-            var endPoint = new Point(Width + 2 * third, (int)(middle + trebleOffset));
+            var bassStartPoint = new Point(0, middle + bassOffset);
+            var endPoint = new Point(Width + 2 * third, middle + trebleOffset);
 
             var bassbassToEnd = new ControlPoints(bassStartPoint, treblePoint);
             var bassTrebleToEnd = new ControlPoints(treblePoint, endPoint);

@@ -266,8 +266,8 @@ namespace SmartApp.Droid.Controls.Equalizer
             var bassOffset = -offset;
             var trebleOffset = offset;
 
-            var bassStartPoint = new Point(2 * -third, (int)(middle + bassOffset));
-            var endPoint = new Point(Width, (int)(middle + trebleOffset));
+            var bassStartPoint = new Point(2 * -third, middle + bassOffset);
+            var endPoint = new Point(Width, middle + trebleOffset);
 
             var bassbassToEnd = new ControlPoints(bassStartPoint, bassPoint);
             var bassTrebleToEnd = new ControlPoints(bassPoint, endPoint);
@@ -289,8 +289,8 @@ namespace SmartApp.Droid.Controls.Equalizer
             var offset = 20;
             var trebleOffset = offset;
 
-            var midStartPoint = new Point((int)-third, (int)(middle + trebleOffset));
-            var midEndPoint = new Point((int)(Width + third), (int)(middle + trebleOffset));
+            var midStartPoint = new Point(-third, middle + trebleOffset);
+            var midEndPoint = new Point(Width + third, middle + trebleOffset);
 
             var midbassToEnd = new ControlPoints(midStartPoint, midPoint);
             var _bassToTreble = new ControlPoints(midPoint, midEndPoint);
@@ -313,8 +313,8 @@ namespace SmartApp.Droid.Controls.Equalizer
             var bassOffset = offset;
             var trebleOffset = -offset;
 
-            var bassStartPoint = new Point(0, (int)(middle + bassOffset));
-            var endPoint = new Point(Width + 2 * third, (int)(middle + trebleOffset));
+            var bassStartPoint = new Point(0, middle + bassOffset);
+            var endPoint = new Point(Width + 2 * third, middle + trebleOffset);
 
             var bassbassToEnd = new ControlPoints(bassStartPoint, treblePoint);
             var bassTrebleToEnd = new ControlPoints(treblePoint, endPoint);
