@@ -122,7 +122,7 @@ namespace SmartApp.Core
             }
             else
             {
-                //  ManageProcessor_View_TC37 Sound Processor List by Default (Baha6Max appears first on the list).  This is the default presented value to
+                //  Sound Processor List by Default (Baha6Max appears first on the list).  This is the default presented value to
                 //  the user on the ManageProcessor screen.
                 if (settingsService.InitialSoundProcessorModelSetup == SoundProcessorModel.Undefined)
                 {

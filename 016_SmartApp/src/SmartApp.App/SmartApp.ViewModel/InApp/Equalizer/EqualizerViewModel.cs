@@ -68,7 +68,7 @@ namespace SmartApp.ViewModel.InApp.Equalizer
         }
         #endregion
 
-        #region USECASE 3.5 Apply preset to the sound processor
+        #region Apply preset to the sound processor
         protected override void ApplyPresetToSoundProcessor(int presetId)
         {
             currentProgram.ActivePresetId = presetId;

@@ -698,7 +698,7 @@ namespace SmartApp.ViewModel.InApp.Home
             }
         }
 
-        [SuppressMessage("Async Void Method", "RCS1046: Asynchronous method name should end with 'Async'.", Justification = "Event handlers are async void. See issue #157 for more details.")]
+        [SuppressMessage("Async Void Method", "RCS1046: Asynchronous method name should end with 'Async'.", Justification = "Event handlers are async void.")]
         private async void HandleAppEnteredForeground(object sender, EventArgs e)
         {
             try
@@ -958,7 +958,7 @@ namespace SmartApp.ViewModel.InApp.Home
             }
         }
 
-        [SuppressMessage("Async Void Method", "RCS1046: Asynchronous method name should end with 'Async'.", Justification = "Event handlers are async void. See issue #157 for more details.")]
+        [SuppressMessage("Async Void Method", "RCS1046: Asynchronous method name should end with 'Async'.", Justification = "Event handlers are async void.")]
         private async void HandleConnectionProgressTimerElapsed(object sender, ElapsedEventArgs e)
         {
             SetConnectionProgressTimerIfNeeded(false);
