@@ -263,7 +263,7 @@ namespace SmartApp.ViewModel.FlyoutMenu
                 flyoutItems.Add(groupRfu);
             }
 
-            var movementMenuGroup = new GroupedMenuModel(disableGroupSeparator)
+            var groupSoundProcessors = new GroupedMenuModel(disableGroupSeparator)
             {
                 new MenuItemModel{ Name = DataLogText, PageNavigationCommand = ShowHearingTracker, IsEnabled = true },
                 new MenuItemModel{ Name = LocateDeviceText, PageNavigationCommand = ShowLocateDeviceViewModel, IsEnabled = true },
@@ -276,7 +276,7 @@ namespace SmartApp.ViewModel.FlyoutMenu
                 new MenuItemModel { Name = AboutText, PageNavigationCommand = ShowAboutViewModel, IsEnabled = true },
             };
 
-            flyoutItems.Add(movementMenuGroup);
+            flyoutItems.Add(groupSoundProcessors);
 
             flyoutItems.Add(groupAbout);
 

@@ -8,7 +8,7 @@ using Xamarin.CommunityToolkit.Effects;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using SlideGrid = Syncfusion.SfRangeSlider.XForms.SfRangeSlider;
+using SfRangeSlider = Syncfusion.SfRangeSlider.XForms.SfRangeSlider;
 
 namespace SmartApp.Views.Controls
 {
@@ -244,7 +244,7 @@ namespace SmartApp.Views.Controls
 
         void HandleSliderDragStarted(object sender, Syncfusion.SfRangeSlider.XForms.DragThumbEventArgs e)
         {
-            switch (((SlideGrid)sender).StyleId)
+            switch (((SfRangeSlider)sender).StyleId)
             {
                 case "primarySlider":
                     Model.PrimarySliderDragged = true;
@@ -257,7 +257,7 @@ namespace SmartApp.Views.Controls
 
         void HandleSliderDragCompleted(object sender, Syncfusion.SfRangeSlider.XForms.DragThumbEventArgs e)
         {
-            switch (((SlideGrid)sender).StyleId)
+            switch (((SfRangeSlider)sender).StyleId)
             {
                 case "primarySlider":
                     {
@@ -280,7 +280,7 @@ namespace SmartApp.Views.Controls
 
         void HandleSliderValueChanging(object sender, Syncfusion.SfRangeSlider.XForms.ValueEventArgs e)
         {
-            switch (((SlideGrid)sender).StyleId)
+            switch (((SfRangeSlider)sender).StyleId)
             {
                 case "primarySlider":
                     {
@@ -325,7 +325,7 @@ namespace SmartApp.Views.Controls
 
         void HandleSliderThumbTouchUp(object sender, Syncfusion.SfRangeSlider.XForms.DragThumbEventArgs e)
         {
-            switch (((SlideGrid)sender).StyleId)
+            switch (((SfRangeSlider)sender).StyleId)
             {
                 case "primarySlider":
                     {
@@ -348,7 +348,7 @@ namespace SmartApp.Views.Controls
 
         void HandleSliderThumbTouchDown(object sender, Syncfusion.SfRangeSlider.XForms.DragThumbEventArgs e)
         {
-            switch (((SlideGrid)sender).StyleId)
+            switch (((SfRangeSlider)sender).StyleId)
             {
                 case "primarySlider":
                     {

@@ -71,7 +71,7 @@ namespace SmartApp.ViewModel
 
         private readonly IDeviceSettings deviceSettings;
 
-        private static readonly AsyncLock lockObjectInitializeßOnEnterOrBluetoothStateChange = new AsyncLock();
+        private static readonly AsyncLock lockObjectInitializeOnEnterOrBluetoothStateChange = new AsyncLock();
 
         private Timer diagnosticTimer;
         private RxQueuePubSub bluetoothQueue;
@@ -1172,7 +1172,7 @@ namespace SmartApp.ViewModel
                 return;
             }
 
-            using (await lockObjectInitializeßOnEnterOrBluetoothStateChange.LockAsync())
+            using (await lockObjectInitializeOnEnterOrBluetoothStateChange.LockAsync())
             {
                 try
                 {
@@ -1534,10 +1534,10 @@ namespace SmartApp.ViewModel
             await this.InitializeOnEnterOrBluetoothStateChange();
         }
 
-        private void HandleTrustedBondStateChanged(TrustedBondStageMessage currentStage)
+        private void HandleTrustedBondStateChanged(TrustedBondStageMessage trustedBondStageMessage)
         {
-            Log.Logger.Information($"{nameof(HandleTrustedBondStateChanged)}, Phase: {currentStage.TrustedBondPhase}, currentStage:{this.trustedBondService.CurrentStage}");
-            switch (currentStage.TrustedBondPhase)
+            Log.Logger.Information($"{nameof(HandleTrustedBondStateChanged)}, Phase: {trustedBondStageMessage.TrustedBondPhase}, currentStage:{this.trustedBondService.CurrentStage}");
+            switch (trustedBondStageMessage.TrustedBondPhase)
             {
                 case TrustedBondPhase.ShouldStart:
                 case TrustedBondPhase.ShouldStartBilateral:

@@ -465,7 +465,7 @@ namespace SmartApp.ViewModel.InApp.Home
         {
             get
             {
-                var bothSoundProcessorsAreConnectedOrConnecting = IsStatusConnectingOrConnectedFor(Side.Left) &&
+                var leftSoundProcessorIsConnectedOrConnecting = IsStatusConnectingOrConnectedFor(Side.Left) &&
                                                                   SerialNumberExistsOnlyFor(Side.Left);
 
                 var rightSoundProcessorIsConnectedOrConnecting = IsStatusConnectingOrConnectedFor(Side.Right) &&
@@ -475,7 +475,7 @@ namespace SmartApp.ViewModel.InApp.Home
                                                                  (IsStatusConnectingOrConnectedFor(Side.Left)) &&
                                                                  (IsStatusConnectingOrConnectedFor(Side.Right));
 
-                return bothSoundProcessorsAreConnectedOrConnecting || rightSoundProcessorIsConnectedOrConnecting ||
+                return leftSoundProcessorIsConnectedOrConnecting || rightSoundProcessorIsConnectedOrConnecting ||
                        bothSoundProcessorAreExpectedToBeAvailable;
             }
         }
@@ -1384,10 +1384,10 @@ namespace SmartApp.ViewModel.InApp.Home
 
             if (string.IsNullOrEmpty(activeProgramId))
             {
-                var start = programRepository.Programs.FirstOrDefault(program => program.IsActive);
-                if (start != null)
+                var activeProgram = programRepository.Programs.FirstOrDefault(program => program.IsActive);
+                if (activeProgram != null)
                 {
-                    activeProgramId = start.Id;
+                    activeProgramId = activeProgram.Id;
                 }
             }
             UpdateProgramSelectorSelectedProgram(activeProgramId);
@@ -1449,7 +1449,7 @@ namespace SmartApp.ViewModel.InApp.Home
 
         private string GetBackgroundImageForActiveProgram()
         {
-            var programType = "";
+            var programName = "";
             var activeProgramItem = ProgramSelector.ProgramItems.FirstOrDefault(item => item.Selected);
             if (activeProgramItem == null)
             {
@@ -1457,28 +1457,28 @@ namespace SmartApp.ViewModel.InApp.Home
                 string activeProgramId = connectionService.Devices[sideToPresent].ProgramId;
                 if (string.IsNullOrEmpty(activeProgramId))
                 {
-                    var start = programRepository.Programs.FirstOrDefault(program => program.IsActive);
+                    var activeProgram = programRepository.Programs.FirstOrDefault(program => program.IsActive);
 
-                    if (start != null)
+                    if (activeProgram != null)
                     {
-                        programType = start.Name;
+                        programName = activeProgram.Name;
                     }
                 }
                 else
                 {
-                    var start = programRepository.Programs.FirstOrDefault(program => program.Id == activeProgramId);
-                    if (start != null)
+                    var activeProgram = programRepository.Programs.FirstOrDefault(program => program.Id == activeProgramId);
+                    if (activeProgram != null)
                     {
-                        programType = start.Name;
+                        programName = activeProgram.Name;
                     }
                 }
             }
             else
             {
-                programType = activeProgramItem.Name;
+                programName = activeProgramItem.Name;
             }
 
-            switch (programType)
+            switch (programName)
             {
                 case "Noise":
                     return "program_bg_noise.png";
@@ -1514,7 +1514,7 @@ namespace SmartApp.ViewModel.InApp.Home
                 {
                     foreach (var oldProgram in e.OldItems.OfType<Program>())
                     {
-                        RemoveProgramFromProgramCollection(oldProgram);
+                        RemoveProgramFromProgramSelector(oldProgram);
                     }
                     break;
                 }
@@ -1522,7 +1522,7 @@ namespace SmartApp.ViewModel.InApp.Home
                 {
                     foreach (var oldProgram in e.OldItems.OfType<Program>())
                     {
-                        RemoveProgramFromProgramCollection(oldProgram);
+                        RemoveProgramFromProgramSelector(oldProgram);
                     }
 
                     foreach (var newProgram in e.NewItems.OfType<Program>())
@@ -1550,15 +1550,15 @@ namespace SmartApp.ViewModel.InApp.Home
         private void SendProgramSelectorProgramsToWatch()
         {
             // Check if watch service is initialized
-            var watchService = Mvx.IoCProvider.TryResolve(typeof(IWatchService), out var result);
+            var isWatchServiceResolved = Mvx.IoCProvider.TryResolve(typeof(IWatchService), out var watchService);
 
             // If resolved, set the available programs
-            if (watchService)
+            if (isWatchServiceResolved)
             {
                 var programs = ProgramSelector.ProgramItems.ToList().Select(item => programRepository.GetById(item.Id))
                     .Where(program => program != null).ToList();
 
-                ((IWatchService)result).SetAvailablePrograms(programs);
+                ((IWatchService)watchService).SetAvailablePrograms(programs);
             }
         }
 
@@ -1595,7 +1595,7 @@ namespace SmartApp.ViewModel.InApp.Home
             }
         }
 
-        private void RemoveProgramFromProgramCollection(Program program)
+        private void RemoveProgramFromProgramSelector(Program program)
         {
             ProgramSelector.RemoveProgramItem(program.Id);
         }

@@ -355,13 +355,13 @@ namespace SmartApp.ViewModel.InApp.Equalizer
                     }
                 default:
                     {
-                        IConnectionDevice[] sounds = { connectionService.Devices[Side.Left], connectionService.Devices[Side.Right] };
+                        IConnectionDevice[] devices = { connectionService.Devices[Side.Left], connectionService.Devices[Side.Right] };
 
-                        foreach (var sound in sounds)
+                        foreach (var device in devices)
                         {
-                            sound.ApplyPreset(preset);
-                            if (sound.Available)
-                                connectedDevice = sound;
+                            device.ApplyPreset(preset);
+                            if (device.Available)
+                                connectedDevice = device;
                         }
                         break;
                     }

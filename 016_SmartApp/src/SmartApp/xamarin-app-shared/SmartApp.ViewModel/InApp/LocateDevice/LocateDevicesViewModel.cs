@@ -20,7 +20,7 @@ namespace SmartApp.ViewModel.InApp.LocateDevice
         #region attributes
         private bool showMapView;
         private bool showLevelView;
-        private ICommand closeTooltipCommand;
+        private ICommand closeCommand;
         private ICommand showDeviceOnMapCommand;
         private ICommand switchToLevelMode;
         private ICommand switchToMapMode;
@@ -38,7 +38,7 @@ namespace SmartApp.ViewModel.InApp.LocateDevice
 
         public LocateDeviceMapViewModel MapViewModel { get; set; }
 
-        public ICommand CloseCommand => this.closeTooltipCommand ?? (this.closeTooltipCommand = new Command(async () =>
+        public ICommand CloseCommand => this.closeCommand ?? (this.closeCommand = new Command(async () =>
         {
             this.LevelViewModel.Clear();
             await this.CloseModal(true, true);

@@ -124,7 +124,7 @@ namespace SmartApp.Views.Views.InApp.LocateDevice
             bilateralProgressBarGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star)});
             bilateralProgressBarGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(50, GridUnitType.Absolute)});
 
-            var tabLabel = new Label
+            var gettingCloserBilateral = new Label
             {
                 Margin = new Thickness(0, 0, 0, 0),
                 HorizontalTextAlignment = TextAlignment.Center,
@@ -134,13 +134,13 @@ namespace SmartApp.Views.Views.InApp.LocateDevice
                 VerticalOptions = LayoutOptions.FillAndExpand,
                 BackgroundColor = Color.Transparent
             };
-            Grid.SetRow(tabLabel, 0);
-            tabLabel.SetBinding(Label.TextProperty, new Binding
+            Grid.SetRow(gettingCloserBilateral, 0);
+            gettingCloserBilateral.SetBinding(Label.TextProperty, new Binding
             {
                 Path = $"{nameof(LocateDevicesViewModel.LevelViewModel)}.GettingCloserText"
             });
             
-            bilateralProgressBarGrid.Children.Add(tabLabel);
+            bilateralProgressBarGrid.Children.Add(gettingCloserBilateral);
 
             bilateralProgressBarParent = new Grid
             {
@@ -245,7 +245,7 @@ namespace SmartApp.Views.Views.InApp.LocateDevice
 
             bilateralProgressBarParent.Children.Add(bilateralProgressBar);
 
-            var gettingCloserBilateral = new Label
+            var gettingFartherAwayBilateral = new Label
             {
                 BackgroundColor = Color.Transparent,
                 FontSize = 16,
@@ -254,14 +254,14 @@ namespace SmartApp.Views.Views.InApp.LocateDevice
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 VerticalOptions = LayoutOptions.FillAndExpand
             };
-            Grid.SetRow(gettingCloserBilateral, 2);
-            gettingCloserBilateral.SetBinding(Label.TextProperty, new Binding
+            Grid.SetRow(gettingFartherAwayBilateral, 2);
+            gettingFartherAwayBilateral.SetBinding(Label.TextProperty, new Binding
             {
                 Path = $"{nameof (LocateDevicesViewModel.LevelViewModel)}.GettingFartherAwayText"
             });
 
             bilateralProgressBarGrid.Children.Add(bilateralProgressBarParent);
-            bilateralProgressBarGrid.Children.Add(gettingCloserBilateral);
+            bilateralProgressBarGrid.Children.Add(gettingFartherAwayBilateral);
 
             headerIcon.Children.Add(bilateralProgressBarGrid);
 
@@ -335,7 +335,7 @@ namespace SmartApp.Views.Views.InApp.LocateDevice
             unilateralProgressBarGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star)});
             unilateralProgressBarGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(50, GridUnitType.Absolute)});
  
-            var tabLabelUnilateral = new Label
+            var gettingCloserUnilateral = new Label
             {
                 Margin = new Thickness(0, 0, 0, 10),
                 HorizontalTextAlignment = TextAlignment.Center,
@@ -345,13 +345,13 @@ namespace SmartApp.Views.Views.InApp.LocateDevice
                 FontSize = 16,
                 BackgroundColor = Color.Transparent
             };
-            Grid.SetRow(tabLabelUnilateral, 0);
-            tabLabelUnilateral.SetBinding(Label.TextProperty, new Binding
+            Grid.SetRow(gettingCloserUnilateral, 0);
+            gettingCloserUnilateral.SetBinding(Label.TextProperty, new Binding
             {
                 Path = $"{nameof (LocateDevicesViewModel.LevelViewModel)}.GettingCloserText"
             });
 
-            unilateralProgressBarGrid.Children.Add(tabLabelUnilateral);
+            unilateralProgressBarGrid.Children.Add(gettingCloserUnilateral);
 
             unilateralProgressBarParent = new Grid
             {
@@ -466,7 +466,7 @@ namespace SmartApp.Views.Views.InApp.LocateDevice
 
             unilateralProgressBarParent.Children.Add(unilateralProgressBar);
 
-            var gettingCloserUnilateral = new Label
+            var gettingFartherAwayUnilateral = new Label
             {
                 Margin = new Thickness(0, 10, 0, 0),
                 BackgroundColor = Color.Transparent,
@@ -476,14 +476,14 @@ namespace SmartApp.Views.Views.InApp.LocateDevice
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 VerticalOptions = LayoutOptions.FillAndExpand
             };
-            Grid.SetRow(gettingCloserUnilateral, 2);
-            gettingCloserUnilateral.SetBinding(Label.TextProperty, new Binding
+            Grid.SetRow(gettingFartherAwayUnilateral, 2);
+            gettingFartherAwayUnilateral.SetBinding(Label.TextProperty, new Binding
             {
                 Path = $"{nameof (LocateDevicesViewModel.LevelViewModel)}.GettingFartherAwayText"
             });
 
             unilateralProgressBarGrid.Children.Add(unilateralProgressBarParent);
-            unilateralProgressBarGrid.Children.Add(gettingCloserUnilateral);
+            unilateralProgressBarGrid.Children.Add(gettingFartherAwayUnilateral);
 
             headerIconUnilateral.Children.Add(unilateralProgressBarGrid);
 
