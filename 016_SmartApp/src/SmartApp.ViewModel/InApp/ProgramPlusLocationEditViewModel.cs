@@ -67,7 +67,7 @@ namespace SmartApp.ViewModel.InApp
             else
             {
                 isNewLocation = true;
-                currentLocation = new Location("", locationManager.CurrentLatitude, locationManager.CurrentLongitude, 50);
+                currentLocation = new Location("", locationManager.CurrentLatitude, locationManager.CurrentLongitude, Location.RadiusFixed);
                 longitude = currentLocation.Longitude;
                 latitude = currentLocation.Latitude;
                 permissionReceivedToGeoTagUDP = false;
@@ -178,7 +178,7 @@ namespace SmartApp.ViewModel.InApp
             {
                 currentLocation.Latitude = Latitude;
                 currentLocation.Longitude = Longitude;
-                currentLocation.Radius = 50;
+                currentLocation.Radius = Location.RadiusFixed;
 
                 if (isNewLocation && permissionReceivedToGeoTagUDP)
                 {

@@ -312,7 +312,7 @@ public partial class AppShell
 
             if (menuItem is { IsEnabled: true })
             {
-                ((MenuItemModel)e.Item).PageNavigationCommand?.Execute(null);
+                menuItem.PageNavigationCommand?.Execute(null);
             }
     }
 

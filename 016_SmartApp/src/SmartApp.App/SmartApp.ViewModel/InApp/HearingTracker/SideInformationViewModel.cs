@@ -268,11 +268,9 @@ namespace SmartApp.ViewModel.InApp.HearingTracker
                 programs.Add(new ProgramListItem(programList[i], i, usage, 200 * usage / max));
             }
             var streaminIconProgram = new Program("", "", side, 0, IconHelper.GetIconPathForOriginalProgramIconIndex(WIRELESS_STREAMING_ICON_NUMBER), 0, 0, 0, "", false, ProgramType.Connectivity, null, 0, false, false, "", "");
-            var streamingIconExtracted = new ProgramListItem(streaminIconProgram, 0, totalUptimeWireless, 200 * totalUptimeWireless / max);
-            programs.Add(streamingIconExtracted);
+            programs.Add(new ProgramListItem(streaminIconProgram, 0, totalUptimeWireless, 200 * totalUptimeWireless / max));
             var iphoneAndPhoneClipprogam = new Program("", "", side, 0, IconHelper.GetIconPathForOriginalProgramIconIndex(IPHONE_AND_PHONECLIP_STREAMING_NUMBER), 0, 0, 0, "", false, ProgramType.Connectivity, null, 0, false, false, "", "");
-            var IphoneAndPhoneClipExtracted = new ProgramListItem(iphoneAndPhoneClipprogam, 0, totalUptimeIphoneAndPhoneClip, 200 * totalUptimeIphoneAndPhoneClip / max);
-            programs.Add(IphoneAndPhoneClipExtracted);
+            programs.Add(new ProgramListItem(iphoneAndPhoneClipprogam, 0, totalUptimeIphoneAndPhoneClip, 200 * totalUptimeIphoneAndPhoneClip / max));
         }
         #endregion
 

@@ -13,8 +13,7 @@ namespace SmartApp.Views.Views.InApp.About
             ViewModel = new();
             InitializeComponent();
             BindingContext = ViewModel;
-            HtmlWebViewSource htmlSrc = new() { Html = ViewModel.HtmlContent, BaseUrl = ViewModel.BaseUrl };
-            webView.Source = htmlSrc;
+            webView.Source = new HtmlWebViewSource { Html = ViewModel.HtmlContent, BaseUrl = ViewModel.BaseUrl };
             if (Device.RuntimePlatform == "Android")
             {
                 Shell.SetNavBarIsVisible(this, false);

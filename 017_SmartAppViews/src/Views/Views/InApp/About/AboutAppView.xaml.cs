@@ -16,12 +16,11 @@ namespace SmartApp.Views.Views.InApp.About
 
             BindingContext = ViewModel;
 
-            var source = new HtmlWebViewSource
+            webView.Source = new HtmlWebViewSource
             {
                 Html = ViewModel.HtmlContent,
                 BaseUrl = ViewModel.BaseUrl,
             };
-            webView.Source = source;
 
             webView.Navigating += HandleOpenUrlRequested;
 

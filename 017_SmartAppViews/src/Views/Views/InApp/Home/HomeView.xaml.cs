@@ -450,8 +450,8 @@ namespace SmartApp.Views.Views.InApp.Home
                 streamingLevelControl.Opacity = 0;
                 streamingLevelControl.IsVisible = true;
                 await Task.WhenAll(
-                        streamingLevelControl.TranslateTo(0, 0, 200, EASING_IN_ANIMATION),
-                     streamingLevelControl.FadeTo(100, 300, EASING_IN_ANIMATION));
+                        streamingLevelControl.TranslateTo(0, 0, EXPAND_COLLAPSE_INTERVAL_IN_MS, EASING_IN_ANIMATION),
+                     streamingLevelControl.FadeTo(100, FADE_INTERVAL_IN_MS, EASING_IN_ANIMATION));
             }
             else
             {
@@ -471,8 +471,8 @@ namespace SmartApp.Views.Views.InApp.Home
                 streamingLevelControl.TranslationY = 0;
                 streamingLevelControl.Opacity = 100;
                 await Task.WhenAll(
-                    streamingLevelControl.TranslateTo(0, volumeLevelControl.Height, 200, EASING_OUT_ANIMATION),
-                    streamingLevelControl.FadeTo(0, 300, EASING_OUT_ANIMATION));
+                    streamingLevelControl.TranslateTo(0, volumeLevelControl.Height, EXPAND_COLLAPSE_INTERVAL_IN_MS, EASING_OUT_ANIMATION),
+                    streamingLevelControl.FadeTo(0, FADE_INTERVAL_IN_MS, EASING_OUT_ANIMATION));
                 streamingLevelControl.IsVisible = false;
             }
             else

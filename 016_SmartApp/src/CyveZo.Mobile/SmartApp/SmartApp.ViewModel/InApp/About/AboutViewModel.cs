@@ -107,7 +107,7 @@ namespace SmartApp.ViewModel.InApp.About
 
         private void SetPages()
         {
-            var allPages = new Dictionary<string, ICommand> {
+            Pages = new Dictionary<string, ICommand> {
                 {TextSource.GetText("GUI.About.AboutAppTitle"), ShowAboutAppViewModel },
                 {TextSource.GetText("GUI.About.TermsOfUseTitle"), ShowTermsOfUseView },
                 {TextSource.GetText("GUI.About.AttributionsTitle"), ShowAttributionViewModel },
@@ -115,7 +115,6 @@ namespace SmartApp.ViewModel.InApp.About
                 {TextSource.GetText("GUI.About.AnalyticsTitle"), ShowAnalyticsViewModel },
                 {TextSource.GetText("GUI.About.RegulatoryTitle"), ShowRegulatoryViewModel }
             };
-            Pages = allPages;
         }
 
         private async Task DisplayConnectionError()

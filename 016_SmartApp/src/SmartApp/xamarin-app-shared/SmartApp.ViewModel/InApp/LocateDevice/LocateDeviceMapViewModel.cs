@@ -115,8 +115,8 @@ namespace SmartApp.ViewModel.InApp.LocateDevice
 
                 this.MapCenterLatitude = this.lastSeenLeftAtLatitude + ((this.lastSeenRightAtLatitude - this.lastSeenLeftAtLatitude) * 0.5f);
                 this.MapCenterLongitude = this.lastSeenLeftAtLongitude + ((this.lastSeenRightAtLongitude - this.lastSeenLeftAtLongitude) * 0.5f);
-                this.locations.Add(new Location(this.LeftSoundProcessor, this.LastSeenLeftAtLatitude, this.LastSeenLeftAtLongitude, 50));
-                this.locations.Add(new Location(this.RightSoundProcessor, this.LastSeenRightAtLatitude, this.LastSeenRightAtLongitude, 50));
+                this.locations.Add(new Location(this.LeftSoundProcessor, this.LastSeenLeftAtLatitude, this.LastSeenLeftAtLongitude, Location.RadiusFixed));
+                this.locations.Add(new Location(this.RightSoundProcessor, this.LastSeenRightAtLatitude, this.LastSeenRightAtLongitude, Location.RadiusFixed));
                 return;
             }
             else
@@ -127,7 +127,7 @@ namespace SmartApp.ViewModel.InApp.LocateDevice
                     this.MapCenterLongitude = this.lastSeenLeftAtLongitude;
                     this.MapSpanLongitude = 0.3;
                     this.MapSpanLatitude = 0.3;
-                    this.locations.Add(new Location(this.LeftSoundProcessor, this.LastSeenLeftAtLatitude, this.LastSeenLeftAtLongitude, 50));
+                    this.locations.Add(new Location(this.LeftSoundProcessor, this.LastSeenLeftAtLatitude, this.LastSeenLeftAtLongitude, Location.RadiusFixed));
                 }
                 if (this.showRight)
                 {
@@ -135,7 +135,7 @@ namespace SmartApp.ViewModel.InApp.LocateDevice
                     this.MapCenterLongitude = this.lastSeenRightAtLongitude;
                     this.MapSpanLongitude = 0.3;
                     this.MapSpanLatitude = 0.3;
-                    this.locations.Add(new Location(this.RightSoundProcessor, this.LastSeenRightAtLatitude, this.LastSeenRightAtLongitude, 50));
+                    this.locations.Add(new Location(this.RightSoundProcessor, this.LastSeenRightAtLatitude, this.LastSeenRightAtLongitude, Location.RadiusFixed));
                 }
             }
 

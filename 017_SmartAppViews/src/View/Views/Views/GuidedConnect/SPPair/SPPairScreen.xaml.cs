@@ -80,8 +80,7 @@ namespace SmartApp.Views.Views.GuidedConnect.SPPair
 
         private void listView_ItemTapped(object sender, Syncfusion.ListView.XForms.ItemTappedEventArgs e)
         {
-            object item = e.ItemData;
-            this.ViewModel.SelectedRow = (DetectedRow) item;
+            this.ViewModel.SelectedRow = (DetectedRow) e.ItemData;
         }
 
         private void ViewCell_Tapped(object sender, EventArgs e)
