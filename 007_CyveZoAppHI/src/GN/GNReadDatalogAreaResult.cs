@@ -41,7 +41,7 @@ namespace CyveZo.App.HI.GN
         // Convert from the coyote time unit, to the time in seconds
         private uint CoyoteTime2Seconds(uint coyoteTime)
         {
-            return (uint)(((double)Crop32Bit(coyoteTime)) * 4.99968);
+            return (uint)(Crop32Bit(coyoteTime) * 4.99968);
         }
 
         public uint GetTotalUseTime() 
@@ -110,12 +110,12 @@ namespace CyveZo.App.HI.GN
         }
         public ushort GetSatisfyProgressLocal()
         {
-            return (ushort)(GetSatisfyProgress() & (uint)SATISFY_PROGRESS_LOCAL_MASK);
+            return (ushort)(GetSatisfyProgress() & SATISFY_PROGRESS_LOCAL_MASK);
         }
 
         public ushort GetSatisfyProgressRemote()
         {
-            return (ushort)(SwapWords(GetSatisfyProgress()) & (uint)SATISFY_PROGRESS_LOCAL_MASK);
+            return (ushort)(SwapWords(GetSatisfyProgress()) & SATISFY_PROGRESS_LOCAL_MASK);
         }
 
         private string FormatUseTime(uint useTime)

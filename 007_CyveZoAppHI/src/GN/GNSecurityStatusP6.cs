@@ -16,7 +16,7 @@ namespace CyveZo.App.HI.GN
             get 
             {
                 byte status = GetSecurityStatus();
-                return (status & (byte)0x05) == (byte)0x05;
+                return (status & 0x05) == 0x05;
             }
         }
     }

@@ -20,11 +20,11 @@ namespace CyveZo.App.HI.GN
         {
             switch (_version)
             {
-                case 0x2:
+                case Dooku1Version:
                     return GATTDescriptionPlatform.Dooku1;
-                case 0x3:
+                case Dooku2Version:
                     return GATTDescriptionPlatform.Dooku2;
-                case 0x4:
+                case Dooku3Version:
                     return GATTDescriptionPlatform.Dooku3;
                 default:
                     return GATTDescriptionPlatform.Palpatine6;
@@ -40,11 +40,11 @@ namespace CyveZo.App.HI.GN
         {
             switch (_version)
             {
-                case 0x2:
+                case Dooku1Version:
                     return HIInterfaceType.Dooku1;
-                case 0x3:
+                case Dooku2Version:
                     return HIInterfaceType.Dooku2;
-                case 0x4:
+                case Dooku3Version:
                     return HIInterfaceType.Dooku3;
                 default:
                     return HIInterfaceType.Palpatine6;

@@ -42,9 +42,8 @@ namespace CyveZo.App.HI
 
         public AESDeEncoder(byte[] key, bool useMic)
         {
-            CyveZo.XPlatform.Logging.ILogger logger = null;
             baseKey = key;
-            _dataEncryptor = _authEncryptionFactory.CreateEncryptionInstance(_encryptionKey, _encryptionCounter, _decryptionKey, _decryptionCounter, !useMic, logger);
+            _dataEncryptor = _authEncryptionFactory.CreateEncryptionInstance(_encryptionKey, _encryptionCounter, _decryptionKey, _decryptionCounter, !useMic, null);
         }
 
         public byte[] GetAppBaseKey(int version, int index)

@@ -16,7 +16,7 @@ namespace CyveZo.App.HI.GN
         public int GetReceiverConfiguration()
         {
             if (Data != null && Data.Length >= 2)
-                return (int)Data[1] - 1;
+                return Data[1] - 1;
             return 0;
         }
 

@@ -41,7 +41,7 @@ namespace CyveZo.App.HI.GN
                     {
                         //Dooku+
                         tmpData = new byte[14];
-                        tmpData[0] = (byte)program;
+                        tmpData[0] = program;
                         Array.Copy(allGainData, program * 13, tmpData, 1, 13);
                     }
                     else if (allGainData.Length == 24)
@@ -139,7 +139,7 @@ namespace CyveZo.App.HI.GN
                     {
                         //Dooku+
                         tmpData = new byte[14];
-                        tmpData[0] = (byte)program;
+                        tmpData[0] = program;
                         Array.Copy(allGainData, program * 13, tmpData, 1, 13);
                     }
                     else if (allGainData.Length == 24)

@@ -16,8 +16,7 @@ namespace CyveZo.App.HI.GN
 
         public async Task SetMelody(byte melody)
         {
-            var size = platform.ServerDescription.LookupCharacteristicsByUUID(UUID)?.Size ?? 1;
-            var data = new byte[size];
+            var data = new byte[platform.ServerDescription.LookupCharacteristicsByUUID(UUID)?.Size ?? 1];
 
             data[0] = melody;
             await Write(data);

@@ -22,27 +22,27 @@ namespace CyveZo.App.HI.GN
 
         public override string ToString()
         {
-            string brandStr = "";
+            string categoryStr = "";
             switch (GetProgramCategory())
             {
                 case 0x01:
-                    brandStr = "No Device";
+                    categoryStr = "No Device";
                     break;
                 case 0xC8:
-                    brandStr = "Telecoil";
+                    categoryStr = "Telecoil";
                     break;
                 case 0xC9:
-                    brandStr = "SAS/BTB Streaming";
+                    categoryStr = "SAS/BTB Streaming";
                     break;
                 case 0xFF:
-                    brandStr = "DAI/TSG";
+                    categoryStr = "DAI/TSG";
                     break;
                 default:
-                    brandStr = "Unknown";
+                    categoryStr = "Unknown";
                     break;
             }
 
-            return GetProgramCategory() + " - " + brandStr;
+            return GetProgramCategory() + " - " + categoryStr;
         }
     }
 }

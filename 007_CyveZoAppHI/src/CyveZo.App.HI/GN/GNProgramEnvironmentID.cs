@@ -20,7 +20,7 @@ namespace CyveZo.App.HI.GN
         {
             if (Data != null && Data.Length == 28)
             {
-                uint[] environmentIDs = new uint[7];
+                uint[] environmentIDs = new uint[NbOfHIPresets];
                 Buffer.BlockCopy(Data, 0, environmentIDs, 0, 28);
 
                 return environmentIDs;

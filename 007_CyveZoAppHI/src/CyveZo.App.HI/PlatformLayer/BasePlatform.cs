@@ -368,8 +368,7 @@ namespace CyveZo.App.HI
             var type = Type.GetType(gc.AssemblyName);
             if (type != null)
             {
-                var property = (IHIProperty)Activator.CreateInstance(type);
-                return property;
+                return (IHIProperty)Activator.CreateInstance(type);
             }
             else
                 return null;

@@ -241,8 +241,7 @@ namespace CyveZo.App.HI
                 var type = Type.GetType(gc.P5Impl);
                 if (type != null)
                 {
-                    var instance = (IHIProperty)Activator.CreateInstance(type);
-                    return instance;
+                    return (IHIProperty)Activator.CreateInstance(type);
                 }
             }
 

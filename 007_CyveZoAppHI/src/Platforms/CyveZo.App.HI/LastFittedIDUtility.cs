@@ -59,8 +59,7 @@ namespace CyveZo.App.HI
         public static UInt64 GenerateLastFittedId(Version appVersion, DateTime timeStamp)
         {
             UInt64 versionValue = ToLastFittedIdVersion(appVersion);
-            UInt64 ret = (UInt64) ((UInt64) ToLastFittedIdTimeStamp(timeStamp) << 32 | versionValue);
-            return ret;
+            return (UInt64) ToLastFittedIdTimeStamp(timeStamp) << 32 | versionValue;
         }
 
         /// <summary>
@@ -92,8 +91,7 @@ namespace CyveZo.App.HI
             if (version == null)
                 return 0;
 
-            UInt32 ret = (UInt32)((version.Major << 24) + (version.Minor << 16) + (version.Build << 8));
-            return ret;
+            return (UInt32)((version.Major << 24) + (version.Minor << 16) + (version.Build << 8));
         }
     }
 }

@@ -17,9 +17,9 @@ namespace CyveZo.App.HI
             {
                 if (Data != null && Data.Length > 0)
                 {
-                    foreach (var registry in Data) 
+                    foreach (var value in Data) 
                     {
-                        if (registry > 0)
+                        if (value > 0)
                             return true;
                     }
                 }
@@ -63,8 +63,7 @@ namespace CyveZo.App.HI
             var long_data = ToLong(networkBytes);
             byte[] long_data_bytes = BitConverter.GetBytes(FromNetworkAddress(long_data));
             var reversed_long_data_bytes = long_data_bytes.Reverse().ToArray();
-            var ret_value = BitConverter.ToUInt32(reversed_long_data_bytes, 0);
-            return ret_value;
+            return BitConverter.ToUInt32(reversed_long_data_bytes, 0);
         }
 
         public static UInt32 FromNetworkAddress(ulong lea)

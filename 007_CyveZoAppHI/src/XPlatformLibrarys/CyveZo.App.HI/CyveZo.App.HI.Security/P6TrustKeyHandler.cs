@@ -129,14 +129,14 @@ namespace CyveZo.App.HI
 			byte[] encData = encoder.Encrypt(Encoding.UTF8.GetBytes("APP says hi "));
 			int publicKeyLength = (publicDHKey != null) ? (publicDHKey.Length - 1) : 0;
 			byte[] header = new byte[] { 0, 0, 0x04, 0, appConnectType, sharedAppIndex };
-			byte[] research = new byte[encData.Length + header.Length + publicKeyLength];
-			System.Array.Copy(header, 0, research, 0, header.Length);
-			System.Array.Copy(encData, 0, research, header.Length, encData.Length);
+			byte[] auth = new byte[encData.Length + header.Length + publicKeyLength];
+			System.Array.Copy(header, 0, auth, 0, header.Length);
+			System.Array.Copy(encData, 0, auth, header.Length, encData.Length);
 			if (publicDHKey != null)
 			{
-				System.Array.Copy(publicDHKey, 1, research, research.Length - publicKeyLength, publicKeyLength);
+				System.Array.Copy(publicDHKey, 1, auth, auth.Length - publicKeyLength, publicKeyLength);
 			}
-			return research;
+			return auth;
 		}
 	}
 }
