@@ -18,7 +18,7 @@ namespace CyveZo.App.Model.Managers.Scanning
     {
         public static void PopulateFromHIModelData(this BleScanHiItem item, HiModelData hiModelData)
         {
-            item.Side = (HearingInstrumentSide)(hiModelData.BrandRecConfig.IsLeftSide ? 0 : 1);
+            item.Side = hiModelData.BrandRecConfig.IsLeftSide ? HearingInstrumentSide.Left : HearingInstrumentSide.Right;
             item.OwnId = hiModelData.OwnNetworkId;
             item.OtherId = hiModelData.OtherNetworkId;
             item.FirmwareRevision = hiModelData.FwRevision.VersionWithoutFormat;
@@ -48,7 +48,7 @@ namespace CyveZo.App.Model.Managers.Scanning
             await platform.Read(new IHIProperty[] { side, ownId, otherId, firmwareRevision, serialNumber }, cancellationToken: cancellationToken);
 
             // Set some data
-            item.Side = (HearingInstrumentSide)(side.IsLeftSide ? 0 : 1);
+            item.Side = side.IsLeftSide ? HearingInstrumentSide.Left : HearingInstrumentSide.Right;
             item.FirmwareRevision = firmwareRevision.GetFirmwareRevision();
             item.SerialNumber = serialNumber.GetSerialNumber();
 

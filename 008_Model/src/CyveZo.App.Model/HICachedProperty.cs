@@ -40,8 +40,7 @@ namespace Model
             platform = hiPlatform;
             if (wrapped == null)
             {
-                IHIProperty type = await platform.GetProperty(typeof(T));
-                wrapped = (T) type;
+                wrapped = (T) await platform.GetProperty(typeof(T));
             }
         }
 

@@ -126,7 +126,7 @@ namespace Model
         {
             get
             {
-                return (byte)(hearingInstrument.Info.ProductInfo.Platform >= ProductInformationPlatform.LilithFirmware ? 9 : 8);
+                return (byte)(hearingInstrument.Info.ProductInfo.Platform >= ProductInformationPlatform.LilithFirmware ? StandardFeatures.NbOfStandardFeaturesDooku : StandardFeatures.NbOfStandardFeaturesP5P6);
             }
         }
     }

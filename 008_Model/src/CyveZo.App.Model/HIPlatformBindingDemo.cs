@@ -293,7 +293,7 @@ namespace Model
                         string featureName = kv.Key;
                         string featureValueName = kv.Value;
 
-                        if (featureName == "ImpulseNoiseReductionModeRecipe" && standardFeatures.NbOfStandardFeatures == 8)
+                        if (featureName == "ImpulseNoiseReductionModeRecipe" && standardFeatures.NbOfStandardFeatures == StandardFeatures.NbOfStandardFeaturesP5P6)
                         { 
                             continue;
                         }

@@ -2240,7 +2240,7 @@ namespace Model
                     int featureEncoded = await featureSupport.GetSupportedFeatures();
                     for (int i = 0; i < Enum.GetNames(typeof(SupportedFeatures)).Count(); i++)
                     {
-                        if ((featureEncoded & ((int) 1 << i)) != 0)
+                        if ((featureEncoded & (1 << i)) != 0)
                         {
                             var feature = (SupportedFeatures) i;
                             logger.Trace($"The feature \"{feature}\" is supported on {side} side.");
@@ -2789,11 +2789,11 @@ namespace Model
         /// </summary>
         public byte[] GetAllStdFeaturesArray()
         {
-            byte nbOfStdFeatures = (allPrograms[0] as Program).StandardFeatures.NbOfStandardFeatures;
+            byte nbOfStdFeatures = allPrograms[0].StandardFeatures.NbOfStandardFeatures;
 
             // HI HW survey to v1.4 mandates we allow up to 9 programs
             int nbOfPrograms = 0;
-            if (nbOfStdFeatures == 9)
+            if (nbOfStdFeatures == StandardFeatures.NbOfStandardFeaturesDooku)
             {
                 nbOfPrograms = 9;
             }

@@ -184,8 +184,7 @@ namespace Model
                         await new HIPlatformBindingDemo(DemoModeConfigurationJSON).AttachHearingInstrumentToHIPlatform(hearingInstrument, null, false);
                     }
                     hearingInstrument.UUID = side == HearingInstrumentSide.Left ? LeftHIDemoModeUUID : RightHIDemoModeUUID;
-                    var HIModelJson = JsonConvert.SerializeObject(hearingInstrument);
-                    _persistenceManager.SetUserSetting(HearingInstrumentSettingName(hearingInstrument.UUID), HIModelJson);
+                    _persistenceManager.SetUserSetting(HearingInstrumentSettingName(hearingInstrument.UUID), JsonConvert.SerializeObject(hearingInstrument));
                 }
             }
         }

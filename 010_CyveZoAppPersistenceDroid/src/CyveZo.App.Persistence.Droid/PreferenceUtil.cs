@@ -43,7 +43,7 @@ namespace Persistence.Droid
         {
             var prefs = GetPreferencesFromContext(mContext);
 
-            return prefs.Contains(preferenceName) ? prefs.GetBoolean(preferenceName, false) : (bool?)null;
+            return prefs.Contains(preferenceName) ? prefs.GetBoolean(preferenceName, false) : null;
         }
 
         public static bool GetPreferenceAsBool(Context mContext, string preferenceName, bool defaultValue = false)

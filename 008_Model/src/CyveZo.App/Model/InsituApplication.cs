@@ -69,7 +69,7 @@ namespace Model
       
       var frequencyCommand = _frequencyCommandBase + frequencyIndex;
       var warbleCommand = _warbleCommandBase + (warble ? frequencyIndex + 1: 0); // +1 for the "No Warble" index
-      await commandCenter.StartTone((int)decibel, (int)duration.TotalMilliseconds, frequencyCommand, warbleCommand);
+      await commandCenter.StartTone(decibel, (int)duration.TotalMilliseconds, frequencyCommand, warbleCommand);
     }
 
     public async Task StopTone()

@@ -35,11 +35,11 @@ namespace Model
     {
       if (gainInfoBLE.IsP4P5)
       {
-        return new GainInfo((int)gainInfoBLE.Bass, (int)gainInfoBLE.Treble, (GainInfo.CutoffFrequencySelectorType)gainInfoBLE.CutoffFrequencySelector);
+        return new GainInfo(gainInfoBLE.Bass, gainInfoBLE.Treble, (GainInfo.CutoffFrequencySelectorType)gainInfoBLE.CutoffFrequencySelector);
       }
       else
       {
-        return new GainInfo((int)gainInfoBLE.Bass, (int)gainInfoBLE.Middle, (int)gainInfoBLE.Treble, (GainInfo.CrossoverFrequencySelectorType)gainInfoBLE.CrossoverFrequencyLowSelector, (GainInfo.CrossoverFrequencySelectorType)gainInfoBLE.CrossoverFrequencyHighSelector, gainInfoBLE.IsOTC, gainInfoBLE.GainHandles);
+        return new GainInfo(gainInfoBLE.Bass, gainInfoBLE.Middle, gainInfoBLE.Treble, (GainInfo.CrossoverFrequencySelectorType)gainInfoBLE.CrossoverFrequencyLowSelector, (GainInfo.CrossoverFrequencySelectorType)gainInfoBLE.CrossoverFrequencyHighSelector, gainInfoBLE.IsOTC, gainInfoBLE.GainHandles);
       }
     }
 

@@ -293,7 +293,7 @@ namespace Model
                 logger.Trace("{0}, {1}:IsAutoDAIManualProgram: {2}", Side, Index, value);
 
                 isAutoDAIManualProgram = value;
-                // JIRA PR-132 : forcing a fitting change write on programs after the links are established.
+                // Forcing a fitting change write on programs after the links are established.
                 // This is to inform the ShapeRF S using GW that the program is now an AutoDai program and hence
                 // that the console view must present the DAI level and SENS/SPO moved to the specific AutoDai 9-72 range.
                 if (OwnerHI != null) 
@@ -858,7 +858,7 @@ namespace Model
                 for (var i = 0; i < DefaultStandardFeatures.NbOfStandardFeatures; i++) {
                     var commandId = defaultStandardFeatures[i];
 
-                    if(commandId == 255) {
+                    if(commandId == StandardFeatures.StandardFeatureDisabled) {
                         continue;
                     }
 
@@ -1276,7 +1276,7 @@ namespace Model
 
         void SetStandardFeaturesCommandId(byte commandId, FeatureDescriptor featureDescriptor)
         {
-            if (featureDescriptor.IndexInStandardFeatures != -1 && standardFeatures != null && standardFeatures[featureDescriptor.IndexInStandardFeatures] != 255)
+            if (featureDescriptor.IndexInStandardFeatures != -1 && standardFeatures != null && standardFeatures[featureDescriptor.IndexInStandardFeatures] != StandardFeatures.StandardFeatureDisabled)
             {
                 var newStandardFeatures = standardFeatures.Clone();
                 newStandardFeatures[featureDescriptor.IndexInStandardFeatures] = commandId;
@@ -1291,8 +1291,8 @@ namespace Model
             {
                 var bwlFD = GetFeatureDescriptorForFeatureWithName("Directionality.BeamwidthLevel");
                 var bslFD = GetFeatureDescriptorForFeatureWithName("Directionality.BandsplitLevel");
-                var bwlSFC = (byte)255;
-                var bslSFC = (byte)255;
+                var bwlSFC = StandardFeatures.StandardFeatureDisabled;
+                var bslSFC = StandardFeatures.StandardFeatureDisabled;
                 if (lfvn == "SF Automatic") {
                     bwlSFC = bwlFD.GetCommandIdForFeatureValueWithName("ABWA Dynamic");
                     bslSFC = bslFD.GetCommandIdForFeatureValueWithName("Medium");
@@ -1330,7 +1330,7 @@ namespace Model
             if (lfvn != null)
             {
                 var natSoundsFD = GetFeatureDescriptorForFeatureWithName("Tsg.NaturalSound");
-                var natSoundsSFC = (byte)255;
+                var natSoundsSFC = StandardFeatures.StandardFeatureDisabled;
                 if (lfvn == "Off")
                 {
                     natSoundsSFC = natSoundsFD.GetCommandIdForFeatureValueWithName("Off");

@@ -8,18 +8,18 @@ namespace Model
         /// </summary>
         public static PresetIndex PresetIndexFromProgramIndex(ProgramIndex programIndex)
         {
-            switch ((int)programIndex)
+            switch (programIndex)
             {
-                case 0:
-                case 1:
-                case 2:
-                case 3:
-                    return (PresetIndex)(int)programIndex;
-                case 5:
+                case ProgramIndex.P1:
+                case ProgramIndex.P2:
+                case ProgramIndex.P3:
+                case ProgramIndex.P4:
+                    return (PresetIndex)programIndex;
+                case ProgramIndex.AutoPhone:
                     return PresetIndex.AutoPhone;
-                case 6:
-                case 7:
-                case 8:
+                case ProgramIndex.StreamerA:
+                case ProgramIndex.StreamerB:
+                case ProgramIndex.StreamerC:
                     return PresetIndex.Streamer;
                 default:
                     return PresetIndex.IPhoneBTB;

@@ -18,11 +18,10 @@ namespace Model
                 var fitProductInfoProperty = await hiPlatform.Get<FitFittingData>();
                 if (fitProductInfoProperty != null)
                 {
-                    await ((PlatformProperty)fitProductInfoProperty).Read();
+                    await fitProductInfoProperty.Read();
                     uint productId = fitProductInfoProperty.ParsedData.HiModelData.ProductId;
                     Brand bleBrand = fitProductInfoProperty.ParsedData.HiModelData.BrandRecConfig.Brand;
-                    var bleid = new BleIdentifier((int)productId, bleBrand);
-                    return bleid;
+                    return new BleIdentifier((int)productId, bleBrand);
                 }
 
                 // fitProductInfoProperty is null when we dont support it - such as earlier firmware versions
@@ -36,9 +35,7 @@ namespace Model
                 var properties = new IHIProperty[] { deviceID, brandID };
 
                 await hiPlatform.Read(properties);
-                var bleIdentifier = new BleIdentifier((int)deviceID.GetDevInfoDeviceID(), (Brand)brandID.GetBrandId());
-
-                return bleIdentifier;
+                return new BleIdentifier((int)deviceID.GetDevInfoDeviceID(), (Brand)brandID.GetBrandId());
             }
             catch (BLEDeviceException)
             {

@@ -9,7 +9,6 @@ using CyveZo.XPlatform.Helpers;
 
 namespace CyveZo.XPlatform.CloudAgentMobile.Rendezvous
 {
-    using CloudCommonData = CyveZo.XPlatform.CloudAgentMobile;
     public static class RendezvousAgent
     {
 
@@ -91,7 +90,7 @@ namespace CyveZo.XPlatform.CloudAgentMobile.Rendezvous
 
         internal async System.Threading.Tasks.Task<bool> NotifyTeleAudiologyConnectionErrorsAsync(TeleAudiologyConnectionError sessionError)
         {
-            var result = await Helpers.HttpHelperMethods.PostDataAsync<TeleAudiologyConnectionError, XPlatform.Helpers.ServiceResponse>(CloudCommonData.CloudAgent._Token.AccessToken, XPlatform.Helpers.AuthenticationType.Certificate, RDVEndPoints.TeleAudiologySessionError, sessionError);
+            var result = await Helpers.HttpHelperMethods.PostDataAsync<TeleAudiologyConnectionError, XPlatform.Helpers.ServiceResponse>(CloudAgent._Token.AccessToken, XPlatform.Helpers.AuthenticationType.Certificate, RDVEndPoints.TeleAudiologySessionError, sessionError);
             return XPlatform.Helpers.HttpHelperMethods.ValidateAndThrow<bool>(result != null && result.IsSuccess());
         }
 
@@ -104,7 +103,7 @@ namespace CyveZo.XPlatform.CloudAgentMobile.Rendezvous
                 {"leftHIID", leftHIID },
                 {"leftBTAddress", leftBTAddress }
             };
-            return XPlatform.Helpers.HttpHelperMethods.ValidateAndThrow<HIDataModelCollection>(await Helpers.HttpHelperMethods.GetDataAsync<HIDataModelCollection>(CloudCommonData.CloudAgent._Token.AccessToken, XPlatform.Helpers.AuthenticationType.Certificate, RDVEndPoints.LiveAssistanceStatus, qryString));
+            return XPlatform.Helpers.HttpHelperMethods.ValidateAndThrow<HIDataModelCollection>(await Helpers.HttpHelperMethods.GetDataAsync<HIDataModelCollection>(CloudAgent._Token.AccessToken, XPlatform.Helpers.AuthenticationType.Certificate, RDVEndPoints.LiveAssistanceStatus, qryString));
         }
 
         internal async Task<TeleAudiologySessionStatus> GetLiveAssistanceSessionStatusAsync(string sessionID, HIDataModel rightHI, HIDataModel leftHI)
@@ -121,13 +120,13 @@ namespace CyveZo.XPlatform.CloudAgentMobile.Rendezvous
                 qryString.Add("LeftHIID", leftHI.HIID);
                 qryString.Add("LeftBTAddress", leftHI.BTAddress);
             }
-            return XPlatform.Helpers.HttpHelperMethods.ValidateAndThrow<TeleAudiologySessionStatus>(await Helpers.HttpHelperMethods.GetDataAsync<TeleAudiologySessionStatus>(CloudCommonData.CloudAgent._Token.AccessToken, XPlatform.Helpers.AuthenticationType.Certificate, RDVEndPoints.TeleAudiologySession, qryString));
+            return XPlatform.Helpers.HttpHelperMethods.ValidateAndThrow<TeleAudiologySessionStatus>(await Helpers.HttpHelperMethods.GetDataAsync<TeleAudiologySessionStatus>(CloudAgent._Token.AccessToken, XPlatform.Helpers.AuthenticationType.Certificate, RDVEndPoints.TeleAudiologySession, qryString));
         }
 
         internal async Task<TeleAudiologyConnectionEventResponse> NotifyLiveAssistanceConnectionEventAsync(TeleAudiologyConnectionEvent connectionInfo)
         {
             var connectionEventResponse = new TeleAudiologyConnectionEventResponse();
-            var connectionStatus = await Helpers.HttpHelperMethods.PutDataAsync<TeleAudiologyConnectionEvent, XPlatform.Helpers.ServiceResponse>(CloudCommonData.CloudAgent._Token.AccessToken, XPlatform.Helpers.AuthenticationType.Certificate, RDVEndPoints.TeleAudiologySession, connectionInfo);
+            var connectionStatus = await Helpers.HttpHelperMethods.PutDataAsync<TeleAudiologyConnectionEvent, XPlatform.Helpers.ServiceResponse>(CloudAgent._Token.AccessToken, XPlatform.Helpers.AuthenticationType.Certificate, RDVEndPoints.TeleAudiologySession, connectionInfo);
             if (connectionStatus != null)
             {
                 connectionEventResponse.Reasons = new Dictionary<string, string>();

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 
 namespace CyveZo.XPlatform.CloudAgentMobile.Transducer
 {
-    using CloudCommonData = CyveZo.XPlatform.CloudAgentMobile;
     public static class TransducerAgent
     {
         /// <summary>
@@ -37,7 +36,7 @@ namespace CyveZo.XPlatform.CloudAgentMobile.Transducer
 
         internal async System.Threading.Tasks.Task<bool> SaveTransducerDetailsAsync(string payload)
         {
-            var result = await Helpers.HttpHelperMethods.PostDataAsync<string, XPlatform.Helpers.ServiceResponse>(CloudCommonData.CloudAgent._Token.AccessToken, XPlatform.Helpers.AuthenticationType.Certificate, TransducerEndPoints.Transducer, payload);
+            var result = await Helpers.HttpHelperMethods.PostDataAsync<string, XPlatform.Helpers.ServiceResponse>(CloudAgent._Token.AccessToken, XPlatform.Helpers.AuthenticationType.Certificate, TransducerEndPoints.Transducer, payload);
             return XPlatform.Helpers.HttpHelperMethods.ValidateAndThrow<bool>(result != null && result.IsSuccess());
         }
 

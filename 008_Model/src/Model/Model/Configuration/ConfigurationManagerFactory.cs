@@ -34,9 +34,7 @@ namespace Model.Configuration
 
         async Task<object> ICreator<object>.CreateInstance()
         {
-            var instance = new ConfigurationManager(await Singleton.Get<IPersistenceManager>(), _defaultConfigurationData);
-
-            return instance;
+            return new ConfigurationManager(await Singleton.Get<IPersistenceManager>(), _defaultConfigurationData);
         }
 
         public List<Type> Dependencies

@@ -253,10 +253,10 @@ namespace Model
                 if (this.IsAnyHIsCharging())
                     return (this.hiLeft.BatteryChargingState != HIBatteryChargingState.Charging) ? this.hiLeft : this.hiRight;
                 else
-                    return (this.lastConnectedSide != HearingInstrumentSide.Right) ? (IHearingInstrument)this.hiRight :(IHearingInstrument)this.hiLeft;
+                    return (this.lastConnectedSide != HearingInstrumentSide.Right) ? this.hiRight : this.hiLeft;
             }
             else
-                return (this.hiRight.State <= this.hiLeft.State) ? (IHearingInstrument)this.hiLeft : (IHearingInstrument)this.hiRight;
+                return (this.hiRight.State <= this.hiLeft.State) ? this.hiLeft : this.hiRight;
         }
 
         public HearingSystemBatterySetup GetHearingSystemBatterySetup()
@@ -563,7 +563,7 @@ namespace Model
 
                     var standardFeatureValueCommandIdLeft = standardFeaturesLeft[featureDescriptorLeft.IndexInStandardFeatures];
                     var standardFeatureValueCommandIdRight = standardFeaturesRight[featureDescriptorRight.IndexInStandardFeatures];
-                    if (defaultStandardFeatureValueCommandIdLeft != 255 && defaultStandardFeatureValueCommandIdRight != 255 && standardFeatureValueCommandIdLeft != 255 && standardFeatureValueCommandIdRight != 255)
+                    if (defaultStandardFeatureValueCommandIdLeft != StandardFeatures.StandardFeatureDisabled && defaultStandardFeatureValueCommandIdRight != StandardFeatures.StandardFeatureDisabled && standardFeatureValueCommandIdLeft != StandardFeatures.StandardFeatureDisabled && standardFeatureValueCommandIdRight != StandardFeatures.StandardFeatureDisabled)
                     {
                         // for the natural sound feature, we need to compare the corresponding "Unified" feature values
                         // because they are the only ones to really depend on the environment

@@ -84,7 +84,7 @@ namespace Model
         {
             instrument.OngoingProgramChange = true;
 
-            instrument.SelectedProgramIndex = (ProgramIndex)((ProgramIndexSelectorProperty)property).GetProgramIndexSelector();
+            instrument.SelectedProgramIndex = (ProgramIndex)property.GetProgramIndexSelector();
             await Task.Delay(10);
             instrument.OngoingProgramChange = false;
         }
@@ -143,7 +143,7 @@ namespace Model
 
         public async override Task ApplyValue(GNLastFittedID property, HearingInstrument instrument)
         {
-            await ((PlatformProperty)property).Write(BitConverter.GetBytes(instrument.LastFittedId));
+            await property.Write(BitConverter.GetBytes(instrument.LastFittedId));
         }
 
         public override void ValueChanged(GNLastFittedID property, HearingInstrument instrument)
@@ -192,9 +192,9 @@ namespace Model
 
         public override void ValueChanged(GNMicAttenuation property, HearingInstrument instrument)
         {
-            var atten = ((AttenuationProperty)property).GetAttenuation();
+            var atten = property.GetAttenuation();
 
-            byte programIndex = ((AttenuationProperty)property).GetProgramIndex();
+            byte programIndex = property.GetProgramIndex();
             instrument.SetMicrophoneVolumeForProgram((ProgramIndex)programIndex, new Volume(atten, atten == 0));
         }
 
@@ -202,8 +202,8 @@ namespace Model
         {
             var desiredVolume = instrument.MicrophoneVolume;
             int intendedVolume = (desiredVolume.Muted == false) ? desiredVolume.CurrentVolume : 0;
-            if (((AttenuationProperty)property).GetAttenuation() != intendedVolume)
-                await ((AttenuationProperty)property).SetAttenuation((byte)intendedVolume);
+            if (property.GetAttenuation() != intendedVolume)
+                await property.SetAttenuation((byte)intendedVolume);
         }
     }
 
@@ -405,7 +405,7 @@ namespace Model
 
         public override void ValueChanged(GNRieDetectData property, HearingInstrument instrument)
         {
-            instrument.ReceiverInEar = ((PlatformProperty)property).Data;
+            instrument.ReceiverInEar = property.Data;
         }
     }
 }

@@ -491,9 +491,9 @@ namespace Model
         {
             try
             {
-                var deserializeObject = ReceiverDataParser.Parse(hearingInstrument.ReceiverInEar);
+                var receiverDataContent = ReceiverDataParser.Parse(hearingInstrument.ReceiverInEar);
 
-                if (deserializeObject.CurrentReceiverData.ReceiverType == ReceiverType.ActiveVent &&
+                if (receiverDataContent.CurrentReceiverData.ReceiverType == ReceiverType.ActiveVent &&
                     HearingInstrumentCheckerJSON.HearingInstrumentCheckerData.IsActiveVentSupported)
                     hearingInstrument.HasActiveVent = true;
                 else
@@ -534,8 +534,7 @@ namespace Model
         {
             var brandid = root.LookupProperty(typeof (GNDevInfoBrandID)).CachedValue; 
             var sideValue = (hearingInstrument.Side == HearingInstrumentSide.Left) ? 0 : 1;
-            var result = (byte)((brandid[0] << 4) | ((brandid[1] & 0x07) << 1) | sideValue);
-            return result;
+            return (byte)((brandid[0] << 4) | ((brandid[1] & 0x07) << 1) | sideValue);
         }
 
         public override BLEAdvertisementPackage CreateBLEAdvertisementPackage()
@@ -831,14 +830,12 @@ namespace Model
             {
                 var adlData = await hiPlatform.Get<GNReadADL>();
                 await adlData.Read();
-                var adlInfo = new ADLInfo(adlData.Timestamp, adlData.Data);
-                return adlInfo;
+                return new ADLInfo(adlData.Timestamp, adlData.Data);
             }
             catch (Exception exc)
             {
                 logger.Warn(exc, "Error getting ADL");
-                var defaultAdlInfo = ADLInfo.Default();
-                return defaultAdlInfo;
+                return ADLInfo.Default();
             }
         }
 
