@@ -185,7 +185,7 @@ namespace BLE.Droid
         {
             if (State == BLEDeviceState.Connected)
             {
-                var de = c.Descriptors.Find((e) => { return e.UUID.Equals(BradeRel.CCDescriptor); }) as BLEDroidDescriptor;
+                var de = c.Descriptors.Find((e) => { return e.UUID.Equals(BLEConstants.CCDescriptor); }) as BLEDroidDescriptor;
                 if (de != null)
                 { //I still don't know why it crashed sometimes
                     if (gattDevice != null)
@@ -420,7 +420,7 @@ namespace BLE.Droid
                     }
                     try
                     {
-                        await Task.Delay(BradeRel.BondingTimeout, bondingCancellationToken);
+                        await Task.Delay(BLEConstants.BondingTimeout, bondingCancellationToken);
                     }
                     catch (TaskCanceledException e)
                     {

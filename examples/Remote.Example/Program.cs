@@ -63,10 +63,10 @@ namespace Remote.Example
             Console.WriteLine($"  StartScanning: found {device.UUID} \"{advertisement.CompleteLocalName}\"");
             Console.WriteLine($"  Connect: {await device.Connect(5000)}");
 
-            var information = (await device.DiscoverServices(new List<Guid> { BradeRel.DeviceInformation })).Single();
+            var information = (await device.DiscoverServices(new List<Guid> { BLEConstants.DeviceInformation })).Single();
             var name = (await information.DiscoverCharacteristics()).Single(c => c.UUID == ManufacturerName);
             Console.WriteLine($"  Read manufacturer name: {await name.Read()} \"{Encoding.UTF8.GetString(name.Data)}\"");
-            var fitting = (await (await device.DiscoverServices(new List<Guid> { BradeRel.GNService })).Single().DiscoverCharacteristics()).Single();
+            var fitting = (await (await device.DiscoverServices(new List<Guid> { BLEConstants.GNService })).Single().DiscoverCharacteristics()).Single();
             Console.WriteLine($"  Write {fitting.UUID} 03: {await fitting.Write(new byte[] { 3 })}");
             Console.WriteLine($"  Read it back: {await fitting.Read()} {Convert.ToHexString(fitting.Data)}");
             proxy.CloseAllDevices();
@@ -93,12 +93,12 @@ namespace Remote.Example
 
             var read = (ReadCharacteristicResponse)await central.RequestAsync(new ReadCharacteristicCommand
             {
-                DeviceId = deviceId, ServiceId = new Uuid(BradeRel.DeviceInformation), CharacteristicId = new Uuid(ManufacturerName)
+                DeviceId = deviceId, ServiceId = new Uuid(BLEConstants.DeviceInformation), CharacteristicId = new Uuid(ManufacturerName)
             });
             Print("ReadCharacteristic manufacturer name", read, $"\"{Encoding.UTF8.GetString(read.Value)}\"");
             Print("WriteCharacteristic 07 08", await central.RequestAsync(new WriteCharacteristicCommand
             {
-                DeviceId = deviceId, ServiceId = new Uuid(BradeRel.GNService), CharacteristicId = new Uuid(Fitting),
+                DeviceId = deviceId, ServiceId = new Uuid(BLEConstants.GNService), CharacteristicId = new Uuid(Fitting),
                 Parameters = { Value = new byte[] { 7, 8 } }
             }));
             Print("SetNotificationsStatus battery level", await central.RequestAsync(new SetNotificationsStatusCommand

@@ -2,7 +2,7 @@ using System;
 
 namespace BLE
 {
-    public class BradeRel
+    public class BLEConstants
     {
         public const bool EnableAutoListners = false;
 

@@ -47,7 +47,7 @@ namespace CyveZo.App.Model.PairingProvider
                 if (bleScanPair.Configuration == HearingSystemConfiguration.Binaural && leftDelayBonding)
                 {
                     // Delay bonding if right and left is bonded at the same time, because it will stuck in the bonding proc.
-                    await Task.Delay(BradeRel.BondingDelay);
+                    await Task.Delay(BLEConstants.BondingDelay);
                 }
 
                 await BondDeviceAsync(bleScanPair.RightHearingInstrument.Device);

@@ -123,7 +123,7 @@ namespace Model
 
             if (!_serviceUuiDs.Any())
             {
-                _serviceUuiDs.Add(BLE.BradeRel.GNService);
+                _serviceUuiDs.Add(BLE.BLEConstants.GNService);
             }
         }
 
@@ -748,7 +748,7 @@ namespace Model
         {
             if (_configurationManager.UsePairedDevicesForDiscovery && _pairingProvider.Configuration == PairingConfiguration.None)
             {
-                var serviceIDs = new List<Guid>() { BradeRel.LeaService };
+                var serviceIDs = new List<Guid>() { BLEConstants.LeaService };
 
                 var services = await device.DiscoverServices(serviceIDs);
 
@@ -795,10 +795,10 @@ namespace Model
 
             while (!cancellation.IsCancellationRequested && cachedPlatform == null)
             {
-                if (BLE.BradeRel.PostConnectDelayInMs > 0)
+                if (BLE.BLEConstants.PostConnectDelayInMs > 0)
                 {
                     Logger.Trace("{0} Delaying MTU request", device.UUID);
-                    await Task.Delay(BradeRel.PostConnectDelayInMs, cancellation);
+                    await Task.Delay(BLEConstants.PostConnectDelayInMs, cancellation);
                 }
 
                 if (cancellation.IsCancellationRequested)
@@ -1227,7 +1227,7 @@ namespace Model
                 {
                     // On some mobile devices bonding is serialized so that only one device must connect at a time
                     Logger.Trace("Waiting 5 seconds between bond operations");
-                    await Task.Delay(BradeRel.BondingDelay); // empirically calculated.
+                    await Task.Delay(BLEConstants.BondingDelay); // empirically calculated.
                     DiscoverProgress += 0.05;
 
                     // We don't want to pause Discover progress as it will stop us to bond automaticall
@@ -1513,7 +1513,7 @@ namespace Model
             while (!cancelToken.IsCancellationRequested)
             {
 
-                var connectedInstruments = await _bleManager.RetrieveDevices(new List<Guid>() { BradeRel.LeaService });
+                var connectedInstruments = await _bleManager.RetrieveDevices(new List<Guid>() { BLEConstants.LeaService });
                 pollCount++;
 
                 if (connectedInstruments.Count >= _devicesToFind) // load as needed
@@ -1561,7 +1561,7 @@ namespace Model
             {
                 if (await connectedInstrument.Connect(-1, true) == BLE.BLEDeviceState.Connected)
                 {
-                    var sideCharacteristic = await (await connectedInstrument.DiscoverService(BradeRel.LeaService)).DiscoverCharacteristic(BradeRel.LeaSide);
+                    var sideCharacteristic = await (await connectedInstrument.DiscoverService(BLEConstants.LeaService)).DiscoverCharacteristic(BLEConstants.LeaSide);
                     if (sideCharacteristic != null)
                     {
                         await sideCharacteristic.Read();
@@ -1697,11 +1697,11 @@ namespace Model
 
             if (await gnDevice.Connect(-1, _mobileDeviceCapabilities.RequiredConnectionMethod == ConnectionMethod.Auto, cancelToken) == BLEDeviceState.Connected)
             {
-                var service = await gnDevice.DiscoverService(BradeRel.LeaService);
+                var service = await gnDevice.DiscoverService(BLEConstants.LeaService);
 
                 if (service != null)
                 {
-                    var side = await service.DiscoverCharacteristic(BradeRel.LeaSide);
+                    var side = await service.DiscoverCharacteristic(BLEConstants.LeaSide);
                     await side.Read();
                     if (side.Data?.Length == 1)
                     {

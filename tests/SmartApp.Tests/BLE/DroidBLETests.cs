@@ -44,13 +44,13 @@ namespace SmartApp.Tests.BLE
             var device = ble.Manager.CreateDevice(DroidBLE.Uuid(ble.Instrument));
 
             Assert.Equal(BLEDeviceState.Connected, await device.Connect(5000));
-            var services = await device.DiscoverServices(new List<Guid> { BradeRel.GNService, BradeRel.DeviceInformation });
+            var services = await device.DiscoverServices(new List<Guid> { BLEConstants.GNService, BLEConstants.DeviceInformation });
 
-            Assert.Equal(new[] { BradeRel.GNService, BradeRel.DeviceInformation }, services.Select(s => s.UUID));
+            Assert.Equal(new[] { BLEConstants.GNService, BLEConstants.DeviceInformation }, services.Select(s => s.UUID));
             Assert.Equal(3, device.Services.Count);
             var battery = DroidBLE.Characteristic(device, BatteryLevel);
             Assert.Equal(BLEProperty.Read | BLEProperty.Notify, battery.Properties);
-            Assert.Equal(new[] { BradeRel.CCDescriptor }, battery.Descriptors.Select(d => d.UUID));
+            Assert.Equal(new[] { BLEConstants.CCDescriptor }, battery.Descriptors.Select(d => d.UUID));
             Assert.Equal(BLEProperty.Read | BLEProperty.Write | BLEProperty.WriteWithoutResponse, DroidBLE.Characteristic(device, Fitting).Properties);
         }
 

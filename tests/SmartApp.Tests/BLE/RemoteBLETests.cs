@@ -29,12 +29,12 @@ namespace SmartApp.Tests.BLE
             Assert.Equal(DroidBLE.Uuid(ble.Instrument), device.UUID);
             Assert.Equal("Basic HI", advertisement.CompleteLocalName);
             Assert.Equal(BLEDeviceState.Connected, await device.Connect(5000));
-            var service = (await device.DiscoverServices(new List<Guid> { BradeRel.DeviceInformation })).Single();
+            var service = (await device.DiscoverServices(new List<Guid> { BLEConstants.DeviceInformation })).Single();
             var name = (await service.DiscoverCharacteristics()).Single(c => c.UUID == Guid.Parse("00002a29-0000-1000-8000-00805f9b34fb"));
             Assert.Equal(BLEStatusCode.SUCCESS, await name.Read());
             Assert.Equal("CyveZo", Encoding.UTF8.GetString(name.Data));
 
-            var gn = (await device.DiscoverServices(new List<Guid> { BradeRel.GNService })).Single();
+            var gn = (await device.DiscoverServices(new List<Guid> { BLEConstants.GNService })).Single();
             var fitting = (await gn.DiscoverCharacteristics()).Single();
             Assert.Equal(BLEStatusCode.SUCCESS, await fitting.Write(new byte[] { 3 }));
             Assert.Equal(new byte[] { 3 }, ble.Instrument.Characteristic(fitting.UUID).Value);

@@ -34,7 +34,7 @@ namespace CyveZo.App.HI.GN
                 {
                     return null;
                 }
-                await platform.Device.RequestMTU(BradeRel.LargeMTU);
+                await platform.Device.RequestMTU(BLEConstants.LargeMTU);
                 await Write(challenge);
 
                 byte[] challengeResponse = null;
@@ -51,7 +51,7 @@ namespace CyveZo.App.HI.GN
                 }
                 
 
-                await platform.Device.RequestMTU(BradeRel.NormalMTU);
+                await platform.Device.RequestMTU(BLEConstants.NormalMTU);
 
                 if(challengeResponse != null && challengeResponse.Length >= ChallengeResponseSize)
                 {

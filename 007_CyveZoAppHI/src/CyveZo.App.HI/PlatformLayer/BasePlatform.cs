@@ -39,8 +39,8 @@ namespace CyveZo.App.HI
 
         internal readonly Dictionary<Guid, PlatformOS> DirectStreamToPlatformMapper = new Dictionary<Guid, PlatformOS>
         {
-            { BradeRel.ASHAService, PlatformOS.Android },
-            { BradeRel.LeaService, PlatformOS.iOS }
+            { BLEConstants.ASHAService, PlatformOS.Android },
+            { BLEConstants.LeaService, PlatformOS.iOS }
         };
 
         private static readonly ILogger logger = LogProvider.LogManager.GetLogger<BasePlatform>();
@@ -113,7 +113,7 @@ namespace CyveZo.App.HI
             if (this.device.State == BLEDeviceState.Connected)
             {
 
-                await this.device.RequestMTU(BradeRel.NormalMTU);
+                await this.device.RequestMTU(BLEConstants.NormalMTU);
                 this.connectedEvent.Set();
                 try
                 {
@@ -140,10 +140,10 @@ namespace CyveZo.App.HI
 
                 try
                 {
-                    if (device.BondedState == BLEBondState.Bonded && BradeRel.PostConnectDelayInMs > 0)
+                    if (device.BondedState == BLEBondState.Bonded && BLEConstants.PostConnectDelayInMs > 0)
                     {
                         logger.Trace("{0} Delaying ServiceDiscover/MTU request", device.UUID);
-                        await Task.Delay(BradeRel.PostConnectDelayInMs);
+                        await Task.Delay(BLEConstants.PostConnectDelayInMs);
                     }
 
                     // DFU does not want to reinitialize
@@ -173,7 +173,7 @@ namespace CyveZo.App.HI
 
                 try
                 {
-                    await this.device.RequestMTU(BradeRel.NormalMTU);
+                    await this.device.RequestMTU(BLEConstants.NormalMTU);
                 }
                 catch (Exception e)
                 {
@@ -590,7 +590,7 @@ namespace CyveZo.App.HI
 
         public async Task<bool> IsAshaStreamingSupported()
         {
-            return await device.DiscoverService(BradeRel.ASHAService) != null;
+            return await device.DiscoverService(BLEConstants.ASHAService) != null;
         }
         #endregion
     }

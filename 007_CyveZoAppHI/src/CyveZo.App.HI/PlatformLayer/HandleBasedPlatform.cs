@@ -86,11 +86,11 @@ namespace CyveZo.App.HI
                 }
             }
 
-            commandCharacteristic = Characteristic(dfuMode ? BradeRel.DFUCommand : BradeRel.GNCommand);
-            notifyCharacteristic = Characteristic(dfuMode ? BradeRel.DFUNotify : BradeRel.GNNotify);
+            commandCharacteristic = Characteristic(dfuMode ? BLEConstants.DFUCommand : BLEConstants.GNCommand);
+            notifyCharacteristic = Characteristic(dfuMode ? BLEConstants.DFUNotify : BLEConstants.GNNotify);
             notifyCharacteristic.OnCharacteristicChanged += OnNotify;
 
-            micConfiguration = new MicSecurityConfiguration(this, Characteristic(BradeRel.FirmwareRevision), Characteristic(BradeRel.FitProtocolConfig));
+            micConfiguration = new MicSecurityConfiguration(this, Characteristic(BLEConstants.FirmwareRevision), Characteristic(BLEConstants.FitProtocolConfig));
             await micConfiguration.InitializeAsync();
             encoder = new AESDeEncoder(baseKey, micConfiguration.MicEnabled()) { DebugHook = DebugHook };
 
@@ -352,7 +352,7 @@ namespace CyveZo.App.HI
 
         public override async Task<uint> GetPasscodeAttemptsLeft()
         {
-            var characteristic = Characteristic(BradeRel.GNPasscodeAttemptsLeft);
+            var characteristic = Characteristic(BLEConstants.GNPasscodeAttemptsLeft);
             if (characteristic == null)
             {
                 return 0;
@@ -407,12 +407,12 @@ namespace CyveZo.App.HI
 
         private async Task<TrustedBondInformation> CreateTrustedBond(byte connectType, string passcode, TrustedBondInformation? established)
         {
-            var challengeCharacteristic = Characteristic(BradeRel.GNTrustedAppChallenge) ?? throw new CannotCreateTrustedBondException(device);
+            var challengeCharacteristic = Characteristic(BLEConstants.GNTrustedAppChallenge) ?? throw new CannotCreateTrustedBondException(device);
             trustedBondWait.InProcess = established == null;
             TrustedBondStarted = DateTime.Now;
             try
             {
-                var capabilities = Characteristic(BradeRel.GNSecurityCap);
+                var capabilities = Characteristic(BLEConstants.GNSecurityCap);
                 await capabilities.Read();
                 var keyHandler = new P6TrustKeyHandler(capabilities.Data[0], capabilities.Data[1]);
 
@@ -425,7 +425,7 @@ namespace CyveZo.App.HI
                 }
                 if ((capabilities.Data[2] & CapabilityHIPublicKey) != 0)
                 {
-                    var publicKey = Characteristic(BradeRel.GNPublicKey);
+                    var publicKey = Characteristic(BLEConstants.GNPublicKey);
                     await publicKey.Read();
                     keyHandler.SetHIPublicKey(publicKey.Data);
                 }

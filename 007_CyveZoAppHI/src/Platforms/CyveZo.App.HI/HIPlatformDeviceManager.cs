@@ -19,10 +19,10 @@ namespace CyveZo.App.HI
 	{
 		private static readonly global::Common.Logging.ILogger logger = global::Common.Logging.LogProvider.LogManager.GetLogger<HIPlatformDeviceManager>();
 
-        readonly static List<Guid> dfuServiceUUIDs = new List<Guid>{ BradeRel.DFUService };
-        readonly static List<Guid> gnServiceUUIDs = new List<Guid> { BradeRel.GNService };
-        readonly static List<Guid> p5ServiceUUIDs = new List<Guid> { BradeRel.P5Service };
-        readonly static List<Guid> leaServiceUUIDs = new List<Guid> { BradeRel.LeaService };
+        readonly static List<Guid> dfuServiceUUIDs = new List<Guid>{ BLEConstants.DFUService };
+        readonly static List<Guid> gnServiceUUIDs = new List<Guid> { BLEConstants.GNService };
+        readonly static List<Guid> p5ServiceUUIDs = new List<Guid> { BLEConstants.P5Service };
+        readonly static List<Guid> leaServiceUUIDs = new List<Guid> { BLEConstants.LeaService };
 
         internal readonly byte[] baseKey;
 
@@ -51,7 +51,7 @@ namespace CyveZo.App.HI
 					// We found the device - open it and detect services.
 					logger.Trace("{0} connecting for platform", device.UUID);
 
-                    await device.RequestMTU(BradeRel.NormalMTU);
+                    await device.RequestMTU(BLEConstants.NormalMTU);
                     platform = (await DetectAndCreateDFUPlatform(device, descriptionManager)) 
                         ?? (await DetectAndCreateHIPlatform(device, descriptionManager, deviceUUIDs))
                         ?? (await DetectAndCreateThirdParty(device, descriptionManager));
@@ -130,7 +130,7 @@ namespace CyveZo.App.HI
 
         private async Task<IHIPlatform> DetectAndCreateP5OrEalier(IBLEDevice device, IGATTDescriptionManager descriptionManager, List<IBLEService> gnServices)
         {
-            if (gnServices.Any(s => s.UUID == BradeRel.GNService))
+            if (gnServices.Any(s => s.UUID == BLEConstants.GNService))
             {
                 logger.Trace("{0} checking P5 Services ({1})", device.UUID, string.Join(",", HIPlatformDeviceManager.p5ServiceUUIDs));
 
@@ -150,15 +150,15 @@ namespace CyveZo.App.HI
         {
             foreach (var service in gnServices)
             {
-                var uuids = new List<Guid> { BradeRel.GNCommand, BradeRel.GNNotify, BradeRel.GNVersion };
+                var uuids = new List<Guid> { BLEConstants.GNCommand, BLEConstants.GNNotify, BLEConstants.GNVersion };
 				var characteristics = await service.DiscoverCharacteristics(uuids);
 				if (characteristics.Count == uuids.Count)
 				{
 					// We found the service - create a platform.
-					var versionCharacteristic = characteristics.First(e => e.UUID == BradeRel.GNVersion);
+					var versionCharacteristic = characteristics.First(e => e.UUID == BLEConstants.GNVersion);
 					await versionCharacteristic.Read();
 					var versionParser = new GnVersionConverter(versionCharacteristic.Data[0]);
-					var descriptionType = service.UUID == BradeRel.OTCService ? versionParser.ToGattDescriptionOTCPlatform() : versionParser.ToGattDescriptionGNPlatform();
+					var descriptionType = service.UUID == BLEConstants.OTCService ? versionParser.ToGattDescriptionOTCPlatform() : versionParser.ToGattDescriptionGNPlatform();
 					
 					return new HandleBasedPlatform(false, baseKey, gnServices.Select(s => s.UUID).ToList()) { 
 						InterfaceType = versionParser.ToHiInterfaceType(),
@@ -199,7 +199,7 @@ namespace CyveZo.App.HI
                 logger.Trace("{0} found DFU Services", device.UUID);
                 foreach (var service in dfuServices)
                 {
-                    var uuids = new List<Guid> { BradeRel.DFUCommand, BradeRel.DFUNotify };
+                    var uuids = new List<Guid> { BLEConstants.DFUCommand, BLEConstants.DFUNotify };
                     var characteristics = await service.DiscoverCharacteristics(uuids);
                     if (characteristics.Count == uuids.Count)
                     {

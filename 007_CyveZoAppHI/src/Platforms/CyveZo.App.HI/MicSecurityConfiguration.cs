@@ -68,7 +68,7 @@ namespace CyveZo.App.HI
 
         private bool IsMystique()
         {
-            return _owner.Device.Services.FindIndex(x=> x.UUID == BradeRel.OTCService) != -1;
+            return _owner.Device.Services.FindIndex(x=> x.UUID == BLEConstants.OTCService) != -1;
         }
 
         private async Task ReadFirmwareCharacteristicAsync()

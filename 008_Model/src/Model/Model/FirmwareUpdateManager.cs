@@ -161,7 +161,7 @@ namespace Model
                 }
 
                 await dfuDevice.Connect(-1, false, hiModeCancellationToken);
-                dfuPlatform = await platformDeviceManager.Connect(dfuDevice, new List<Guid> { BradeRel.DFUService }, hiModeCancellationToken);
+                dfuPlatform = await platformDeviceManager.Connect(dfuDevice, new List<Guid> { BLEConstants.DFUService }, hiModeCancellationToken);
                 try
                 {
                     await dfuPlatform.CreateTrustedBondForDFU();

@@ -40,7 +40,7 @@ namespace SmartApp.Core.Services.Connection
             foundDevices.Clear();
             DetectedSoundProcessors.Clear();
             SetProgress(DetectionProgress.Searching);
-            bleManager.StartScanning(HandleFoundDevice, new List<Guid> { BradeRel.GNService });
+            bleManager.StartScanning(HandleFoundDevice, new List<Guid> { BLEConstants.GNService });
         }
 
         public Task StopScanning()

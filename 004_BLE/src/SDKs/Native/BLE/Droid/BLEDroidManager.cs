@@ -213,7 +213,7 @@ namespace BLE.Droid
         /// </summary>
         private bool IsGNMacOUI(string bluetoothDeviceMacAddress)
         {
-            return bluetoothDeviceMacAddress.ToUpperInvariant().Contains(BradeRel.GNBluetoothMacOUI.ToUpperInvariant());
+            return bluetoothDeviceMacAddress.ToUpperInvariant().Contains(BLEConstants.GNBluetoothMacOUI.ToUpperInvariant());
         }
 
         ///<inheritdoc cref="IBLEManager.Initialize">Initialize</inheritdoc>
@@ -331,7 +331,7 @@ namespace BLE.Droid
         {
             if (!package.IsGnProvider)
             {
-                var gnServiceFound = package.Services.Any(service => service == BradeRel.GNService || service == BradeRel.OTCService);
+                var gnServiceFound = package.Services.Any(service => service == BLEConstants.GNService || service == BLEConstants.OTCService);
                 return gnServiceFound;
             }
 

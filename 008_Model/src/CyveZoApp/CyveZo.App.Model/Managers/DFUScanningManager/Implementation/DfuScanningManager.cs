@@ -63,7 +63,7 @@ namespace CyveZo.App.Model.Managers.DFUScanningManager.Implementation
             {
                 if (newScan)
                 {
-                    _bleManager.StartScanning(FoundScannedDevice, new List<Guid> { BradeRel.DFUService });
+                    _bleManager.StartScanning(FoundScannedDevice, new List<Guid> { BLEConstants.DFUService });
                 }
 
                 try

@@ -42,9 +42,9 @@ namespace CyveZo.App.HI.GN
                 {
                     await Task.Delay(500);
 
-                    await this.platform.Device.RequestMTU(BradeRel.LargeMTU);
+                    await this.platform.Device.RequestMTU(BLEConstants.LargeMTU);
                     byte[] responseWithStatus = await base.InternalRead();
-                    await this.platform.Device.RequestMTU(BradeRel.NormalMTU);
+                    await this.platform.Device.RequestMTU(BLEConstants.NormalMTU);
 
                     // if we have the responce the status is the first of the byte[].
                     if (responseWithStatus != null && responseWithStatus.Length > 1)
