@@ -270,7 +270,7 @@ namespace BLE.Droid
             }, "RequestMTU");
             await Task.Run(() =>
             {
-                if (!_mtuSizeHandler.WaitOne(TimeSpan.FromMilliseconds(15000)))
+                if (!_mtuSizeHandler.WaitOne(TimeSpan.FromMilliseconds(MtuRequestWaitTimeout)))
                 {
                     logger.Trace("RequestMTU request timeout!");
                     _owner.PopAction(this, "RequestMTU");
@@ -493,7 +493,7 @@ namespace BLE.Droid
                         //wait for the discovery to complete
                         try
                         {
-                            await Task.Run(() => { return _discoverServicesHandle.WaitOne(TimeSpan.FromMilliseconds(15000)); });
+                            await Task.Run(() => { return _discoverServicesHandle.WaitOne(TimeSpan.FromMilliseconds(ServiceDiscoveryWaitTimeout)); });
                         }
                         catch (TaskCanceledException)
                         {

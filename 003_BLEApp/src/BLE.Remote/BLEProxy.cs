@@ -42,7 +42,7 @@ namespace BLE.Remote
 			handles.Add(Commands.DISCOVER_CHARACTERISTICS, CommandDiscoverCharacteristics);
 			handles.Add(Commands.DISCOVER_DESCRIPTORS, CommandDiscoverDescriptors);
 			handles.Add(Commands.ADD_NOTIFY, CommandAddNotify);
-			handles.Add(Commands.REMOTE_NOTIFY, CommandRemoveNotify);
+			handles.Add(Commands.REMOVE_NOTIFY, CommandRemoveNotify);
 			handles.Add(Commands.WRITE, CommandWrite);
 			handles.Add(Commands.READ, CommandRead);
 			handles.Add(Commands.BOND, CommandBond);
@@ -81,8 +81,7 @@ namespace BLE.Remote
 				var s = d.Services.Find((e) => e.UUID.Equals(serviceUUID));
 				if (s != null)
 				{
-					var c = s.Characteristics.Find((e) => e.UUID.Equals(characteristicsUUID));
-					return c;
+					return s.Characteristics.Find((e) => e.UUID.Equals(characteristicsUUID));
 				}
 			}
 			return null;
@@ -266,7 +265,7 @@ namespace BLE.Remote
 					var bytes = new byte[data.Length - position];
 					Array.Copy(data, position, bytes, 0, bytes.Length);
 
-					var result = await c.Write(bytes);
+					await c.Write(bytes);
 					var ms = new MemoryStream();
 					CharacteristicsToUUID(c, ms);
 
@@ -299,7 +298,7 @@ namespace BLE.Remote
 			{
 				if (c != null)
 				{
-					var result = await c.Read();
+					await c.Read();
 					var ms = new MemoryStream();
 					CharacteristicsToUUID(c, ms);
 					ms.Write(c.Data, 0, c.Data.Length);

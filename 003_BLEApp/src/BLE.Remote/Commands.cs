@@ -14,7 +14,7 @@ namespace BLE.Remote
 		internal const string DISCOVER_CHARACTERISTICS = "DiscoverCharacteristics";
 		internal const string DISCOVER_DESCRIPTORS = "DiscoverDescriptors";
 		internal const string ADD_NOTIFY = "AddNotify";
-		internal const string REMOTE_NOTIFY = "RemoveNotify";
+		internal const string REMOVE_NOTIFY = "RemoveNotify";
 		internal const string WRITE = "Write";
 		internal const string READ = "Read";
 		internal const string BOND = "Bond";

@@ -142,8 +142,7 @@ namespace BLE.XPlatform.RemoteCommunication
                         return;
                     }
 
-                    System.Threading.CancellationToken cancellationToken = token;
-                    await device.Connect(-1, true, cancellationToken);
+                    await device.Connect(-1, true, token);
                 }
                 catch (BLEDeviceDisconnectedException ex)
                 {
@@ -228,10 +227,9 @@ namespace BLE.XPlatform.RemoteCommunication
 
         SignalStrength GetSignalStrength(int rssi)
         {
-            var approx = rssi;
-            if (approx <=  -69)
+            if (rssi <=  -69)
             {
-                if (approx <= -79)
+                if (rssi <= -79)
                 {
                     return SignalStrength.Weak;
                 }

@@ -22,9 +22,7 @@ namespace Callano.Bas.Analytics.Apis.Factories
             }
 
             var statisticsService = new StatisticsService(subscriptionKey, useProductionEnvironment);
-            var analyticsService = new AnalyticsService(statisticsService);
-
-            return analyticsService;
+            return new AnalyticsService(statisticsService);
         }
 
         /// <summary>
@@ -42,9 +40,7 @@ namespace Callano.Bas.Analytics.Apis.Factories
             }
 
             var privacyService = new PrivacyService(subscriptionKey, useProductionEnvironment);
-            var analyticsPrivacyService = new AnalyticsPrivacyService(privacyService);
-
-            return analyticsPrivacyService;
+            return new AnalyticsPrivacyService(privacyService);
         }
     }
 }

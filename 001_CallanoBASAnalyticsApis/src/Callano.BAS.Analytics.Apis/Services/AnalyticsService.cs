@@ -45,8 +45,7 @@ namespace Callano.Bas.Analytics.Apis.Services
             }
 
             // Attempt to format the error response for logging and return.
-            var errorMessage = await FormatHttpResponseAsync(response);
-            ErrorMessage = errorMessage;
+            ErrorMessage = await FormatHttpResponseAsync(response);
             return false;
         }
 
@@ -61,8 +60,7 @@ namespace Callano.Bas.Analytics.Apis.Services
             }
 
             // Attempt to format the error response for logging and return.
-            var errorMessage = await FormatHttpResponseAsync(response);
-            ErrorMessage = errorMessage;
+            ErrorMessage = await FormatHttpResponseAsync(response);
             return false;
         }
 

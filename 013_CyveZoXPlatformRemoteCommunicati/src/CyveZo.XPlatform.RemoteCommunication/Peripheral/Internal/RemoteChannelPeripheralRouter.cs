@@ -175,8 +175,7 @@ namespace CyveZo.XPlatform.RemoteCommunication.Peripheral.Internal
 
         protected override async Task ProcessPacket(CommandRoot root)
         {
-            var eventResult = await DispatchPacket(root);
-            await SendResult(eventResult);
+            await SendResult(await DispatchPacket(root));
         }
 
         #endregion

@@ -17,7 +17,6 @@ namespace SmartApp.Core.Services.Connection
     /// </summary>
     public class DetectionService : IDetectionService
     {
-        private static readonly Guid DeviceInformationService = new Guid("0000180A-0000-1000-8000-00805F9B34FB");
         private static readonly Guid ModelNumberCharacteristic = new Guid("00002A24-0000-1000-8000-00805F9B34FB");
         private const int ConnectTimeoutInMilliseconds = 10000;
 
@@ -101,7 +100,7 @@ namespace SmartApp.Core.Services.Connection
             }
             try
             {
-                var service = (await device.DiscoverServices(new List<Guid> { DeviceInformationService })).SingleOrDefault()
+                var service = (await device.DiscoverServices(new List<Guid> { BLEConstants.DeviceInformation })).SingleOrDefault()
                     ?? throw new BLEDeviceException(device, "no device information service");
                 var modelNumber = (await service.DiscoverCharacteristics(new List<Guid> { ModelNumberCharacteristic })).SingleOrDefault()
                     ?? throw new BLEDeviceException(device, "no model number characteristic");

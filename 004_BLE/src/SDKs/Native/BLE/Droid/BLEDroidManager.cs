@@ -331,8 +331,7 @@ namespace BLE.Droid
         {
             if (!package.IsGnProvider)
             {
-                var gnServiceFound = package.Services.Any(service => service == BLEConstants.GNService || service == BLEConstants.OTCService);
-                return gnServiceFound;
+                return package.Services.Any(service => service == BLEConstants.GNService || service == BLEConstants.OTCService);
             }
 
             return true;
@@ -362,7 +361,7 @@ namespace BLE.Droid
                     return BLEState.Unsupported;
                 }
 
-                if ((int)Build.VERSION.SdkInt >= (int) BuildVersionCodes.S)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.S)
                 {
                     var notGrantedPermissions = new[] {
                         Android.Manifest.Permission.BluetoothConnect,

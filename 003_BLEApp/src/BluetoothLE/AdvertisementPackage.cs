@@ -385,7 +385,7 @@ namespace BLE
 
         public void ParseAshaCapabilities(byte[] data)
         {
-            int capabilityByte = (int) (data[0] & (uint) 0xF);
+            int capabilityByte = data[0] & 0xF;
             IsLeftSide = (capabilityByte & 0x01) == 0;
             bool networkIdType = (capabilityByte & 0x02) == 0;
 
