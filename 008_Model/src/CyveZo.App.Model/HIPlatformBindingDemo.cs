@@ -51,7 +51,7 @@ namespace Model
         const int DemoIndexLowpassCutoffFrequency  = 4;
         const int DemoIndexHighpassCutoffFrequency = 5;
         const int DemoIndexAmplitudeModulation     = 6;
-        const int DemoIndexNatucyveZos            = 7;
+        const int DemoIndexNaturalSound            = 7;
 
         public override async Task AttachHearingInstrumentToHIPlatform(IHearingInstrument hearingInstrumentParam, IHIPlatform hiPlatformParam, bool skipSecurityStatusCheckParam, TrustedBondInformation? trustedBondInformationParam = null)
         {
@@ -249,7 +249,7 @@ namespace Model
                 case "Tsg.AmplitudeModulationAttenuation":
                     return DemoIndexAmplitudeModulation;
                 case "Tsg.NaturalSound":
-                    return DemoIndexNatucyveZos;
+                    return DemoIndexNaturalSound;
                 default:
                     return -1;
             }
@@ -300,7 +300,7 @@ namespace Model
 
                         if (featureName == "Tsg.NaturalSound")
                         {
-                            featureValueName = AdvancedFeaturesGlobals.DeriveNatucyveZosFeatureValueNameFromNatucyveZosUnifiedFeatureValueName(AdvancedFeaturesGlobals.DeriveNatucyveZosUnifiedFeatureValueNameFromNatucyveZosFeatureValueName(featureValueName), hearingInstrument.Side);
+                            featureValueName = AdvancedFeaturesGlobals.DeriveNaturalSoundFeatureValueNameFromNaturalSoundUnifiedFeatureValueName(AdvancedFeaturesGlobals.DeriveNaturalSoundUnifiedFeatureValueNameFromNaturalSoundFeatureValueName(featureValueName), hearingInstrument.Side);
                         }
                         enableTinnitusManager |= AdvancedFeaturesGlobals.FeatureNamesTinnitusManager.Contains(featureName);
                         int featureIndex = GetStandardFeaturesIndexForFeatureWithName(featureName);

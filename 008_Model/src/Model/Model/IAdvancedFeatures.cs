@@ -11,10 +11,10 @@ namespace Model
         bool TSGEnabled { get; }
         bool AnyEnabledTinnitusManagerFeatures();
         bool RequiredNoiseWithSoundVariationTinnitusManagerFeaturesEnabled();
-        bool RequiredNatucyveZosTinnitusManagerFeaturesEnabled();
+        bool RequiredNaturalSoundTinnitusManagerFeaturesEnabled();
         bool AnyEnabledHighLevelTinnitusManagerFeatures();
         int DeriveIndexOfSpeechFocusFeatureValue(string beamwidthLevelFeatureValueName, string bandsplitLevelFeatureValueName);
-        int DeriveIndexOfNatucyveZosUnifiedFeatureValue(string natucyveZosFeatureValueName);
+        int DeriveIndexOfNaturalSoundUnifiedFeatureValue(string naturalSoundFeatureValueName);
 
 
         event DefaultFeatureValuesChanged DefaultFeatureValuesChanged;

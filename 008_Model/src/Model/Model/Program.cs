@@ -763,7 +763,7 @@ namespace Model
             }
         }
 
-        void AddNatucyveZosUnifiedFeatureDescriptor(FeatureDescriptor natSoundFD) {
+        void AddNaturalSoundUnifiedFeatureDescriptor(FeatureDescriptor natSoundFD) {
             var newFVDs = new List<FeatureValueDescriptor>();
             byte newCommandId = 0;
 
@@ -824,7 +824,7 @@ namespace Model
                 }
             }
             else if (newFD.Name == "Tsg.NaturalSound") {
-                AddNatucyveZosUnifiedFeatureDescriptor(newFD);
+                AddNaturalSoundUnifiedFeatureDescriptor(newFD);
             }
         }
         #endregion
@@ -1102,14 +1102,14 @@ namespace Model
             return AdvancedFeaturesGlobals.RequiredFeatureNamesForTinnitusManagerNoiseWithSoundVariation.All(featureName => GetFeatureDescriptorForFeatureWithName(featureName) != null);
         }
 
-        public bool RequiredNatucyveZosTinnitusManagerFeaturesEnabled()
+        public bool RequiredNaturalSoundTinnitusManagerFeaturesEnabled()
         {
-            return AdvancedFeaturesGlobals.RequiredFeatureNamesForTinnitusManagerNatucyveZos.All(featureName => GetFeatureDescriptorForFeatureWithName(featureName) != null);
+            return AdvancedFeaturesGlobals.RequiredFeatureNamesForTinnitusManagerNaturalSound.All(featureName => GetFeatureDescriptorForFeatureWithName(featureName) != null);
         }
 
         public bool AnyEnabledHighLevelTinnitusManagerFeatures()
         {
-            return RequiredNoiseWithSoundVariationTinnitusManagerFeaturesEnabled() || RequiredNatucyveZosTinnitusManagerFeaturesEnabled();
+            return RequiredNoiseWithSoundVariationTinnitusManagerFeaturesEnabled() || RequiredNaturalSoundTinnitusManagerFeaturesEnabled();
         }
         #endregion
 
@@ -1138,11 +1138,11 @@ namespace Model
             return -1;
         }
 
-        public int DeriveIndexOfNatucyveZosUnifiedFeatureValue(string natucyveZosFVN)
+        public int DeriveIndexOfNaturalSoundUnifiedFeatureValue(string naturalSoundFVN)
         {
-            if (natucyveZosFVN != "")
+            if (naturalSoundFVN != "")
             {
-                var fVName = AdvancedFeaturesGlobals.DeriveNatucyveZosUnifiedFeatureValueNameFromNatucyveZosFeatureValueName(natucyveZosFVN);
+                var fVName = AdvancedFeaturesGlobals.DeriveNaturalSoundUnifiedFeatureValueNameFromNaturalSoundFeatureValueName(naturalSoundFVN);
                 var fd = GetFeatureDescriptorForFeatureWithName("Tsg.NaturalSound.Unified");
                 return fd.GetIndexOfFeatureValueWithName(fVName);
             }
@@ -1162,8 +1162,8 @@ namespace Model
                 }
                 if (featureDescriptor.Name == "Tsg.NaturalSound.Unified")
                 {
-                    var natucyveZosFVN = GetDefaultFeatureValueNameForFeatureWithName("Tsg.NaturalSound");
-                    return DeriveIndexOfNatucyveZosUnifiedFeatureValue(natucyveZosFVN);
+                    var naturalSoundFVN = GetDefaultFeatureValueNameForFeatureWithName("Tsg.NaturalSound");
+                    return DeriveIndexOfNaturalSoundUnifiedFeatureValue(naturalSoundFVN);
                 }
                 if (featureDescriptor.IndexInStandardFeatures != -1)
                 {
@@ -1190,8 +1190,8 @@ namespace Model
                 var otherCommandId = otherProgram.defaultStandardFeatures[otherFD.IndexInStandardFeatures];
                 if (featureName == "Tsg.NaturalSound") {
                     var lfvn = otherFD.GetNameForFeatureValueWithCommandId(otherCommandId);
-                    lfvn = AdvancedFeaturesGlobals.DeriveNatucyveZosFeatureValueNameFromNatucyveZosUnifiedFeatureValueName(
-                        AdvancedFeaturesGlobals.DeriveNatucyveZosUnifiedFeatureValueNameFromNatucyveZosFeatureValueName(lfvn), Side);
+                    lfvn = AdvancedFeaturesGlobals.DeriveNaturalSoundFeatureValueNameFromNaturalSoundUnifiedFeatureValueName(
+                        AdvancedFeaturesGlobals.DeriveNaturalSoundUnifiedFeatureValueNameFromNaturalSoundFeatureValueName(lfvn), Side);
                     otherCommandId = otherFD.GetCommandIdForFeatureValueWithName(lfvn);
                 }
                 return otherFD.GetIndexOfFeatureValueWithCommandId(otherCommandId);
@@ -1226,8 +1226,8 @@ namespace Model
                 }
                 if (featureDescriptor.Name == "Tsg.NaturalSound.Unified")
                 {
-                    var natucyveZosFVN = GetCurrentFeatureValueNameForFeatureWithName("Tsg.NaturalSound");
-                    return DeriveIndexOfNatucyveZosUnifiedFeatureValue(natucyveZosFVN);
+                    var naturalSoundFVN = GetCurrentFeatureValueNameForFeatureWithName("Tsg.NaturalSound");
+                    return DeriveIndexOfNaturalSoundUnifiedFeatureValue(naturalSoundFVN);
                 }
                 if (featureDescriptor.IndexInStandardFeatures != -1)
                 {
@@ -1251,8 +1251,8 @@ namespace Model
                 var otherCommandId = otherProgram.standardFeatures[otherFD.IndexInStandardFeatures];
                 if (featureName == "Tsg.NaturalSound") {
                     var lfvn = otherFD.GetNameForFeatureValueWithCommandId(otherCommandId);
-                    lfvn = AdvancedFeaturesGlobals.DeriveNatucyveZosFeatureValueNameFromNatucyveZosUnifiedFeatureValueName(
-                        AdvancedFeaturesGlobals.DeriveNatucyveZosUnifiedFeatureValueNameFromNatucyveZosFeatureValueName(lfvn), Side);
+                    lfvn = AdvancedFeaturesGlobals.DeriveNaturalSoundFeatureValueNameFromNaturalSoundUnifiedFeatureValueName(
+                        AdvancedFeaturesGlobals.DeriveNaturalSoundUnifiedFeatureValueNameFromNaturalSoundFeatureValueName(lfvn), Side);
                     otherCommandId = otherFD.GetCommandIdForFeatureValueWithName(lfvn);
                 }
                 return otherFD.GetIndexOfFeatureValueWithCommandId(otherCommandId);
@@ -1324,7 +1324,7 @@ namespace Model
             }
         }
 
-        void SetCurrentNatucyveZosUnifiedToFeatureValueWithIndex(FeatureDescriptor featureDescriptor, int featureValueIndex, bool playMelody = true)
+        void SetCurrentNaturalSoundUnifiedToFeatureValueWithIndex(FeatureDescriptor featureDescriptor, int featureValueIndex, bool playMelody = true)
         {
             var lfvn = featureDescriptor.GetNameForFeatureValueWithIndex(featureValueIndex);
             if (lfvn != null)
@@ -1342,7 +1342,7 @@ namespace Model
                         var aLowpassCutoffFrequency = GetDefaultFeatureValueNameForFeatureWithName("Tsg.LowpassCutoffFrequency");
                         var aHighpassCutoffFrequency = GetDefaultFeatureValueNameForFeatureWithName("Tsg.HighpassCutoffFrequency");
                     }
-                    var commandLFVN = AdvancedFeaturesGlobals.DeriveNatucyveZosFeatureValueNameFromNatucyveZosUnifiedFeatureValueName(lfvn, Side);
+                    var commandLFVN = AdvancedFeaturesGlobals.DeriveNaturalSoundFeatureValueNameFromNaturalSoundUnifiedFeatureValueName(lfvn, Side);
                     natSoundsSFC = natSoundsFD.GetCommandIdForFeatureValueWithName(commandLFVN);
                 }
                 SetStandardFeaturesCommandId(natSoundsSFC, natSoundsFD);
@@ -1410,7 +1410,7 @@ namespace Model
                 }
                 else if (featureDescriptor.Name == "Tsg.NaturalSound.Unified")
                 {
-                    SetCurrentNatucyveZosUnifiedToFeatureValueWithIndex(featureDescriptor, featureValueIndex, playMelody);
+                    SetCurrentNaturalSoundUnifiedToFeatureValueWithIndex(featureDescriptor, featureValueIndex, playMelody);
                 }
                 else
                 {

@@ -120,9 +120,9 @@ namespace Model
 
         public const string FeatureNameAmplitudeModulation = "Tsg.AmplitudeModulationAttenuation";
 
-        public const string FeatureNameNatucyveZos = "Tsg.NaturalSound";
+        public const string FeatureNameNaturalSound = "Tsg.NaturalSound";
 
-        public const string FeatureNameNatucyveZosUnified = "Tsg.NaturalSound.Unified";
+        public const string FeatureNameNaturalSoundUnified = "Tsg.NaturalSound.Unified";
 
         public const string FeatureValueNameLowpassCutoffFrequencyOff = "Off";
 
@@ -158,45 +158,45 @@ namespace Model
 
         public const string FeatureValueNameAmplitudeModulationStrong = "Strong";
 
-        public const string FeatureValueNameNatucyveZosOff = "Off";
+        public const string FeatureValueNameNaturalSoundOff = "Off";
 
-        public const string FeatureValueNameNatucyveZosBeachWavesOnRockLeft = "Beach waves on rock-Left";
+        public const string FeatureValueNameNaturalSoundBeachWavesOnRockLeft = "Beach waves on rock-Left";
 
-        public const string FeatureValueNameNatucyveZosBrookLeft = "Brook-Left";
+        public const string FeatureValueNameNaturalSoundBrookLeft = "Brook-Left";
 
-        public const string FeatureValueNameNatucyveZosIdyllicBeachLeft = "Idyllic beach-Left";
+        public const string FeatureValueNameNaturalSoundIdyllicBeachLeft = "Idyllic beach-Left";
 
-        public const string FeatureValueNameNatucyveZosOceanSurfLeft = "Ocean surf-Left";
+        public const string FeatureValueNameNaturalSoundOceanSurfLeft = "Ocean surf-Left";
 
-        public const string FeatureValueNameNatucyveZosOceanWavesLeft = "Ocean waves-Left";
+        public const string FeatureValueNameNaturalSoundOceanWavesLeft = "Ocean waves-Left";
 
-        public const string FeatureValueNameNatucyveZosOceanWavesOnShoreLeft = "Ocean waves on shore-Left";
+        public const string FeatureValueNameNaturalSoundOceanWavesOnShoreLeft = "Ocean waves on shore-Left";
 
-        public const string FeatureValueNameNatucyveZosBeachWavesOnRockRight = "Beach waves on rock-Right";
+        public const string FeatureValueNameNaturalSoundBeachWavesOnRockRight = "Beach waves on rock-Right";
 
-        public const string FeatureValueNameNatucyveZosBrookRight = "Brook-Right";
+        public const string FeatureValueNameNaturalSoundBrookRight = "Brook-Right";
 
-        public const string FeatureValueNameNatucyveZosIdyllicBeachRight = "Idyllic beach-Right";
+        public const string FeatureValueNameNaturalSoundIdyllicBeachRight = "Idyllic beach-Right";
 
-        public const string FeatureValueNameNatucyveZosOceanSurfRight = "Ocean surf-Right";
+        public const string FeatureValueNameNaturalSoundOceanSurfRight = "Ocean surf-Right";
 
-        public const string FeatureValueNameNatucyveZosOceanWavesRight = "Ocean waves-Right";
+        public const string FeatureValueNameNaturalSoundOceanWavesRight = "Ocean waves-Right";
 
-        public const string FeatureValueNameNatucyveZosOceanWavesOnShoreRight = "Ocean waves on shore-Right";
+        public const string FeatureValueNameNaturalSoundOceanWavesOnShoreRight = "Ocean waves on shore-Right";
 
-        public const string FeatureValueNameNatucyveZosUnifiedOff = "Off";
+        public const string FeatureValueNameNaturalSoundUnifiedOff = "Off";
 
-        public const string FeatureValueNameNatucyveZosUnifiedBeachWavesOnRock = "Beach waves on rock";
+        public const string FeatureValueNameNaturalSoundUnifiedBeachWavesOnRock = "Beach waves on rock";
 
-        public const string FeatureValueNameNatucyveZosUnifiedBrook = "Brook";
+        public const string FeatureValueNameNaturalSoundUnifiedBrook = "Brook";
 
-        public const string FeatureValueNameNatucyveZosUnifiedIdyllicBeach = "Idyllic beach";
+        public const string FeatureValueNameNaturalSoundUnifiedIdyllicBeach = "Idyllic beach";
 
-        public const string FeatureValueNameNatucyveZosUnifiedOceanSurf = "Ocean surf";
+        public const string FeatureValueNameNaturalSoundUnifiedOceanSurf = "Ocean surf";
 
-        public const string FeatureValueNameNatucyveZosUnifiedOceanWaves = "Ocean waves";
+        public const string FeatureValueNameNaturalSoundUnifiedOceanWaves = "Ocean waves";
 
-        public const string FeatureValueNameNatucyveZosUnifiedOceanWavesOnShore = "Ocean waves on shore";
+        public const string FeatureValueNameNaturalSoundUnifiedOceanWavesOnShore = "Ocean waves on shore";
 
 
         public static IReadOnlyList<string> FeatureNamesSoundEnhancer => new List<string>
@@ -306,15 +306,15 @@ namespace Model
             FeatureNameLowpassCutoffFrequency,
             FeatureNameHighpassCutoffFrequency,
             FeatureNameAmplitudeModulation,
-            FeatureNameNatucyveZos,
-            FeatureNameNatucyveZosUnified
+            FeatureNameNaturalSound,
+            FeatureNameNaturalSoundUnified
         };
         public static IReadOnlyList<string> FeatureNamesLowLevelTinnitusManager => new List<string>
         {
             FeatureNameLowpassCutoffFrequency,
             FeatureNameHighpassCutoffFrequency,
             FeatureNameAmplitudeModulation,
-            FeatureNameNatucyveZos
+            FeatureNameNaturalSound
         };
         public static IReadOnlyList<string> FeatureNamesOTC => new List<string>
         {
@@ -327,7 +327,7 @@ namespace Model
             FeatureNameLowpassCutoffFrequency,
             FeatureNameHighpassCutoffFrequency,
             FeatureNameAmplitudeModulation,
-            FeatureNameNatucyveZosUnified
+            FeatureNameNaturalSoundUnified
         };
         /* 
          Required Tinnitus Manager features
@@ -338,11 +338,11 @@ namespace Model
             FeatureNameHighpassCutoffFrequency,
             FeatureNameAmplitudeModulation
         };
-        public static IReadOnlyList<string> RequiredFeatureNamesForTinnitusManagerNatucyveZos => new List<string>
+        public static IReadOnlyList<string> RequiredFeatureNamesForTinnitusManagerNaturalSound => new List<string>
         {
             FeatureNameLowpassCutoffFrequency,
             FeatureNameHighpassCutoffFrequency,
-            FeatureNameNatucyveZosUnified
+            FeatureNameNaturalSoundUnified
         };
         /*
          Feature values
@@ -373,53 +373,53 @@ namespace Model
             FeatureValueNameAmplitudeModulationModerate,
             FeatureValueNameAmplitudeModulationStrong
         };
-        public static IReadOnlyList<string> FeatureValueNamesNatucyveZosUnifiedOrderedList => new List<string>
+        public static IReadOnlyList<string> FeatureValueNamesNaturalSoundUnifiedOrderedList => new List<string>
         {
-            FeatureValueNameNatucyveZosUnifiedOff,
-            FeatureValueNameNatucyveZosUnifiedBeachWavesOnRock,
-            FeatureValueNameNatucyveZosUnifiedBrook,
-            FeatureValueNameNatucyveZosUnifiedIdyllicBeach,
-            FeatureValueNameNatucyveZosUnifiedOceanSurf,
-            FeatureValueNameNatucyveZosUnifiedOceanWaves,
-            FeatureValueNameNatucyveZosUnifiedOceanWavesOnShore
+            FeatureValueNameNaturalSoundUnifiedOff,
+            FeatureValueNameNaturalSoundUnifiedBeachWavesOnRock,
+            FeatureValueNameNaturalSoundUnifiedBrook,
+            FeatureValueNameNaturalSoundUnifiedIdyllicBeach,
+            FeatureValueNameNaturalSoundUnifiedOceanSurf,
+            FeatureValueNameNaturalSoundUnifiedOceanWaves,
+            FeatureValueNameNaturalSoundUnifiedOceanWavesOnShore
         };
 
-        public static string DeriveNatucyveZosFeatureValueNameFromNatucyveZosUnifiedFeatureValueName(string natucyveZosUnifiedFeatureValueName, HearingInstrumentSide side)
+        public static string DeriveNaturalSoundFeatureValueNameFromNaturalSoundUnifiedFeatureValueName(string naturalSoundUnifiedFeatureValueName, HearingInstrumentSide side)
         {
-            if (natucyveZosUnifiedFeatureValueName == FeatureValueNameNatucyveZosUnifiedOff)
-                return FeatureValueNameNatucyveZosOff;
-            if (natucyveZosUnifiedFeatureValueName == FeatureValueNameNatucyveZosUnifiedBeachWavesOnRock)
-                return side != HearingInstrumentSide.Left ? FeatureValueNameNatucyveZosBeachWavesOnRockRight : FeatureValueNameNatucyveZosBeachWavesOnRockLeft;
-            if (natucyveZosUnifiedFeatureValueName == FeatureValueNameNatucyveZosUnifiedBrook)
-                return side != HearingInstrumentSide.Left ? FeatureValueNameNatucyveZosBrookRight : FeatureValueNameNatucyveZosBrookLeft;
-            if (natucyveZosUnifiedFeatureValueName == FeatureValueNameNatucyveZosUnifiedIdyllicBeach)
-                return side != HearingInstrumentSide.Left ? FeatureValueNameNatucyveZosIdyllicBeachRight : FeatureValueNameNatucyveZosIdyllicBeachLeft;
-            if (natucyveZosUnifiedFeatureValueName == FeatureValueNameNatucyveZosUnifiedOceanSurf)
-                return side != HearingInstrumentSide.Left ? FeatureValueNameNatucyveZosOceanSurfRight : FeatureValueNameNatucyveZosOceanSurfLeft;
-            if (natucyveZosUnifiedFeatureValueName == FeatureValueNameNatucyveZosUnifiedOceanWaves)
-                return side != HearingInstrumentSide.Left ? FeatureValueNameNatucyveZosOceanWavesRight : FeatureValueNameNatucyveZosOceanWavesLeft;
-            if (natucyveZosUnifiedFeatureValueName == FeatureValueNameNatucyveZosUnifiedOceanWavesOnShore)
-                return side != HearingInstrumentSide.Left ? FeatureValueNameNatucyveZosOceanWavesOnShoreRight : FeatureValueNameNatucyveZosOceanWavesOnShoreLeft;
+            if (naturalSoundUnifiedFeatureValueName == FeatureValueNameNaturalSoundUnifiedOff)
+                return FeatureValueNameNaturalSoundOff;
+            if (naturalSoundUnifiedFeatureValueName == FeatureValueNameNaturalSoundUnifiedBeachWavesOnRock)
+                return side != HearingInstrumentSide.Left ? FeatureValueNameNaturalSoundBeachWavesOnRockRight : FeatureValueNameNaturalSoundBeachWavesOnRockLeft;
+            if (naturalSoundUnifiedFeatureValueName == FeatureValueNameNaturalSoundUnifiedBrook)
+                return side != HearingInstrumentSide.Left ? FeatureValueNameNaturalSoundBrookRight : FeatureValueNameNaturalSoundBrookLeft;
+            if (naturalSoundUnifiedFeatureValueName == FeatureValueNameNaturalSoundUnifiedIdyllicBeach)
+                return side != HearingInstrumentSide.Left ? FeatureValueNameNaturalSoundIdyllicBeachRight : FeatureValueNameNaturalSoundIdyllicBeachLeft;
+            if (naturalSoundUnifiedFeatureValueName == FeatureValueNameNaturalSoundUnifiedOceanSurf)
+                return side != HearingInstrumentSide.Left ? FeatureValueNameNaturalSoundOceanSurfRight : FeatureValueNameNaturalSoundOceanSurfLeft;
+            if (naturalSoundUnifiedFeatureValueName == FeatureValueNameNaturalSoundUnifiedOceanWaves)
+                return side != HearingInstrumentSide.Left ? FeatureValueNameNaturalSoundOceanWavesRight : FeatureValueNameNaturalSoundOceanWavesLeft;
+            if (naturalSoundUnifiedFeatureValueName == FeatureValueNameNaturalSoundUnifiedOceanWavesOnShore)
+                return side != HearingInstrumentSide.Left ? FeatureValueNameNaturalSoundOceanWavesOnShoreRight : FeatureValueNameNaturalSoundOceanWavesOnShoreLeft;
 
             return null;
         }
 
-        public static string DeriveNatucyveZosUnifiedFeatureValueNameFromNatucyveZosFeatureValueName(string natucyveZosFeatureValueName)
+        public static string DeriveNaturalSoundUnifiedFeatureValueNameFromNaturalSoundFeatureValueName(string naturalSoundFeatureValueName)
         {
-            if (natucyveZosFeatureValueName == FeatureValueNameNatucyveZosOff)
-                return FeatureValueNameNatucyveZosUnifiedOff;
-            if (natucyveZosFeatureValueName == FeatureValueNameNatucyveZosBeachWavesOnRockLeft || natucyveZosFeatureValueName == FeatureValueNameNatucyveZosBeachWavesOnRockRight)
-                return FeatureValueNameNatucyveZosUnifiedBeachWavesOnRock;
-            if (natucyveZosFeatureValueName == FeatureValueNameNatucyveZosBrookLeft || natucyveZosFeatureValueName == FeatureValueNameNatucyveZosBrookRight)
-                return FeatureValueNameNatucyveZosUnifiedBrook;
-            if (natucyveZosFeatureValueName == FeatureValueNameNatucyveZosIdyllicBeachLeft || natucyveZosFeatureValueName == FeatureValueNameNatucyveZosIdyllicBeachRight)
-                return FeatureValueNameNatucyveZosUnifiedIdyllicBeach;
-            if (natucyveZosFeatureValueName == FeatureValueNameNatucyveZosOceanSurfLeft || natucyveZosFeatureValueName == FeatureValueNameNatucyveZosOceanSurfRight)
-                return FeatureValueNameNatucyveZosUnifiedOceanSurf;
-            if (natucyveZosFeatureValueName == FeatureValueNameNatucyveZosOceanWavesLeft || natucyveZosFeatureValueName == FeatureValueNameNatucyveZosOceanWavesRight)
-                return FeatureValueNameNatucyveZosUnifiedOceanWaves;
-            if (natucyveZosFeatureValueName == FeatureValueNameNatucyveZosOceanWavesOnShoreLeft || natucyveZosFeatureValueName == FeatureValueNameNatucyveZosOceanWavesOnShoreRight)
-                return FeatureValueNameNatucyveZosUnifiedOceanWavesOnShore;
+            if (naturalSoundFeatureValueName == FeatureValueNameNaturalSoundOff)
+                return FeatureValueNameNaturalSoundUnifiedOff;
+            if (naturalSoundFeatureValueName == FeatureValueNameNaturalSoundBeachWavesOnRockLeft || naturalSoundFeatureValueName == FeatureValueNameNaturalSoundBeachWavesOnRockRight)
+                return FeatureValueNameNaturalSoundUnifiedBeachWavesOnRock;
+            if (naturalSoundFeatureValueName == FeatureValueNameNaturalSoundBrookLeft || naturalSoundFeatureValueName == FeatureValueNameNaturalSoundBrookRight)
+                return FeatureValueNameNaturalSoundUnifiedBrook;
+            if (naturalSoundFeatureValueName == FeatureValueNameNaturalSoundIdyllicBeachLeft || naturalSoundFeatureValueName == FeatureValueNameNaturalSoundIdyllicBeachRight)
+                return FeatureValueNameNaturalSoundUnifiedIdyllicBeach;
+            if (naturalSoundFeatureValueName == FeatureValueNameNaturalSoundOceanSurfLeft || naturalSoundFeatureValueName == FeatureValueNameNaturalSoundOceanSurfRight)
+                return FeatureValueNameNaturalSoundUnifiedOceanSurf;
+            if (naturalSoundFeatureValueName == FeatureValueNameNaturalSoundOceanWavesLeft || naturalSoundFeatureValueName == FeatureValueNameNaturalSoundOceanWavesRight)
+                return FeatureValueNameNaturalSoundUnifiedOceanWaves;
+            if (naturalSoundFeatureValueName == FeatureValueNameNaturalSoundOceanWavesOnShoreLeft || naturalSoundFeatureValueName == FeatureValueNameNaturalSoundOceanWavesOnShoreRight)
+                return FeatureValueNameNaturalSoundUnifiedOceanWavesOnShore;
 
             return null;
         }

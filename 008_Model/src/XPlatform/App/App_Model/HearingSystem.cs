@@ -572,8 +572,8 @@ namespace Model
                             string featureValueNameLeft = featureDescriptorLeft.GetNameForFeatureValueWithCommandId(defaultStandardFeatureValueCommandIdLeft);
                             string featureValueNameRight = featureDescriptorRight.GetNameForFeatureValueWithCommandId(defaultStandardFeatureValueCommandIdRight);
 
-                            string unifiedFeatureValueNameLeft = AdvancedFeaturesGlobals.DeriveNatucyveZosUnifiedFeatureValueNameFromNatucyveZosFeatureValueName(featureValueNameLeft);
-                            string unifiedFeatureValueNameRight = AdvancedFeaturesGlobals.DeriveNatucyveZosUnifiedFeatureValueNameFromNatucyveZosFeatureValueName(featureValueNameRight);
+                            string unifiedFeatureValueNameLeft = AdvancedFeaturesGlobals.DeriveNaturalSoundUnifiedFeatureValueNameFromNaturalSoundFeatureValueName(featureValueNameLeft);
+                            string unifiedFeatureValueNameRight = AdvancedFeaturesGlobals.DeriveNaturalSoundUnifiedFeatureValueNameFromNaturalSoundFeatureValueName(featureValueNameRight);
 
                             if (unifiedFeatureValueNameLeft != unifiedFeatureValueNameRight)
                             {
