@@ -185,7 +185,7 @@ namespace BLE.Droid
         {
             if (State == BLEDeviceState.Connected)
             {
-                var de = c.Descriptors.Find((e) => { return e.UUID.Equals(BradeRel.CCDescriptor); }) as BLEDroidDescriptor;
+                var de = c.Descriptors.Find((e) => { return e.UUID.Equals(BLEConstants.CCDescriptor); }) as BLEDroidDescriptor;
                 if (de != null)
                 { //I still don't know why it crashed sometimes
                     if (gattDevice != null)
@@ -270,7 +270,7 @@ namespace BLE.Droid
             }, "RequestMTU");
             await Task.Run(() =>
             {
-                if (!_mtuSizeHandler.WaitOne(TimeSpan.FromMilliseconds(15000)))
+                if (!_mtuSizeHandler.WaitOne(TimeSpan.FromMilliseconds(MtuRequestWaitTimeout)))
                 {
                     logger.Trace("RequestMTU request timeout!");
                     _owner.PopAction(this, "RequestMTU");
@@ -420,7 +420,7 @@ namespace BLE.Droid
                     }
                     try
                     {
-                        await Task.Delay(BradeRel.BondingTimeout, bondingCancellationToken);
+                        await Task.Delay(BLEConstants.BondingTimeout, bondingCancellationToken);
                     }
                     catch (TaskCanceledException e)
                     {
@@ -493,7 +493,7 @@ namespace BLE.Droid
                         //wait for the discovery to complete
                         try
                         {
-                            await Task.Run(() => { return _discoverServicesHandle.WaitOne(TimeSpan.FromMilliseconds(15000)); });
+                            await Task.Run(() => { return _discoverServicesHandle.WaitOne(TimeSpan.FromMilliseconds(ServiceDiscoveryWaitTimeout)); });
                         }
                         catch (TaskCanceledException)
                         {

@@ -213,7 +213,7 @@ namespace BLE.Droid
         /// </summary>
         private bool IsGNMacOUI(string bluetoothDeviceMacAddress)
         {
-            return bluetoothDeviceMacAddress.ToUpperInvariant().Contains(BradeRel.GNBluetoothMacOUI.ToUpperInvariant());
+            return bluetoothDeviceMacAddress.ToUpperInvariant().Contains(BLEConstants.GNBluetoothMacOUI.ToUpperInvariant());
         }
 
         ///<inheritdoc cref="IBLEManager.Initialize">Initialize</inheritdoc>
@@ -331,8 +331,7 @@ namespace BLE.Droid
         {
             if (!package.IsGnProvider)
             {
-                var gnServiceFound = package.Services.Any(service => service == BradeRel.GNService || service == BradeRel.OTCService);
-                return gnServiceFound;
+                return package.Services.Any(service => service == BLEConstants.GNService || service == BLEConstants.OTCService);
             }
 
             return true;
@@ -362,7 +361,7 @@ namespace BLE.Droid
                     return BLEState.Unsupported;
                 }
 
-                if ((int)Build.VERSION.SdkInt >= (int) BuildVersionCodes.S)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.S)
                 {
                     var notGrantedPermissions = new[] {
                         Android.Manifest.Permission.BluetoothConnect,
