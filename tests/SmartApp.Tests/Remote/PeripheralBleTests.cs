@@ -80,6 +80,10 @@ namespace SmartApp.Tests.Remote
             var missing = await central.RequestAsync(
                 new ReadCharacteristicCommand { DeviceId = deviceId, ServiceId = DeviceInformation, CharacteristicId = new Uuid(Guid.NewGuid()) });
             Assert.NotEqual(ResponseErrors.NoError, missing.Error);
+
+            await central.RequestAsync(new DisconnectCommand { DeviceId = deviceId });
+            var disconnected = await central.RequestAsync(new DiscoverServicesCommand { DeviceId = deviceId });
+            Assert.Equal(ResponseErrors.InternalServerError, disconnected.Error);
         }
     }
 }

@@ -183,7 +183,7 @@ namespace CyveZo.XPlatform.RemoteCommunication.Peripheral.Ble
             catch (Exception e)
             {
                 _logger.Error(e, $"Exception occurred while handling DiscoverServicesCommand: {e.Message}");
-                return new DisconnectResponse(ResponseErrors.NoError, $"Exception occurred while handling DiscoverServicesCommand with Id {command.Id}, {_bleDevice.DeviceId} {e.Message}")
+                return new DisconnectResponse(ResponseErrors.InternalServerError, $"Exception occurred while handling DiscoverServicesCommand with Id {command.Id}, {_bleDevice.DeviceId} {e.Message}")
                 {
                     Id = command.Id,
                     DeviceId = _bleDevice.DeviceId
@@ -208,7 +208,7 @@ namespace CyveZo.XPlatform.RemoteCommunication.Peripheral.Ble
             catch (Exception e)
             {
                 _logger.Error(e, $"Exception occurred while handling ConnectCommand with id {command.Id}: {e.Message}");
-                return new ConnectResponse(ResponseErrors.NoError, $"Exception occurred while handling ConnectCommand with id {command.Id} {e.Message}")
+                return new ConnectResponse(ResponseErrors.InternalServerError, $"Exception occurred while handling ConnectCommand with id {command.Id} {e.Message}")
                 {
                     Id = command.Id,
                     DeviceId = _bleDevice.DeviceId
@@ -247,7 +247,7 @@ namespace CyveZo.XPlatform.RemoteCommunication.Peripheral.Ble
             catch (Exception e)
             {
                 _logger.Error(e, $"Exception occurred while handling DiscoverServicesCommand with id {command.Id}: {e.Message}");
-                return new BleEvents.DiscoverServicesResponse(ResponseErrors.NoError, $"Exception occurred while handling DiscoverServicesCommand with id {command.Id} {e.Message}")
+                return new BleEvents.DiscoverServicesResponse(ResponseErrors.InternalServerError, $"Exception occurred while handling DiscoverServicesCommand with id {command.Id} {e.Message}")
                 {
                     Id = command.Id,
                     DeviceId = _bleDevice.DeviceId
@@ -271,7 +271,7 @@ namespace CyveZo.XPlatform.RemoteCommunication.Peripheral.Ble
             catch (Exception e)
             {
                 _logger.Error(e, $"Exception occurred while handling GetName command with id {command.Id}: {e.Message}");
-                var response = new GetNameResponse(error: ResponseErrors.NoError, errorMessage: $"Error handing GetName with id {command.Id} {e.Message}") { Id = command.Id, DeviceId = _bleDevice.DeviceId };
+                var response = new GetNameResponse(error: ResponseErrors.InternalServerError, errorMessage: $"Error handing GetName with id {command.Id} {e.Message}") { Id = command.Id, DeviceId = _bleDevice.DeviceId };
                 return await Task.FromResult(response);
             }
         }
@@ -292,7 +292,7 @@ namespace CyveZo.XPlatform.RemoteCommunication.Peripheral.Ble
             catch (Exception e)
             {
                 _logger.Error(e, $"Exception occurred while handling GetState command with id {command.Id}: {e.Message}");
-                var response= new GetStateResponse(error: ResponseErrors.NoError, errorMessage: $"Error handing GetState with id {command.Id} {e.Message}") { Id = command.Id };
+                var response= new GetStateResponse(error: ResponseErrors.InternalServerError, errorMessage: $"Error handing GetState with id {command.Id} {e.Message}") { Id = command.Id };
                 return Task.FromResult((ResponseBase)response);
             }
         }
@@ -313,7 +313,7 @@ namespace CyveZo.XPlatform.RemoteCommunication.Peripheral.Ble
             catch (Exception e)
             {
                 _logger.Error(e, $"Exception occurred while handling GetRssi command with id {command.Id}: {e.Message}");
-                var response = new GetRssiResponse(error: ResponseErrors.NoError, errorMessage: $"Error handing GetRssi command with id {command.Id} {e.Message}") { Id = command.Id, DeviceId = _bleDevice.DeviceId };
+                var response = new GetRssiResponse(error: ResponseErrors.InternalServerError, errorMessage: $"Error handing GetRssi command with id {command.Id} {e.Message}") { Id = command.Id, DeviceId = _bleDevice.DeviceId };
                 return Task.FromResult((ResponseBase)response);
             }
         }
@@ -334,7 +334,7 @@ namespace CyveZo.XPlatform.RemoteCommunication.Peripheral.Ble
             catch (Exception e)
             {
                 _logger.Error(e, $"Exception occurred while handling GetMtuSize command with id {command.Id}: {e.Message}");
-                var response = new GetMtuSizeResponse(error: ResponseErrors.NoError, errorMessage: $"Error handing GetMtuSize command with id {command.Id} {e.Message}") { Id = command.Id, DeviceId = _bleDevice.DeviceId };
+                var response = new GetMtuSizeResponse(error: ResponseErrors.InternalServerError, errorMessage: $"Error handing GetMtuSize command with id {command.Id} {e.Message}") { Id = command.Id, DeviceId = _bleDevice.DeviceId };
                 return Task.FromResult((ResponseBase)response);
             }
         }
@@ -355,7 +355,7 @@ namespace CyveZo.XPlatform.RemoteCommunication.Peripheral.Ble
             catch (Exception e)
             {
                 _logger.Error(e, $"Exception occurred while handling UpdatePacketLength command with id {command.Id}: {e.Message}");
-                var response = new UpdatePacketLengthResponse(error: ResponseErrors.NoError, errorMessage: $"Error handing UpdatePacketLength command with id {command.Id} {e.Message}") { Id = command.Id, DeviceId = _bleDevice.DeviceId };
+                var response = new UpdatePacketLengthResponse(error: ResponseErrors.InternalServerError, errorMessage: $"Error handing UpdatePacketLength command with id {command.Id} {e.Message}") { Id = command.Id, DeviceId = _bleDevice.DeviceId };
                 return await Task.FromResult((ResponseBase)response);
             }
         }
@@ -384,7 +384,7 @@ namespace CyveZo.XPlatform.RemoteCommunication.Peripheral.Ble
             catch (Exception e)
             {
                 _logger.Error(e, $"Exception occurred while handling ForgetServices command with id {command.Id}: {e.Message}");
-                var response = new BleEvents.ForgetServicesResponse(error: ResponseErrors.NoError, errorMessage: $"Error handing ForgetServices command with id {command.Id} {e.Message}") { Id = command.Id, DeviceId = _bleDevice.DeviceId };
+                var response = new BleEvents.ForgetServicesResponse(error: ResponseErrors.InternalServerError, errorMessage: $"Error handing ForgetServices command with id {command.Id} {e.Message}") { Id = command.Id, DeviceId = _bleDevice.DeviceId };
                 return await Task.FromResult((ResponseBase)response);
             }
         }
@@ -405,7 +405,7 @@ namespace CyveZo.XPlatform.RemoteCommunication.Peripheral.Ble
             catch (Exception e)
             {
                 _logger.Error(e, $"Exception occurred while handling NegotiateMtuSize command with id {command.Id}: {e.Message}");
-                var response = new NegotiateMtuSizeResponse(error: ResponseErrors.NoError, errorMessage: $"Error handing NegotiateMtuSize command with id {command.Id} {e.Message}") { Id = command.Id };
+                var response = new NegotiateMtuSizeResponse(error: ResponseErrors.InternalServerError, errorMessage: $"Error handing NegotiateMtuSize command with id {command.Id} {e.Message}") { Id = command.Id };
                 return await Task.FromResult((ResponseBase)response);
             }
         }
