@@ -4,7 +4,9 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
+using System.Runtime.CompilerServices;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 
@@ -13,13 +15,14 @@ namespace CyveZo.XPlatform.Helpers
     /// <summary>
     /// Sends the REST requests of the cloud agents: JSON in and out, the token in the Authorization header,
     /// the parameters and default headers as request headers. A failed request returns default and is kept
-    /// as the last error: it goes to the ErrorHandler and ValidateAndThrow throws it.
+    /// as the last error of the caller's flow: it goes to the ErrorHandler and ValidateAndThrow throws it
+    /// there, whatever other requests run meanwhile.
     /// </summary>
     public static class HttpHelperMethods
     {
         private static readonly HttpClient _Client = new HttpClient();
         private static IDictionary<string, string> _Headers;
-        private static ServiceException _LastError;
+        private static readonly AsyncLocal<StrongBox<ServiceException>> _LastError = new AsyncLocal<StrongBox<ServiceException>>();
 
         public static string BaseURI { get; private set; }
 
@@ -46,7 +49,7 @@ namespace CyveZo.XPlatform.Helpers
 
         public static void ClearLastServiceResponse()
         {
-            _LastError = null;
+            _LastError.Value = null;
         }
 
         /// <summary>
@@ -54,20 +57,20 @@ namespace CyveZo.XPlatform.Helpers
         /// </summary>
         public static T ValidateAndThrow<T>(T value)
         {
-            if (_LastError != null)
+            if (_LastError.Value?.Value != null)
             {
-                throw _LastError;
+                throw _LastError.Value.Value;
             }
             return value;
         }
 
-        public static async Task<T> GetRegionalEndpointsAsync<T>(string discoveryURL, string relPath, string environment, string apiVersion)
+        public static Task<T> GetRegionalEndpointsAsync<T>(string discoveryURL, string relPath, string environment, string apiVersion)
         {
-            _LastError = null;
+            _LastError.Value = new StrongBox<ServiceException>();
             if (string.IsNullOrWhiteSpace(discoveryURL))
             {
                 OnError(new ServiceException(HttpStatusCode.BadRequest, "A discovery URL should be passed to find the regional endpoints"));
-                return default(T);
+                return Task.FromResult(default(T));
             }
 
             var query = new List<string>();
@@ -80,33 +83,36 @@ namespace CyveZo.XPlatform.Helpers
                 query.Add("api-version=" + Uri.EscapeDataString(apiVersion));
             }
             var relativeUri = query.Count > 0 ? relPath + "?" + string.Join("&", query) : relPath;
-            return await SendAsync<T>(new HttpRequestMessage(HttpMethod.Get, ToUri(discoveryURL, relativeUri)));
+            return SendAsync<T>(new HttpRequestMessage(HttpMethod.Get, ToUri(discoveryURL, relativeUri)));
         }
 
         public static Task<T> GetDataAsync<T>(string content, AuthenticationType authenticationType, string relativeUri, IDictionary<string, string> additionalHeaders = null)
         {
+            _LastError.Value = new StrongBox<ServiceException>();
             return SendAsync<T>(HttpMethod.Get, content, authenticationType, relativeUri, additionalHeaders, null);
         }
 
         public static Task<TR> PostDataAsync<TB, TR>(string content, AuthenticationType authenticationType, string relativeUri, TB body)
         {
+            _LastError.Value = new StrongBox<ServiceException>();
             return SendAsync<TR>(HttpMethod.Post, content, authenticationType, relativeUri, null, ToJsonContent(body));
         }
 
         public static Task<TR> PutDataAsync<TB, TR>(string content, AuthenticationType authenticationType, string relativeUri, TB body)
         {
+            _LastError.Value = new StrongBox<ServiceException>();
             return SendAsync<TR>(HttpMethod.Put, content, authenticationType, relativeUri, null, ToJsonContent(body));
         }
 
         public static Task<TR> DeleteDataAsync<TR>(string content, AuthenticationType authenticationType, string relativeUri, IDictionary<string, string> additionalHeaders)
         {
+            _LastError.Value = new StrongBox<ServiceException>();
             return SendAsync<TR>(HttpMethod.Delete, content, authenticationType, relativeUri, additionalHeaders, null);
         }
 
         private static async Task<T> SendAsync<T>(HttpMethod method, string content, AuthenticationType authenticationType, string relativeUri, IDictionary<string, string> additionalHeaders, HttpContent body)
         {
             var authorization = await GetAuthorizationAsync(content, authenticationType);
-            _LastError = null;
 
             var request = new HttpRequestMessage(method, ToUri(BaseURI, relativeUri)) { Content = body };
             request.Headers.Authorization = authorization;
@@ -161,7 +167,7 @@ namespace CyveZo.XPlatform.Helpers
 
         private static void OnError(ServiceException exception)
         {
-            _LastError = exception;
+            _LastError.Value.Value = exception;
             ErrorHandler?.Invoke(exception);
         }
 

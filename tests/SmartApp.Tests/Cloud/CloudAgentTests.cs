@@ -72,6 +72,11 @@ namespace SmartApp.Tests.Cloud
 
             Assert.Equal(HttpStatusCode.NotFound, (await reported.Task.WaitAsync(TimeSpan.FromSeconds(5))).StatusCode);
             Assert.Equal(HttpStatusCode.NotFound, thrown.StatusCode);
+
+            Task<bool> other = null;
+            HttpHelperMethods.ErrorHandler = e => other = CloudAgent.SubmitAdlDataAsync("adl-package");
+            await Assert.ThrowsAsync<ServiceException>(() => CloudAgent.GetMyUsageDetailsAsync("usage-1", right));
+            Assert.True(await other);
         }
 
         [Theory]
