@@ -1,4 +1,5 @@
 using SmartApp.Core.Enumerations;
+using SmartApp.Core.Extensions;
 
 namespace SmartApp.Core.Services.Onboarding
 {
@@ -52,6 +53,9 @@ namespace SmartApp.Core.Services.Onboarding
             this.YearOfBirth = yearOfBirth;
             this.Country = country;
             this.Gender = genderType;
+            this.ProductModel = productModel.ToProductModel();
+            this.ProductType = productModel.ToProductType();
+            this.ImplantId = implantId;
             this.SerialNumber = serialNumber;
             this.AccountType = accountType;
         }
