@@ -33,8 +33,8 @@ namespace SmartApp.Views.Views.InApp.About
         {
             if (e.Url.StartsWith("http"))
             {
-                await this.ViewModel.OpenUrlAsync(e.Url);
                 e.Cancel = true;
+                await this.ViewModel.OpenUrlAsync(e.Url);
             }
         }
     }
