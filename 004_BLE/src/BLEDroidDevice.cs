@@ -146,11 +146,11 @@ namespace BLE.Droid
         {
             if (State == BLEDeviceState.Connected)
             {
-                characteristic.characteristic.SetValue(data);
                 _owner.AddToQueue(this, () =>
                 {
                     if (State == BLEDeviceState.Connected)
                     {
+                        characteristic.characteristic.SetValue(data);
                         if (reliable)
                         {
                             characteristic.characteristic.WriteType = GattWriteType.Default;
