@@ -56,12 +56,12 @@ namespace CyveZo.App.Model.Managers.Scanning
             // otherwise the device is probably an unsupported p4/5, and information will be missing
             if (gnDeviceId != null)
             {
-                var bleIdentifier = new BleIdentifier((int)item.ProductId, (Brand)gnDeviceBrandId.GetBrandId());
-
                 item.OwnId = NetworkIDProperty.FromNetworkAddress(ownId.ToLong());
                 item.OtherId = NetworkIDProperty.FromNetworkAddress(otherId.ToLong());
 
                 await item.PopulateProductId(platform, gnDeviceId, gnDeviceBrandId, cancellationToken);
+
+                var bleIdentifier = new BleIdentifier((int)item.ProductId, (Brand)gnDeviceBrandId.GetBrandId());
 
                 item.ProductIdName = bleIdentifier.ToDeviceNameWithBrandInfo();
                 item.IsP4P5 = false;
