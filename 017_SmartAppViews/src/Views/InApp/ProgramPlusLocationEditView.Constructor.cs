@@ -4,7 +4,6 @@ using SmartApp.ViewModel.InApp;
 
 namespace SmartApp.Views.Views.InApp
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ProgramPlusLocationEditView : ViewBase<ProgramPlusLocationEditViewModel>
     {
         public ProgramPlusLocationEditView()
