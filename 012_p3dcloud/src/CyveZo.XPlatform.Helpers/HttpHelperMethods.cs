@@ -47,9 +47,12 @@ namespace CyveZo.XPlatform.Helpers
             _Headers = headers;
         }
 
+        /// <summary>
+        /// Starts the caller's flow on an empty last error; each request does so before it is sent.
+        /// </summary>
         public static void ClearLastServiceResponse()
         {
-            _LastError.Value = null;
+            _LastError.Value = new StrongBox<ServiceException>();
         }
 
         /// <summary>
@@ -66,7 +69,7 @@ namespace CyveZo.XPlatform.Helpers
 
         public static Task<T> GetRegionalEndpointsAsync<T>(string discoveryURL, string relPath, string environment, string apiVersion)
         {
-            _LastError.Value = new StrongBox<ServiceException>();
+            ClearLastServiceResponse();
             if (string.IsNullOrWhiteSpace(discoveryURL))
             {
                 OnError(new ServiceException(HttpStatusCode.BadRequest, "A discovery URL should be passed to find the regional endpoints"));
@@ -88,25 +91,25 @@ namespace CyveZo.XPlatform.Helpers
 
         public static Task<T> GetDataAsync<T>(string content, AuthenticationType authenticationType, string relativeUri, IDictionary<string, string> additionalHeaders = null)
         {
-            _LastError.Value = new StrongBox<ServiceException>();
+            ClearLastServiceResponse();
             return SendAsync<T>(HttpMethod.Get, content, authenticationType, relativeUri, additionalHeaders, null);
         }
 
         public static Task<TR> PostDataAsync<TB, TR>(string content, AuthenticationType authenticationType, string relativeUri, TB body)
         {
-            _LastError.Value = new StrongBox<ServiceException>();
+            ClearLastServiceResponse();
             return SendAsync<TR>(HttpMethod.Post, content, authenticationType, relativeUri, null, ToJsonContent(body));
         }
 
         public static Task<TR> PutDataAsync<TB, TR>(string content, AuthenticationType authenticationType, string relativeUri, TB body)
         {
-            _LastError.Value = new StrongBox<ServiceException>();
+            ClearLastServiceResponse();
             return SendAsync<TR>(HttpMethod.Put, content, authenticationType, relativeUri, null, ToJsonContent(body));
         }
 
         public static Task<TR> DeleteDataAsync<TR>(string content, AuthenticationType authenticationType, string relativeUri, IDictionary<string, string> additionalHeaders)
         {
-            _LastError.Value = new StrongBox<ServiceException>();
+            ClearLastServiceResponse();
             return SendAsync<TR>(HttpMethod.Delete, content, authenticationType, relativeUri, additionalHeaders, null);
         }
 
